@@ -1,0 +1,364 @@
+// Stand-in for the Windows Phone platform: isolated storage as a folder of this machine (Root),
+// phone paths with backslashes mapped onto it; settings persisted in a file of that folder.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json;
+
+namespace System.IO.IsolatedStorage
+{
+    public class IsolatedStorageException : Exception
+    {
+        public IsolatedStorageException(string message) : base(message) { }
+        public IsolatedStorageException(string message, Exception inner) : base(message, inner) { }
+    }
+
+    public sealed class IsolatedStorageFile : IDisposable
+    {
+        private static string _root = Environment.GetEnvironmentVariable("ISOLATED_STORAGE_ROOT") ??
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "MediaDownloader", "IsolatedStore");
+
+        /// <summary>The folder of this machine that holds the application's store.</summary>
+        public static string Root
+        {
+            get { return _root; }
+            set { _root = value; }
+        }
+
+        public static IsolatedStorageFile GetUserStoreForApplication()
+        {
+            Directory.CreateDirectory(Root);
+            return new IsolatedStorageFile();
+        }
+
+        /// <summary>The full path on this machine of a path in the store.</summary>
+        public static string GetFullPath(string path)
+        {
+            string relative = (path ?? string.Empty).Replace('\\', '/').TrimStart('/');
+            return Path.Combine(Root, relative);
+        }
+
+        public long AvailableFreeSpace
+        {
+            get { return new DriveInfo(Path.GetFullPath(Root)).AvailableFreeSpace; }
+        }
+
+        public long Quota
+        {
+            get { return long.MaxValue; }
+        }
+
+        public bool FileExists(string path)
+        {
+            return File.Exists(GetFullPath(path));
+        }
+
+        public bool DirectoryExists(string path)
+        {
+            return Directory.Exists(GetFullPath(path));
+        }
+
+        public void CreateDirectory(string path)
+        {
+            Directory.CreateDirectory(GetFullPath(path));
+        }
+
+        public void DeleteDirectory(string path)
+        {
+            Directory.Delete(GetFullPath(path));
+        }
+
+        public void DeleteFile(string path)
+        {
+            string full = GetFullPath(path);
+            if (!File.Exists(full))
+            {
+                throw new IsolatedStorageException("Unable to delete file.");
+            }
+            File.Delete(full);
+        }
+
+        public void CopyFile(string source, string destination)
+        {
+            CopyFile(source, destination, false);
+        }
+
+        public void CopyFile(string source, string destination, bool overwrite)
+        {
+            File.Copy(GetFullPath(source), GetFullPath(destination), overwrite);
+        }
+
+        public void MoveFile(string source, string destination)
+        {
+            File.Move(GetFullPath(source), GetFullPath(destination));
+        }
+
+        public DateTimeOffset GetCreationTime(string path)
+        {
+            return File.GetCreationTime(GetFullPath(path));
+        }
+
+        public DateTimeOffset GetLastWriteTime(string path)
+        {
+            return File.GetLastWriteTime(GetFullPath(path));
+        }
+
+        public string[] GetFileNames(string searchPattern)
+        {
+            return GetNames(searchPattern, false);
+        }
+
+        public string[] GetDirectoryNames(string searchPattern)
+        {
+            return GetNames(searchPattern, true);
+        }
+
+        private static string[] GetNames(string searchPattern, bool directories)
+        {
+            string full = GetFullPath(searchPattern);
+            string folder = Path.GetDirectoryName(full);
+            string pattern = Path.GetFileName(full);
+            if (!Directory.Exists(folder))
+            {
+                return new string[0];
+            }
+            string[] found = directories ? Directory.GetDirectories(folder, pattern) : Directory.GetFiles(folder, pattern);
+            for (int i = 0; i < found.Length; i++)
+            {
+                found[i] = Path.GetFileName(found[i]);
+            }
+            return found;
+        }
+
+        public IsolatedStorageFileStream OpenFile(string path, FileMode mode)
+        {
+            return new IsolatedStorageFileStream(path, mode, this);
+        }
+
+        public IsolatedStorageFileStream OpenFile(string path, FileMode mode, FileAccess access)
+        {
+            return new IsolatedStorageFileStream(path, mode, access, this);
+        }
+
+        public IsolatedStorageFileStream OpenFile(string path, FileMode mode, FileAccess access, FileShare share)
+        {
+            return new IsolatedStorageFileStream(path, mode, access, share, this);
+        }
+
+        public IsolatedStorageFileStream CreateFile(string path)
+        {
+            return new IsolatedStorageFileStream(path, FileMode.Create, this);
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    public class IsolatedStorageFileStream : FileStream
+    {
+        public IsolatedStorageFileStream(string path, FileMode mode, IsolatedStorageFile isf)
+            : this(path, mode, mode == FileMode.Append ? FileAccess.Write : FileAccess.ReadWrite, isf)
+        {
+        }
+
+        public IsolatedStorageFileStream(string path, FileMode mode, FileAccess access, IsolatedStorageFile isf)
+            : this(path, mode, access, access == FileAccess.Read ? FileShare.Read : FileShare.None, isf)
+        {
+        }
+
+        public IsolatedStorageFileStream(string path, FileMode mode, FileAccess access, FileShare share, IsolatedStorageFile isf)
+            : base(Open(path, mode), mode, access, share)
+        {
+        }
+
+        private static string Open(string path, FileMode mode)
+        {
+            string full = IsolatedStorageFile.GetFullPath(path);
+            if (mode != FileMode.Open && mode != FileMode.Truncate && !Directory.Exists(Path.GetDirectoryName(full)))
+            {
+                throw new IsolatedStorageException("Operation not permitted on IsolatedStorageFileStream.");
+            }
+            return full;
+        }
+    }
+
+    /// <summary>
+    /// The application's settings: a dictionary kept in the file __ApplicationSettings of the store,
+    /// each value with its type, written by Save.
+    /// </summary>
+    public sealed class IsolatedStorageSettings : IDictionary<string, object>
+    {
+        private const string FileName = "__ApplicationSettings";
+
+        private static readonly object Sync = new object();
+
+        private static IsolatedStorageSettings _applicationSettings;
+
+        private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
+
+        private readonly string _root;
+
+        private IsolatedStorageSettings(string root)
+        {
+            _root = root;
+        }
+
+        public static IsolatedStorageSettings ApplicationSettings
+        {
+            get
+            {
+                lock (Sync)
+                {
+                    if (_applicationSettings == null || _applicationSettings._root != IsolatedStorageFile.Root)
+                    {
+                        _applicationSettings = Load();
+                    }
+                    return _applicationSettings;
+                }
+            }
+        }
+
+        private class Entry
+        {
+            public string Type;
+            public string Value;
+        }
+
+        private static IsolatedStorageSettings Load()
+        {
+            var settings = new IsolatedStorageSettings(IsolatedStorageFile.Root);
+            string path = IsolatedStorageFile.GetFullPath(FileName);
+            if (File.Exists(path))
+            {
+                var entries = JsonConvert.DeserializeObject<Dictionary<string, Entry>>(File.ReadAllText(path));
+                foreach (var pair in entries)
+                {
+                    Type type = Type.GetType(pair.Value.Type);
+                    if (type != null)
+                    {
+                        settings._values[pair.Key] = JsonConvert.DeserializeObject(pair.Value.Value, type);
+                    }
+                }
+            }
+            return settings;
+        }
+
+        public void Save()
+        {
+            var entries = new Dictionary<string, Entry>();
+            lock (Sync)
+            {
+                foreach (var pair in _values)
+                {
+                    entries[pair.Key] = pair.Value == null ? new Entry { Type = typeof(object).FullName, Value = "null" }
+                        : new Entry { Type = pair.Value.GetType().AssemblyQualifiedName, Value = JsonConvert.SerializeObject(pair.Value) };
+                }
+            }
+            Directory.CreateDirectory(_root);
+            File.WriteAllText(Path.Combine(_root, FileName), JsonConvert.SerializeObject(entries, Formatting.Indented));
+        }
+
+        public object this[string key]
+        {
+            get { lock (Sync) return _values[key]; }
+            set { lock (Sync) _values[key] = value; }
+        }
+
+        public bool Contains(string key)
+        {
+            lock (Sync) return _values.ContainsKey(key);
+        }
+
+        public bool ContainsKey(string key)
+        {
+            return Contains(key);
+        }
+
+        public void Add(string key, object value)
+        {
+            lock (Sync) _values.Add(key, value);
+        }
+
+        public bool Remove(string key)
+        {
+            lock (Sync) return _values.Remove(key);
+        }
+
+        public void Clear()
+        {
+            lock (Sync) _values.Clear();
+        }
+
+        public bool TryGetValue<T>(string key, out T value)
+        {
+            lock (Sync)
+            {
+                object found;
+                if (_values.TryGetValue(key, out found))
+                {
+                    value = (T)found;
+                    return true;
+                }
+            }
+            value = default(T);
+            return false;
+        }
+
+        bool IDictionary<string, object>.TryGetValue(string key, out object value)
+        {
+            return TryGetValue(key, out value);
+        }
+
+        public int Count
+        {
+            get { lock (Sync) return _values.Count; }
+        }
+
+        public ICollection<string> Keys
+        {
+            get { lock (Sync) return new List<string>(_values.Keys); }
+        }
+
+        public ICollection<object> Values
+        {
+            get { lock (Sync) return new List<object>(_values.Values); }
+        }
+
+        bool ICollection<KeyValuePair<string, object>>.IsReadOnly
+        {
+            get { return false; }
+        }
+
+        void ICollection<KeyValuePair<string, object>>.Add(KeyValuePair<string, object> item)
+        {
+            Add(item.Key, item.Value);
+        }
+
+        bool ICollection<KeyValuePair<string, object>>.Contains(KeyValuePair<string, object> item)
+        {
+            lock (Sync) return ((ICollection<KeyValuePair<string, object>>)_values).Contains(item);
+        }
+
+        void ICollection<KeyValuePair<string, object>>.CopyTo(KeyValuePair<string, object>[] array, int arrayIndex)
+        {
+            lock (Sync) ((ICollection<KeyValuePair<string, object>>)_values).CopyTo(array, arrayIndex);
+        }
+
+        bool ICollection<KeyValuePair<string, object>>.Remove(KeyValuePair<string, object> item)
+        {
+            return Remove(item.Key);
+        }
+
+        public IEnumerator<KeyValuePair<string, object>> GetEnumerator()
+        {
+            lock (Sync) return new List<KeyValuePair<string, object>>(_values).GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+    }
+}
