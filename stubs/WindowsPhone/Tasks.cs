@@ -1,0 +1,109 @@
+// Stand-in for the Windows Phone platform: the launchers of Microsoft.Phone.Tasks and the store's
+// licence (Microsoft.Phone.Marketplace). Each launcher shows what it carries as one line.
+using System;
+using WindowsPhone;
+
+namespace Microsoft.Phone.Tasks
+{
+    public enum MarketplaceContentType
+    {
+        Applications = 1,
+        Music = 2
+    }
+
+    public class EmailComposeTask
+    {
+        public string To { get; set; }
+
+        public string Cc { get; set; }
+
+        public string Subject { get; set; }
+
+        public string Body { get; set; }
+
+        public void Show()
+        {
+            Host.Show("EmailComposeTask", TaskLine.Of("To", To, "Cc", Cc, "Subject", Subject, "Body", Body));
+        }
+    }
+
+    public class MarketplaceReviewTask
+    {
+        public void Show()
+        {
+            Host.Show("MarketplaceReviewTask", "review this app");
+        }
+    }
+
+    public class MarketplaceDetailTask
+    {
+        public MarketplaceContentType ContentType { get; set; }
+
+        /// <summary>Null is this app.</summary>
+        public string ContentIdentifier { get; set; }
+
+        public void Show()
+        {
+            Host.Show("MarketplaceDetailTask", TaskLine.Of("ContentType", ContentType.ToString(), "ContentIdentifier", ContentIdentifier ?? "this app"));
+        }
+    }
+
+    public class WebBrowserTask
+    {
+        public Uri Uri { get; set; }
+
+        public void Show()
+        {
+            Host.Show("WebBrowserTask", TaskLine.Of("Uri", Uri == null ? null : Uri.OriginalString));
+        }
+    }
+
+    public class MediaPlayerLauncher
+    {
+        /// <summary>An absolute address, or a relative path in isolated storage.</summary>
+        public Uri Media { get; set; }
+
+        public void Show()
+        {
+            if (Media == null)
+            {
+                throw new InvalidOperationException("Media is not set");
+            }
+            Host.Show("MediaPlayerLauncher", TaskLine.Of("Media", Media.OriginalString));
+        }
+    }
+
+    internal static class TaskLine
+    {
+        /// <summary>"Name=value; ..." for the values set, line breaks written as \n.</summary>
+        internal static string Of(params string[] namesAndValues)
+        {
+            var parts = new System.Collections.Generic.List<string>();
+            for (int i = 0; i + 1 < namesAndValues.Length; i += 2)
+            {
+                if (namesAndValues[i + 1] != null)
+                {
+                    parts.Add(namesAndValues[i] + "=" + namesAndValues[i + 1].Replace("\r", string.Empty).Replace("\n", "\\n"));
+                }
+            }
+            return string.Join("; ", parts);
+        }
+    }
+}
+
+namespace Microsoft.Phone.Marketplace
+{
+    public sealed class LicenseInformation
+    {
+        /// <summary>
+        /// What the store answers: true, unpaid. For tests only: a test may set false to play a
+        /// bought licence (and must set it back); nothing else sets it.
+        /// </summary>
+        public static bool TrialForTests = true;
+
+        public bool IsTrial()
+        {
+            return TrialForTests;
+        }
+    }
+}

@@ -1,0 +1,37 @@
+// Stand-in for the Windows Phone platform: the text wrapping and input scope values the
+// Coding4Fun prompts take.
+using System.Collections.Generic;
+
+namespace System.Windows
+{
+    public enum TextWrapping
+    {
+        Wrap = 1,
+        NoWrap = 2
+    }
+}
+
+namespace System.Windows.Input
+{
+    public enum InputScopeNameValue
+    {
+        Default = 0,
+        Url = 1,
+        Number = 29
+    }
+
+    public class InputScopeName
+    {
+        public InputScopeNameValue NameValue { get; set; }
+    }
+
+    public class InputScope
+    {
+        private readonly List<InputScopeName> _names = new List<InputScopeName>();
+
+        public IList<InputScopeName> Names
+        {
+            get { return _names; }
+        }
+    }
+}
