@@ -9,29 +9,13 @@ namespace Microsoft.Phone.Info
 {
     public static class DeviceExtendedProperties
     {
-        /// <summary>Known: DeviceUniqueId (20 bytes, fixed for this machine and user), DeviceName, DeviceManufacturer.</summary>
-        public static object GetValue(string propertyName)
-        {
-            object value;
-            if (!TryGetValue(propertyName, out value))
-            {
-                throw new ArgumentOutOfRangeException("propertyName");
-            }
-            return value;
-        }
-
+        /// <summary>Known: DeviceUniqueId (20 bytes, fixed for this machine and user).</summary>
         public static bool TryGetValue(string propertyName, out object propertyValue)
         {
             switch (propertyName)
             {
                 case "DeviceUniqueId":
                     propertyValue = SHA1.HashData(Encoding.UTF8.GetBytes(Environment.MachineName + "\\" + Environment.UserName));
-                    return true;
-                case "DeviceName":
-                    propertyValue = DeviceStatus.DeviceName;
-                    return true;
-                case "DeviceManufacturer":
-                    propertyValue = DeviceStatus.DeviceManufacturer;
                     return true;
             }
             propertyValue = null;

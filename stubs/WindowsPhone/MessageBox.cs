@@ -21,11 +21,6 @@ namespace System.Windows
 
     public static class MessageBox
     {
-        public static MessageBoxResult Show(string messageBoxText)
-        {
-            return Show(messageBoxText, string.Empty, MessageBoxButton.OK);
-        }
-
         /// <summary>The answer "Cancel" (any case) is Cancel, no answer (back) None, any other OK.</summary>
         public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button)
         {

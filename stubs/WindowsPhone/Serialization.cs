@@ -1,5 +1,6 @@
-// Stand-in for the Silverlight Serializer library: reads an object graph written as JSON whose
-// "$type" names are looked up in the registered assemblies (then the framework).
+// Stand-in for the Silverlight Serializer library: reads an object graph written as JSON with
+// "$type" names, looked up in the registered assemblies first. No job writes such files; the
+// [Serializer] classes are not called.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,6 +11,25 @@ using Newtonsoft.Json.Serialization;
 
 namespace Serialization
 {
+    /// <summary>Marks a class that serializes the given type (it implements ISerializeObject).</summary>
+    [AttributeUsage(AttributeTargets.Class)]
+    public class SerializerAttribute : Attribute
+    {
+        public SerializerAttribute(Type serializesType)
+        {
+            SerializesType = serializesType;
+        }
+
+        public Type SerializesType { get; private set; }
+    }
+
+    public interface ISerializeObject
+    {
+        object[] Serialize(object target);
+
+        object Deserialize(object[] data);
+    }
+
     public static class SilverlightSerializer
     {
         private static readonly List<Assembly> Assemblies = new List<Assembly>();

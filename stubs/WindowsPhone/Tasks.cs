@@ -7,15 +7,12 @@ namespace Microsoft.Phone.Tasks
 {
     public enum MarketplaceContentType
     {
-        Applications = 1,
-        Music = 2
+        Applications = 1
     }
 
     public class EmailComposeTask
     {
         public string To { get; set; }
-
-        public string Cc { get; set; }
 
         public string Subject { get; set; }
 
@@ -23,7 +20,7 @@ namespace Microsoft.Phone.Tasks
 
         public void Show()
         {
-            Host.Show("EmailComposeTask", TaskLine.Of("To", To, "Cc", Cc, "Subject", Subject, "Body", Body));
+            Host.Show("EmailComposeTask", TaskLine.Of("To", To, "Subject", Subject, "Body", Body));
         }
     }
 
@@ -39,12 +36,9 @@ namespace Microsoft.Phone.Tasks
     {
         public MarketplaceContentType ContentType { get; set; }
 
-        /// <summary>Null is this app.</summary>
-        public string ContentIdentifier { get; set; }
-
         public void Show()
         {
-            Host.Show("MarketplaceDetailTask", TaskLine.Of("ContentType", ContentType.ToString(), "ContentIdentifier", ContentIdentifier ?? "this app"));
+            Host.Show("MarketplaceDetailTask", TaskLine.Of("ContentType", ContentType.ToString(), "Content", "this app"));
         }
     }
 
