@@ -34,6 +34,8 @@ namespace System.Windows
 
         public object RootVisual { get; set; }
 
+        public System.Windows.Interop.SilverlightHost Host { get; } = new System.Windows.Interop.SilverlightHost();
+
         /// <summary>Raises UnhandledException for an exception on the UI thread; true when a handler handled it.</summary>
         public static bool RaiseUnhandledException(Exception ex)
         {
