@@ -16,7 +16,7 @@ namespace System.Windows
         public bool Handled { get; set; }
     }
 
-    public class Application
+    public partial class Application
     {
         private static Application _current;
 

@@ -31,5 +31,7 @@ namespace System.Windows.Navigation
         public Uri Uri { get; private set; }
 
         public NavigationMode NavigationMode { get; private set; }
+
+        public bool IsNavigationInitiator { get; internal set; }
     }
 }
