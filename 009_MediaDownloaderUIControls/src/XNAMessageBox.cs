@@ -8,7 +8,7 @@ namespace MediaDownloader.UI.Controls
 {
     public static class XNAMessageBox
     {
-        public static void ShowAsync(String title, String text, IEnumerable<String> buttons, Int32 focusButton, XNAMessageBoxIcon icon, Action<MessageBoxResult, Object> callback, Object state)
+        public static void ShowAsync(String title, String text, IEnumerable<String> buttons, Int32 focusButton, XNAMessageBoxIcon icon, Action<MessageBoxResult, Object> callback = null, Object state = null)
         {
             MessageBoxIcon messageBoxIcon = MessageBoxIcon.None;
             switch (icon)
@@ -68,6 +68,8 @@ namespace MediaDownloader.UI.Controls
         Alert,
         Error,
         None,
-        Warning
+        Warning,
+        Adult,
+        Question
     }
 }

@@ -176,7 +176,7 @@ namespace System.IO.IsolatedStorage
         private static string Open(string path, FileMode mode)
         {
             string full = IsolatedStorageFile.GetFullPath(path);
-            if (mode != FileMode.Open && mode != FileMode.Truncate && !Directory.Exists(Path.GetDirectoryName(full)))
+            if (mode != FileMode.Open && mode != FileMode.Truncate ? !Directory.Exists(Path.GetDirectoryName(full)) : !File.Exists(full))
             {
                 throw new IsolatedStorageException("Operation not permitted on IsolatedStorageFileStream.");
             }

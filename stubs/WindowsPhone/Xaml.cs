@@ -188,7 +188,14 @@ namespace System.Windows
                 var list = property.GetValue(parent, null) as IList;
                 if (list != null)
                 {
-                    list.Add(child);
+                    try
+                    {
+                        list.Add(child);
+                    }
+                    catch (ArgumentException)
+                    {
+                        // Not an element of this list (a stand-in type that is not an element yet).
+                    }
                 }
                 else if (property.CanWrite && property.PropertyType.IsInstanceOfType(child))
                 {
