@@ -394,6 +394,10 @@ namespace System.Windows.Controls
         }
     }
 
+    public class HyperlinkButton : Button
+    {
+    }
+
     /// <summary>The children of a panel, each told its parent.</summary>
     public class UIElementCollection : Collection<UIElement>
     {
