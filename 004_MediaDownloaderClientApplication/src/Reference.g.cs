@@ -53,6 +53,7 @@ namespace MediaDownloader.Client.ApplicationOperationsService {
         public ApplicationOperationsServiceClient() {
         }
         
+#if SILVERLIGHT
         /// <remarks/>
         public ApplicationOperationsServiceClient(string endpointConfigurationName) : 
                 base(endpointConfigurationName) {
@@ -67,6 +68,7 @@ namespace MediaDownloader.Client.ApplicationOperationsService {
         public ApplicationOperationsServiceClient(string endpointConfigurationName, System.ServiceModel.EndpointAddress remoteAddress) : 
                 base(endpointConfigurationName, remoteAddress) {
         }
+#endif
         
         /// <remarks/>
         public ApplicationOperationsServiceClient(System.ServiceModel.Channels.Binding binding, System.ServiceModel.EndpointAddress remoteAddress) : 
@@ -464,6 +466,483 @@ namespace MediaDownloader.Client.ApplicationSessionService {
             get {
                 this.RaiseExceptionIfNecessary();
                 return ((bool)(this.results[0]));
+            }
+        }
+    }
+}
+
+namespace MediaDownloader.Client.ApplicationOperationsService {
+    /// <remarks/>
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+    [System.Runtime.Serialization.DataContractAttribute(Name="Operation", Namespace="http://schemas.datacontract.org/2004/07/MediaDownloader.Client.Service.DataCon" +
+        "tracts")]
+    public partial class Operation : object, System.ComponentModel.INotifyPropertyChanged {
+        
+        private string FileNameField;
+        
+        private System.Guid IdField;
+        
+        private OperationType TypeField;
+        
+        /// <remarks/>
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public string FileName {
+            get {
+                return this.FileNameField;
+            }
+            set {
+                if ((object.ReferenceEquals(this.FileNameField, value) != true)) {
+                    this.FileNameField = value;
+                    this.RaisePropertyChanged("FileName");
+                }
+            }
+        }
+        
+        /// <remarks/>
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public System.Guid Id {
+            get {
+                return this.IdField;
+            }
+            set {
+                if ((this.IdField.Equals(value) != true)) {
+                    this.IdField = value;
+                    this.RaisePropertyChanged("Id");
+                }
+            }
+        }
+        
+        /// <remarks/>
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public OperationType Type {
+            get {
+                return this.TypeField;
+            }
+            set {
+                if ((this.TypeField.Equals(value) != true)) {
+                    this.TypeField = value;
+                    this.RaisePropertyChanged("Type");
+                }
+            }
+        }
+        
+        /// <remarks/>
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+        
+        /// <remarks/>
+        protected void RaisePropertyChanged(string propertyName) {
+            System.ComponentModel.PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
+            if ((propertyChanged != null)) {
+                propertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+            }
+        }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+    [System.Runtime.Serialization.DataContractAttribute(Name="OperationType", Namespace="http://schemas.datacontract.org/2004/07/MediaDownloader.Client.Service.DataCon" +
+        "tracts")]
+    public enum OperationType : int {
+        
+        /// <remarks/>
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        GetMediaList = 0,
+        
+        /// <remarks/>
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        GetMediaFile = 1,
+    }
+    
+    /// <remarks/>
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+    [System.Runtime.Serialization.DataContractAttribute(Name="OperationProgress", Namespace="http://schemas.datacontract.org/2004/07/MediaDownloader.Client.Service.DataCon" +
+        "tracts")]
+    public partial class OperationProgress : object, System.ComponentModel.INotifyPropertyChanged {
+        
+        private byte[] DataField;
+        
+        private bool IsCompletedField;
+        
+        private long OffsetField;
+        
+        private System.Guid OperationIdField;
+        
+        /// <remarks/>
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public byte[] Data {
+            get {
+                return this.DataField;
+            }
+            set {
+                if ((object.ReferenceEquals(this.DataField, value) != true)) {
+                    this.DataField = value;
+                    this.RaisePropertyChanged("Data");
+                }
+            }
+        }
+        
+        /// <remarks/>
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public bool IsCompleted {
+            get {
+                return this.IsCompletedField;
+            }
+            set {
+                if ((this.IsCompletedField.Equals(value) != true)) {
+                    this.IsCompletedField = value;
+                    this.RaisePropertyChanged("IsCompleted");
+                }
+            }
+        }
+        
+        /// <remarks/>
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public long Offset {
+            get {
+                return this.OffsetField;
+            }
+            set {
+                if ((this.OffsetField.Equals(value) != true)) {
+                    this.OffsetField = value;
+                    this.RaisePropertyChanged("Offset");
+                }
+            }
+        }
+        
+        /// <remarks/>
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public System.Guid OperationId {
+            get {
+                return this.OperationIdField;
+            }
+            set {
+                if ((this.OperationIdField.Equals(value) != true)) {
+                    this.OperationIdField = value;
+                    this.RaisePropertyChanged("OperationId");
+                }
+            }
+        }
+        
+        /// <remarks/>
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+        
+        /// <remarks/>
+        protected void RaisePropertyChanged(string propertyName) {
+            System.ComponentModel.PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
+            if ((propertyChanged != null)) {
+                propertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+            }
+        }
+    }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ServiceModel.ServiceContractAttribute(ConfigurationName="ApplicationOperationsService.IApplicationOperationsService")]
+    public interface IApplicationOperationsService {
+        
+        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://tempuri.org/IApplicationOperationsService/GetNextOperation", ReplyAction="http://tempuri.org/IApplicationOperationsService/GetNextOperationResponse")]
+        System.IAsyncResult BeginGetNextOperation(System.Guid applicationSessionId, System.AsyncCallback callback, object asyncState);
+        
+        Operation EndGetNextOperation(System.IAsyncResult result);
+        
+        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://tempuri.org/IApplicationOperationsService/PostOperationProgress", ReplyAction="http://tempuri.org/IApplicationOperationsService/PostOperationProgressResponse")]
+        System.IAsyncResult BeginPostOperationProgress(System.Guid applicationSessionId, OperationProgress operationProgress, System.AsyncCallback callback, object asyncState);
+        
+        bool EndPostOperationProgress(System.IAsyncResult result);
+        
+        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://tempuri.org/IApplicationOperationsService/CancelPending", ReplyAction="http://tempuri.org/IApplicationOperationsService/CancelPendingResponse")]
+        System.IAsyncResult BeginCancelPending(System.Guid applicationSessionId, System.Guid operationId, System.AsyncCallback callback, object asyncState);
+        
+        bool EndCancelPending(System.IAsyncResult result);
+    }
+    
+    /// <remarks/>
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    public partial class GetNextOperationCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
+        
+        private object[] results;
+        
+        /// <remarks/>
+        public GetNextOperationCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+            this.results = results;
+        }
+        
+        /// <remarks/>
+        public Operation Result {
+            get {
+                this.RaiseExceptionIfNecessary();
+                return ((Operation)(this.results[0]));
+            }
+        }
+    }
+    
+    /// <remarks/>
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    public partial class PostOperationProgressCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
+        
+        private object[] results;
+        
+        /// <remarks/>
+        public PostOperationProgressCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+            this.results = results;
+        }
+        
+        /// <remarks/>
+        public bool Result {
+            get {
+                this.RaiseExceptionIfNecessary();
+                return ((bool)(this.results[0]));
+            }
+        }
+    }
+    
+    /// <remarks/>
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    public partial class CancelPendingCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
+        
+        private object[] results;
+        
+        /// <remarks/>
+        public CancelPendingCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+            this.results = results;
+        }
+        
+        /// <remarks/>
+        public bool Result {
+            get {
+                this.RaiseExceptionIfNecessary();
+                return ((bool)(this.results[0]));
+            }
+        }
+    }
+}
+
+namespace MediaDownloader.Client.ApplicationSessionService {
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ServiceModel.ServiceContractAttribute(ConfigurationName="ApplicationSessionService.IApplicationSessionService")]
+    public interface IApplicationSessionService {
+        
+        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://tempuri.org/IApplicationSessionService/GetApplicationSessionId", ReplyAction="http://tempuri.org/IApplicationSessionService/GetApplicationSessionIdResponse")]
+        System.IAsyncResult BeginGetApplicationSessionId(ApplicationInformation applicationInformation, System.AsyncCallback callback, object asyncState);
+        
+        System.Guid EndGetApplicationSessionId(System.IAsyncResult result);
+        
+        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://tempuri.org/IApplicationSessionService/Hearbeat", ReplyAction="http://tempuri.org/IApplicationSessionService/HearbeatResponse")]
+        System.IAsyncResult BeginHearbeat(System.Guid applicationSessionId, System.AsyncCallback callback, object asyncState);
+        
+        bool EndHearbeat(System.IAsyncResult result);
+    }
+    
+    /// <remarks/>
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    public partial class ApplicationSessionServiceClient : System.ServiceModel.ClientBase<IApplicationSessionService>, IApplicationSessionService {
+        
+        private System.ServiceModel.ClientBase<IApplicationSessionService>.BeginOperationDelegate onBeginGetApplicationSessionIdDelegate;
+        
+        private System.ServiceModel.ClientBase<IApplicationSessionService>.EndOperationDelegate onEndGetApplicationSessionIdDelegate;
+        
+        private System.Threading.SendOrPostCallback onGetApplicationSessionIdCompletedDelegate;
+        
+        private System.ServiceModel.ClientBase<IApplicationSessionService>.BeginOperationDelegate onBeginHearbeatDelegate;
+        
+        private System.ServiceModel.ClientBase<IApplicationSessionService>.EndOperationDelegate onEndHearbeatDelegate;
+        
+        private System.Threading.SendOrPostCallback onHearbeatCompletedDelegate;
+        
+        private System.ServiceModel.ClientBase<IApplicationSessionService>.BeginOperationDelegate onBeginCloseDelegate;
+        
+        private System.ServiceModel.ClientBase<IApplicationSessionService>.EndOperationDelegate onEndCloseDelegate;
+        
+        private System.Threading.SendOrPostCallback onCloseCompletedDelegate;
+        
+        /// <remarks/>
+        public event System.EventHandler<GetApplicationSessionIdCompletedEventArgs> GetApplicationSessionIdCompleted;
+        
+        /// <remarks/>
+        public event System.EventHandler<HearbeatCompletedEventArgs> HearbeatCompleted;
+        
+        /// <remarks/>
+        public event System.EventHandler<System.ComponentModel.AsyncCompletedEventArgs> CloseCompleted;
+        
+        /// <remarks/>
+        public ApplicationSessionServiceClient(System.ServiceModel.Channels.Binding binding, System.ServiceModel.EndpointAddress remoteAddress) : 
+                base(binding, remoteAddress) {
+        }
+        
+        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+        System.IAsyncResult IApplicationSessionService.BeginGetApplicationSessionId(ApplicationInformation applicationInformation, System.AsyncCallback callback, object asyncState) {
+            return base.Channel.BeginGetApplicationSessionId(applicationInformation, callback, asyncState);
+        }
+        
+        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+        System.Guid IApplicationSessionService.EndGetApplicationSessionId(System.IAsyncResult result) {
+            return base.Channel.EndGetApplicationSessionId(result);
+        }
+        
+        private System.IAsyncResult OnBeginGetApplicationSessionId(object[] inValues, System.AsyncCallback callback, object asyncState) {
+            ApplicationInformation applicationInformation = ((ApplicationInformation)(inValues[0]));
+            return ((IApplicationSessionService)(this)).BeginGetApplicationSessionId(applicationInformation, callback, asyncState);
+        }
+        
+        private object[] OnEndGetApplicationSessionId(System.IAsyncResult result) {
+            System.Guid retVal = ((IApplicationSessionService)(this)).EndGetApplicationSessionId(result);
+            return new object[] {
+                    retVal};
+        }
+        
+        private void OnGetApplicationSessionIdCompleted(object state) {
+            if ((this.GetApplicationSessionIdCompleted != null)) {
+                System.ServiceModel.ClientBase<IApplicationSessionService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<IApplicationSessionService>.InvokeAsyncCompletedEventArgs)(state));
+                this.GetApplicationSessionIdCompleted(this, new GetApplicationSessionIdCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
+            }
+        }
+        
+        /// <remarks/>
+        public void GetApplicationSessionIdAsync(ApplicationInformation applicationInformation) {
+            this.GetApplicationSessionIdAsync(applicationInformation, null);
+        }
+        
+        /// <remarks/>
+        public void GetApplicationSessionIdAsync(ApplicationInformation applicationInformation, object userState) {
+            if ((this.onBeginGetApplicationSessionIdDelegate == null)) {
+                this.onBeginGetApplicationSessionIdDelegate = new System.ServiceModel.ClientBase<IApplicationSessionService>.BeginOperationDelegate(this.OnBeginGetApplicationSessionId);
+            }
+            if ((this.onEndGetApplicationSessionIdDelegate == null)) {
+                this.onEndGetApplicationSessionIdDelegate = new System.ServiceModel.ClientBase<IApplicationSessionService>.EndOperationDelegate(this.OnEndGetApplicationSessionId);
+            }
+            if ((this.onGetApplicationSessionIdCompletedDelegate == null)) {
+                this.onGetApplicationSessionIdCompletedDelegate = new System.Threading.SendOrPostCallback(this.OnGetApplicationSessionIdCompleted);
+            }
+            base.InvokeAsync(this.onBeginGetApplicationSessionIdDelegate, new object[] {
+                        applicationInformation}, this.onEndGetApplicationSessionIdDelegate, this.onGetApplicationSessionIdCompletedDelegate, userState);
+        }
+        
+        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+        System.IAsyncResult IApplicationSessionService.BeginHearbeat(System.Guid applicationSessionId, System.AsyncCallback callback, object asyncState) {
+            return base.Channel.BeginHearbeat(applicationSessionId, callback, asyncState);
+        }
+        
+        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+        bool IApplicationSessionService.EndHearbeat(System.IAsyncResult result) {
+            return base.Channel.EndHearbeat(result);
+        }
+        
+        private System.IAsyncResult OnBeginHearbeat(object[] inValues, System.AsyncCallback callback, object asyncState) {
+            System.Guid applicationSessionId = ((System.Guid)(inValues[0]));
+            return ((IApplicationSessionService)(this)).BeginHearbeat(applicationSessionId, callback, asyncState);
+        }
+        
+        private object[] OnEndHearbeat(System.IAsyncResult result) {
+            bool retVal = ((IApplicationSessionService)(this)).EndHearbeat(result);
+            return new object[] {
+                    retVal};
+        }
+        
+        private void OnHearbeatCompleted(object state) {
+            if ((this.HearbeatCompleted != null)) {
+                System.ServiceModel.ClientBase<IApplicationSessionService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<IApplicationSessionService>.InvokeAsyncCompletedEventArgs)(state));
+                this.HearbeatCompleted(this, new HearbeatCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
+            }
+        }
+        
+        /// <remarks/>
+        public void HearbeatAsync(System.Guid applicationSessionId) {
+            this.HearbeatAsync(applicationSessionId, null);
+        }
+        
+        /// <remarks/>
+        public void HearbeatAsync(System.Guid applicationSessionId, object userState) {
+            if ((this.onBeginHearbeatDelegate == null)) {
+                this.onBeginHearbeatDelegate = new System.ServiceModel.ClientBase<IApplicationSessionService>.BeginOperationDelegate(this.OnBeginHearbeat);
+            }
+            if ((this.onEndHearbeatDelegate == null)) {
+                this.onEndHearbeatDelegate = new System.ServiceModel.ClientBase<IApplicationSessionService>.EndOperationDelegate(this.OnEndHearbeat);
+            }
+            if ((this.onHearbeatCompletedDelegate == null)) {
+                this.onHearbeatCompletedDelegate = new System.Threading.SendOrPostCallback(this.OnHearbeatCompleted);
+            }
+            base.InvokeAsync(this.onBeginHearbeatDelegate, new object[] {
+                        applicationSessionId}, this.onEndHearbeatDelegate, this.onHearbeatCompletedDelegate, userState);
+        }
+        
+        private System.IAsyncResult OnBeginClose(object[] inValues, System.AsyncCallback callback, object asyncState) {
+            return ((System.ServiceModel.ICommunicationObject)(this)).BeginClose(callback, asyncState);
+        }
+        
+        private object[] OnEndClose(System.IAsyncResult result) {
+            ((System.ServiceModel.ICommunicationObject)(this)).EndClose(result);
+            return null;
+        }
+        
+        private void OnCloseCompleted(object state) {
+            if ((this.CloseCompleted != null)) {
+                System.ServiceModel.ClientBase<IApplicationSessionService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<IApplicationSessionService>.InvokeAsyncCompletedEventArgs)(state));
+                this.CloseCompleted(this, new System.ComponentModel.AsyncCompletedEventArgs(e.Error, e.Cancelled, e.UserState));
+            }
+        }
+        
+        /// <remarks/>
+        public void CloseAsync() {
+            this.CloseAsync(null);
+        }
+        
+        /// <remarks/>
+        public void CloseAsync(object userState) {
+            if ((this.onBeginCloseDelegate == null)) {
+                this.onBeginCloseDelegate = new System.ServiceModel.ClientBase<IApplicationSessionService>.BeginOperationDelegate(this.OnBeginClose);
+            }
+            if ((this.onEndCloseDelegate == null)) {
+                this.onEndCloseDelegate = new System.ServiceModel.ClientBase<IApplicationSessionService>.EndOperationDelegate(this.OnEndClose);
+            }
+            if ((this.onCloseCompletedDelegate == null)) {
+                this.onCloseCompletedDelegate = new System.Threading.SendOrPostCallback(this.OnCloseCompleted);
+            }
+            base.InvokeAsync(this.onBeginCloseDelegate, null, this.onEndCloseDelegate, this.onCloseCompletedDelegate, userState);
+        }
+        
+        protected override IApplicationSessionService CreateChannel() {
+            return new ApplicationSessionServiceClientChannel(this);
+        }
+        
+        private class ApplicationSessionServiceClientChannel : System.ServiceModel.ClientBase<IApplicationSessionService>.ChannelBase<IApplicationSessionService>, IApplicationSessionService {
+            
+            public ApplicationSessionServiceClientChannel(System.ServiceModel.ClientBase<IApplicationSessionService> client) : 
+                    base(client) {
+            }
+            
+            public System.IAsyncResult BeginGetApplicationSessionId(ApplicationInformation applicationInformation, System.AsyncCallback callback, object asyncState) {
+                object[] _args = new object[1];
+                _args[0] = applicationInformation;
+                System.IAsyncResult _result = base.BeginInvoke("GetApplicationSessionId", _args, callback, asyncState);
+                return _result;
+            }
+            
+            public System.Guid EndGetApplicationSessionId(System.IAsyncResult result) {
+                object[] _args = new object[0];
+                System.Guid _result = ((System.Guid)(base.EndInvoke("GetApplicationSessionId", _args, result)));
+                return _result;
+            }
+            
+            public System.IAsyncResult BeginHearbeat(System.Guid applicationSessionId, System.AsyncCallback callback, object asyncState) {
+                object[] _args = new object[1];
+                _args[0] = applicationSessionId;
+                System.IAsyncResult _result = base.BeginInvoke("Hearbeat", _args, callback, asyncState);
+                return _result;
+            }
+            
+            public bool EndHearbeat(System.IAsyncResult result) {
+                object[] _args = new object[0];
+                bool _result = ((bool)(base.EndInvoke("Hearbeat", _args, result)));
+                return _result;
             }
         }
     }
