@@ -69,6 +69,7 @@ namespace Services
                 if (!_builtInServersRegistered)
                 {
                     _builtInServersRegistered = true;
+                    PcCompanion.Usb.Register(PcCompanion.UsbHost);
                 }
             }
             CertificateAuthority.Trust();

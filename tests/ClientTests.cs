@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.IO.IsolatedStorage;
+using System.Linq;
+using MediaDownloader.Client;
+using Services;
+using Xunit;
+
+namespace MediaDownloader.Tests
+{
+    /// <summary>The phone's link to the PC companion program (the stand-in, on its own host name).</summary>
+    public class ClientTests : PhoneTest
+    {
+        private const string Host = "pc.test";
+
+        private readonly PcCompanion _pc;
+        private readonly ConcurrentQueue<string> _events = new ConcurrentQueue<string>();
+        private readonly EventHandler _connected, _disconnected, _failed;
+
+        static ClientTests()
+        {
+            ServicesProxy.Start();
+        }
+
+        public ClientTests()
+        {
+            MediaDownloaderClient.HeartbeatInterval = TimeSpan.FromMilliseconds(100);
+            MediaDownloaderClient.PollInterval = TimeSpan.FromMilliseconds(20);
+            _pc = new PcCompanion(Path.Combine(IsolatedStorageFile.Root, "..", Guid.NewGuid().ToString("N")));
+            _pc.Output = line => { };
+            _pc.Register(Host);
+            MediaDownloaderClient.Instance.Connected += _connected = (s, e) => _events.Enqueue("Connected");
+            MediaDownloaderClient.Instance.Disconnected += _disconnected = (s, e) => _events.Enqueue("Disconnected");
+            MediaDownloaderClient.Instance.ConnectionFailed += _failed = (s, e) => _events.Enqueue("ConnectionFailed");
+        }
+
+        public override void Dispose()
+        {
+            MediaDownloaderClient.Instance.Stop();
+            MediaDownloaderClient.Instance.Connected -= _connected;
+            MediaDownloaderClient.Instance.Disconnected -= _disconnected;
+            MediaDownloaderClient.Instance.ConnectionFailed -= _failed;
+            ServicesProxy.Register(Host, null);
+            if (Directory.Exists(_pc.Folder))
+            {
+                Directory.Delete(_pc.Folder, true);
+            }
+            base.Dispose();
+        }
+
+        private void Connect()
+        {
+            MediaDownloaderClient.Start(Host);
+            RunUntil(() => _events.Contains("Connected"));
+        }
+
+        [Fact]
+        public void StartConnectsAndStopDisconnects()
+        {
+            Connect();
+            Assert.True(MediaDownloaderClient.Instance.IsStarted);
+            Assert.Equal(Host, MediaDownloaderClient.Instance.Hostname);
+            Assert.NotNull(_pc.Session);
+
+            MediaDownloaderClient.Instance.Stop();
+
+            Assert.False(MediaDownloaderClient.Instance.IsStarted);
+            Assert.Equal(new[] { "Connected", "Disconnected" }, _events.ToArray());
+        }
+
+        [Fact]
+        public void StartWhereNothingListensFails()
+        {
+            MediaDownloaderClient.Start("nobody.test");
+            RunUntil(() => _events.Contains("ConnectionFailed"));
+
+            Assert.False(MediaDownloaderClient.Instance.IsStarted);
+            Assert.Equal("nobody.test", MediaDownloaderClient.Instance.Hostname);
+        }
+
+        [Fact]
+        public void PcGetsTheListThenTheFileAndMissingFileIsCancelled()
+        {
+            var bytes = new byte[MediaDownloaderClient.PieceSize * 2 + 1000];
+            new Random(6).NextBytes(bytes);
+            using (var storage = IsolatedStorageFile.GetUserStoreForApplication())
+            {
+                storage.CreateDirectory(MediaDownloaderClient.MediaFolder);
+                using (var stream = storage.CreateFile(MediaDownloaderClient.MediaFolder + "\\Song.mp3"))
+                {
+                    stream.Write(bytes, 0, bytes.Length);
+                }
+            }
+            Connect();
+
+            var list = _pc.Session.QueueList();
+            RunUntil(() => list.State == PcOperationState.Done);
+            Assert.Equal(new[] { "Song.mp3" }, list.Names);
+
+            var file = _pc.Session.QueueFile(list.Names[0]);
+            var missing = _pc.Session.QueueFile("Gone.mp3");
+            RunUntil(() => missing.State == PcOperationState.Cancelled);
+            Assert.Equal(PcOperationState.Done, file.State);
+            Assert.Equal(bytes, File.ReadAllBytes(file.Path));
+        }
+
+        [Fact]
+        public void SessionEndedByPcDisconnects()
+        {
+            Connect();
+
+            _pc.Session.End();
+            RunUntil(() => _events.Contains("Disconnected"));
+
+            Assert.False(MediaDownloaderClient.Instance.IsStarted);
+        }
+    }
+}
