@@ -190,8 +190,8 @@ namespace MediaDownloader.Client
                 }
                 if (_sessionClient != null)
                 {
-                    _sessionClient.CloseAsync();
-                    _operationsClient.CloseAsync();
+                    _sessionClient.Abort();
+                    _operationsClient.Abort();
                     _sessionClient = null;
                     _operationsClient = null;
                 }
@@ -250,18 +250,24 @@ namespace MediaDownloader.Client
             var operation = e.Result;
             if (operation.Type == OperationType.GetMediaFile && !MediaFileExists(operation.FileName))
             {
-                lock (_sync)
-                {
-                    if (IsStarted)
-                    {
-                        _operationsClient.CancelPendingAsync(_sessionId, operation.Id);
-                    }
-                }
+                CancelPending(operation);
                 return;
             }
 
             _currentOperation = operation;
             PostProgress(operation, 0);
+        }
+
+        /// <summary>Tells the program that the phone cannot carry out the operation.</summary>
+        private void CancelPending(Operation operation)
+        {
+            lock (_sync)
+            {
+                if (IsStarted)
+                {
+                    _operationsClient.CancelPendingAsync(_sessionId, operation.Id);
+                }
+            }
         }
 
         private void OnCancelPendingCompleted(object sender, CancelPendingCompletedEventArgs e)
@@ -304,7 +310,7 @@ namespace MediaDownloader.Client
             catch (IOException ex)
             {
                 Log.Error(ex);
-                PollLater();
+                CancelPending(operation);
                 return;
             }
 

@@ -758,20 +758,11 @@ namespace MediaDownloader.Client.ApplicationSessionService {
         
         private System.Threading.SendOrPostCallback onHearbeatCompletedDelegate;
         
-        private System.ServiceModel.ClientBase<IApplicationSessionService>.BeginOperationDelegate onBeginCloseDelegate;
-        
-        private System.ServiceModel.ClientBase<IApplicationSessionService>.EndOperationDelegate onEndCloseDelegate;
-        
-        private System.Threading.SendOrPostCallback onCloseCompletedDelegate;
-        
         /// <remarks/>
         public event System.EventHandler<GetApplicationSessionIdCompletedEventArgs> GetApplicationSessionIdCompleted;
         
         /// <remarks/>
         public event System.EventHandler<HearbeatCompletedEventArgs> HearbeatCompleted;
-        
-        /// <remarks/>
-        public event System.EventHandler<System.ComponentModel.AsyncCompletedEventArgs> CloseCompleted;
         
         /// <remarks/>
         public ApplicationSessionServiceClient(System.ServiceModel.Channels.Binding binding, System.ServiceModel.EndpointAddress remoteAddress) : 
@@ -872,41 +863,6 @@ namespace MediaDownloader.Client.ApplicationSessionService {
             }
             base.InvokeAsync(this.onBeginHearbeatDelegate, new object[] {
                         applicationSessionId}, this.onEndHearbeatDelegate, this.onHearbeatCompletedDelegate, userState);
-        }
-        
-        private System.IAsyncResult OnBeginClose(object[] inValues, System.AsyncCallback callback, object asyncState) {
-            return ((System.ServiceModel.ICommunicationObject)(this)).BeginClose(callback, asyncState);
-        }
-        
-        private object[] OnEndClose(System.IAsyncResult result) {
-            ((System.ServiceModel.ICommunicationObject)(this)).EndClose(result);
-            return null;
-        }
-        
-        private void OnCloseCompleted(object state) {
-            if ((this.CloseCompleted != null)) {
-                System.ServiceModel.ClientBase<IApplicationSessionService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<IApplicationSessionService>.InvokeAsyncCompletedEventArgs)(state));
-                this.CloseCompleted(this, new System.ComponentModel.AsyncCompletedEventArgs(e.Error, e.Cancelled, e.UserState));
-            }
-        }
-        
-        /// <remarks/>
-        public void CloseAsync() {
-            this.CloseAsync(null);
-        }
-        
-        /// <remarks/>
-        public void CloseAsync(object userState) {
-            if ((this.onBeginCloseDelegate == null)) {
-                this.onBeginCloseDelegate = new System.ServiceModel.ClientBase<IApplicationSessionService>.BeginOperationDelegate(this.OnBeginClose);
-            }
-            if ((this.onEndCloseDelegate == null)) {
-                this.onEndCloseDelegate = new System.ServiceModel.ClientBase<IApplicationSessionService>.EndOperationDelegate(this.OnEndClose);
-            }
-            if ((this.onCloseCompletedDelegate == null)) {
-                this.onCloseCompletedDelegate = new System.Threading.SendOrPostCallback(this.OnCloseCompleted);
-            }
-            base.InvokeAsync(this.onBeginCloseDelegate, null, this.onEndCloseDelegate, this.onCloseCompletedDelegate, userState);
         }
         
         protected override IApplicationSessionService CreateChannel() {
