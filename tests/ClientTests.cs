@@ -69,14 +69,16 @@ namespace MediaDownloader.Tests
             Assert.Equal(new[] { "Connected", "Disconnected" }, _events.ToArray());
         }
 
-        [Fact]
-        public void StartWhereNothingListensFails()
+        [Theory]
+        [InlineData("nobody.test")]
+        [InlineData("192.168 .1")]
+        public void StartWhereNothingListensFails(string host)
         {
-            MediaDownloaderClient.Start("nobody.test");
+            MediaDownloaderClient.Start(host);
             RunUntil(() => _events.Contains("ConnectionFailed"));
 
             Assert.False(MediaDownloaderClient.Instance.IsStarted);
-            Assert.Equal("nobody.test", MediaDownloaderClient.Instance.Hostname);
+            Assert.Equal(host, MediaDownloaderClient.Instance.Hostname);
         }
 
         [Fact]

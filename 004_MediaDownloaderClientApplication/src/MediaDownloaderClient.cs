@@ -102,13 +102,25 @@ namespace MediaDownloader.Client
             Hostname = host;
 
             var binding = new BasicHttpBinding();
-            var sessionClient = new ApplicationSessionServiceClient(binding, GetAddress(SessionServicePath));
+            EndpointAddress sessionAddress, operationsAddress;
+            try
+            {
+                sessionAddress = GetAddress(SessionServicePath);
+                operationsAddress = GetAddress(OperationsServicePath);
+            }
+            catch (UriFormatException)
+            {
+                // A typed address that is no host name.
+                Raise(ConnectionFailed);
+                return;
+            }
+            var sessionClient = new ApplicationSessionServiceClient(binding, sessionAddress);
             sessionClient.GetApplicationSessionIdCompleted += OnGetApplicationSessionIdCompleted;
             sessionClient.HearbeatCompleted += OnHearbeatCompleted;
             lock (_sync)
             {
                 _sessionClient = sessionClient;
-                _operationsClient = new ApplicationOperationsServiceClient(binding, GetAddress(OperationsServicePath));
+                _operationsClient = new ApplicationOperationsServiceClient(binding, operationsAddress);
                 _operationsClient.GetNextOperationCompleted += OnGetNextOperationCompleted;
                 _operationsClient.PostOperationProgressCompleted += OnPostOperationProgressCompleted;
                 _operationsClient.CancelPendingCompleted += OnCancelPendingCompleted;
