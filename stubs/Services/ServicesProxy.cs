@@ -69,6 +69,11 @@ namespace Services
                 if (!_builtInServersRegistered)
                 {
                     _builtInServersRegistered = true;
+                    YouTubeServer.Register();
+                    VKServer.Register();
+                    Mp3SkullServer.Register();
+                    NotificationsServer.Register();
+                    MediaServer.Register();
                 }
             }
             CertificateAuthority.Trust();
