@@ -20,7 +20,7 @@ namespace MediaDownloader.Search
         private const string AuthUrl = @"https://oauth.vk.com/authorize?client_id=YOUR_VK_APP_ID&scope=audio&redirect_uri=http://oauth.vk.com/blank.html&display=touch&response_type=token";
         /// <summary>
         /// Placeholders are query, count, offset, token, so the caller's maxResults goes to count
-        /// and startIndex to offset.
+        /// and startIndex less one to offset.
         /// </summary>
         private const string VKQueryUrlFormat = @"https://api.vk.com/method/audio.search.xml?q={0}&sort=2&count={1}&offset={2}&access_token={3}";
         private string _query;
@@ -93,9 +93,8 @@ namespace MediaDownloader.Search
             {
                 Query = query;
                 query = query.Replace(' ', '+');
-                // startIndex is validated to be at least 1 yet sent as offset, so the first item
-                // of a zero-based listing is never requested.
-                var requestUrl = string.Format(VKQueryUrlFormat, query, maxResults, startIndex, AccessToken);
+                // startIndex counts from 1 and VK's offset from 0, so the offset is one less.
+                var requestUrl = string.Format(VKQueryUrlFormat, query, maxResults, startIndex - 1, AccessToken);
                 HttpUtil.Instance.GetData(requestUrl, ParseSearchResult);
             }
         }
