@@ -1,0 +1,62 @@
+using System.Globalization;
+using System.Threading;
+using MediaDownloader.Localization;
+using Xunit;
+
+namespace MediaDownloader.Tests
+{
+    public class LocalizationTests : PhoneTest
+    {
+        private readonly CultureInfo _culture = CultureInfo.CurrentCulture;
+        private readonly CultureInfo _uiCulture = CultureInfo.CurrentUICulture;
+
+        private static void SetUICulture(string code)
+        {
+            CultureInfo.CurrentUICulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo(code);
+        }
+
+        [Fact]
+        public void StringsComeInTheUICultureAndFallBackToEnglish()
+        {
+            SetUICulture("en");
+            Assert.Equal("Connected to {0}", Strings.ConnectedTo);
+            string description = Strings.AppDescription;
+            string subject = Help.MDPCClientDownloadLinkSubject;
+            Assert.False(string.IsNullOrEmpty(description));
+
+            foreach (var code in new[] { "it", "pt", "es", "ru", "uk" })
+            {
+                SetUICulture(code);
+                Assert.NotEqual("Cancel", Strings.Cancel);
+                Assert.NotEqual(subject, Help.MDPCClientDownloadLinkSubject);
+                Assert.Contains("{0}", Strings.ConnectedTo);
+                // Keys a language lacks come from the English resources.
+                Assert.Equal(description, Strings.AppDescription);
+            }
+        }
+
+        [Fact]
+        public void LanguageChangeShowsNewLanguageAndRefreshesBindings()
+        {
+            string changed = null;
+            BindableResources.Resources.PropertyChanged += (s, e) => changed = e.PropertyName;
+
+            // As SettingsViewModel.SetCulture does for the language picked in Settings.
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("ru-RU");
+            Thread.CurrentThread.CurrentUICulture = new CultureInfo("ru");
+            BindableResources.RaiseNotifyPropertyChanged();
+
+            Assert.Equal("Instance", changed);
+            Assert.Equal("ОК", Strings.Ok);
+            Assert.Equal("Отмена", Strings.Cancel);
+        }
+
+        public override void Dispose()
+        {
+            CultureInfo.CurrentCulture = _culture;
+            CultureInfo.CurrentUICulture = _uiCulture;
+            CultureInfo.DefaultThreadCurrentUICulture = null;
+            base.Dispose();
+        }
+    }
+}
