@@ -1,9 +1,10 @@
 // Stand-in for the Windows Phone platform: pages, the frame that navigates between them (a page is found
 // by the path of its .xaml, "/Page.xaml" or "/Assembly;component/Path/Page.xaml?key=value"), and the
-// phone toolkit's LongListSelector with its group view (the group picker goes through the host hook).
+// pivot, the phone toolkit's LongListSelector with its group view (the group picker goes through the host hook).
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reflection;
 using System.Windows;
@@ -203,6 +204,23 @@ namespace Microsoft.Phone.Controls
                 Navigated(this, args);
             }
         }
+    }
+
+    /// <summary>Pages side by side; the host's swipe sets SelectedIndex.</summary>
+    public class Pivot : Control
+    {
+        private readonly Collection<object> _items = new Collection<object>();
+
+        public Collection<object> Items
+        {
+            get { return _items; }
+        }
+
+        public int SelectedIndex { get; set; }
+    }
+
+    public class PivotItem : ContentControl
+    {
     }
 
     public class GroupViewClosingEventArgs : EventArgs
