@@ -56,14 +56,7 @@ namespace MediaDownloader.Downloader.Providers
 
         public override void ReceiveMediaInfo(string url, Action<MediaInfo> callback)
         {
-            var id = Regex.Match(url, VideoIdPattern);
-            if (!id.Success)
-            {
-                callback(new MediaInfo { Exception = new MediaDownloaderException("No video id in url") });
-                return;
-            }
-
-            GetString(string.Format(VideoInfoUrlFormat, id.Groups[1].Value), (data, error) =>
+            GetString(string.Format(VideoInfoUrlFormat, Regex.Match(url, VideoIdPattern).Groups[1].Value), (data, error) =>
             {
                 var mediaInfo = new MediaInfo { Exception = error };
                 if (error == null)

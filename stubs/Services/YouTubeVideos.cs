@@ -1,0 +1,83 @@
+// Stand-in for YouTube's video information and media servers (www.youtube.com): for any video id
+// a title and stream maps of several qualities (picture and sound together; DASH picture-only and
+// sound-only), and the bytes behind each stream, computed from the id and the stream's itag.
+using System;
+using System.Linq;
+using System.Text.RegularExpressions;
+
+namespace Services
+{
+    public static class YouTubeVideos
+    {
+        public const string Host = "www.youtube.com";
+
+        private sealed class Stream
+        {
+            public int Itag;
+            public string Type;
+            public string Quality;
+            public int Size;
+            public bool IsDash;
+        }
+
+        private static readonly Stream[] Streams =
+            {
+                new Stream { Itag = 22, Type = "video/mp4", Quality = "hd720", Size = 300000 },
+                new Stream { Itag = 18, Type = "video/mp4", Quality = "medium", Size = 120000 },
+                new Stream { Itag = 36, Type = "video/3gpp", Quality = "small", Size = 40000 },
+                new Stream { Itag = 137, Type = "video/mp4", Quality = "hd1080", Size = 500000, IsDash = true },
+                new Stream { Itag = 136, Type = "video/mp4", Quality = "hd720", Size = 250000, IsDash = true },
+                new Stream { Itag = 140, Type = "audio/mp4", Quality = "medium", Size = 60000, IsDash = true }
+            };
+
+        public static void Register()
+        {
+            ServicesProxy.Register(Host, Answer);
+        }
+
+        /// <summary>
+        /// /get_video_info?video_id=ID: url-encoded status, title, url_encoded_fmt_stream_map and
+        /// adaptive_fmts; /videoplayback?id=ID&amp;itag=N: the stream's bytes.
+        /// </summary>
+        private static ServiceResponse Answer(ServiceRequest request)
+        {
+            var id = request.Query(request.Url.AbsolutePath == "/get_video_info" ? "video_id" : "id");
+            if (id == null || !Regex.IsMatch(id, @"^[\w-]{11}$"))
+            {
+                return Form("status=fail&reason=" + Uri.EscapeDataString("Invalid video id"));
+            }
+
+            if (request.Url.AbsolutePath == "/get_video_info")
+            {
+                return Form("status=ok&title=" + Uri.EscapeDataString("Video " + id) +
+                    "&url_encoded_fmt_stream_map=" + Map(id, false) + "&adaptive_fmts=" + Map(id, true));
+            }
+
+            var stream = Streams.FirstOrDefault(s => request.Url.AbsolutePath == "/videoplayback" && s.Itag.ToString() == request.Query("itag"));
+            if (stream == null)
+            {
+                return ServiceResponse.Text("Not found", status: 404);
+            }
+            var body = new byte[stream.Size];
+            new Random(Seed(id) * 31 + stream.Itag).NextBytes(body);
+            return ServiceResponse.Bytes(body, stream.Type);
+        }
+
+        private static string Map(string id, bool dash)
+        {
+            return Uri.EscapeDataString(string.Join(",", Streams.Where(s => s.IsDash == dash).Select(s =>
+                "itag=" + s.Itag + "&type=" + Uri.EscapeDataString(s.Type) + "&quality=" + s.Quality +
+                "&url=" + Uri.EscapeDataString("http://" + Host + "/videoplayback?id=" + id + "&itag=" + s.Itag))));
+        }
+
+        private static int Seed(string id)
+        {
+            return id.Aggregate(17, (seed, c) => seed * 31 + c);
+        }
+
+        private static ServiceResponse Form(string text)
+        {
+            return ServiceResponse.Text(text, "application/x-www-form-urlencoded");
+        }
+    }
+}
