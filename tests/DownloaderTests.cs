@@ -11,21 +11,14 @@ using MediaDownloader.Downloader.Providers;
 using MediaDownloader.Downloader.Types;
 using Microsoft.Phone.BackgroundTransfer;
 using Newtonsoft.Json;
-using Services;
 using Xunit;
 
 namespace MediaDownloader.Tests
 {
-    public class DownloaderTests : PhoneTest
+    public class DownloaderTests : PhoneTest, IClassFixture<ServicesFixture>
     {
         private const string VideoUrl = "http://www.youtube.com/watch?v=dQw4w9WgXcQ";
         private const string SongUrl = "http://203.0.113.10/mp3/1.mp3";
-
-        static DownloaderTests()
-        {
-            ServicesProxy.Start();
-            YouTubeVideos.Register();
-        }
 
         private static MediaInfo ReceiveMediaInfo(DownloadProvider provider, string url)
         {

@@ -30,7 +30,11 @@ namespace Services
                 new Stream { Itag = 140, Type = "audio/mp4", Quality = "medium", Size = 60000, IsDash = true }
             };
 
-        public static void Register()
+        /// <summary>
+        /// Runs when this assembly loads, before the proxy starts.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Register()
         {
             ServicesProxy.Register(Host, Answer);
         }
