@@ -26,6 +26,24 @@ namespace System.IO.IsolatedStorage
             set { _root = value; }
         }
 
+        /// <summary>
+        /// Creation times of the files this process created: the phone keeps a file's creation time
+        /// when the file is overwritten and gives it a new, later one when it is made again.
+        /// </summary>
+        private static readonly Dictionary<string, DateTimeOffset> CreationTimes = new Dictionary<string, DateTimeOffset>();
+
+        private static DateTimeOffset _lastCreation;
+
+        internal static void NoteCreation(string full)
+        {
+            lock (CreationTimes)
+            {
+                DateTimeOffset now = DateTimeOffset.Now;
+                _lastCreation = now > _lastCreation ? now : _lastCreation.AddTicks(1);
+                CreationTimes[full] = _lastCreation;
+            }
+        }
+
         public static IsolatedStorageFile GetUserStoreForApplication()
         {
             Directory.CreateDirectory(Root);
@@ -77,6 +95,10 @@ namespace System.IO.IsolatedStorage
                 throw new IsolatedStorageException("Unable to delete file.");
             }
             File.Delete(full);
+            lock (CreationTimes)
+            {
+                CreationTimes.Remove(full);
+            }
         }
 
         public void CopyFile(string source, string destination)
@@ -96,7 +118,16 @@ namespace System.IO.IsolatedStorage
 
         public DateTimeOffset GetCreationTime(string path)
         {
-            return File.GetCreationTime(GetFullPath(path));
+            string full = GetFullPath(path);
+            lock (CreationTimes)
+            {
+                DateTimeOffset time;
+                if (CreationTimes.TryGetValue(full, out time))
+                {
+                    return time;
+                }
+            }
+            return File.GetCreationTime(full);
         }
 
         public DateTimeOffset GetLastWriteTime(string path)
@@ -179,6 +210,10 @@ namespace System.IO.IsolatedStorage
             if (mode != FileMode.Open && mode != FileMode.Truncate && !Directory.Exists(Path.GetDirectoryName(full)))
             {
                 throw new IsolatedStorageException("Operation not permitted on IsolatedStorageFileStream.");
+            }
+            if (mode != FileMode.Open && mode != FileMode.Truncate && !File.Exists(full))
+            {
+                IsolatedStorageFile.NoteCreation(full);
             }
             return full;
         }
