@@ -129,19 +129,21 @@ namespace MediaDownloader.Tests
             Assert.Equal(Fetch(download.Link.Url), Stored(download.IsolatedStorageFileLocation));
         }
 
-        [Fact]
-        public void FoundSongDownloadsUnderArtistAndTitle()
+        [Theory]
+        [InlineData(SongUrl)]
+        [InlineData("http://cs3.vk.me/u1234/audios/a1B2c3D4e5F6.mp3")]
+        public void FoundSongDownloadsUnderArtistAndTitle(string url)
         {
             string realUrl;
-            var provider = DownloadManager.GetProviderForUrl(SongUrl, out realUrl);
-            var song = Song(SongUrl);
+            var provider = DownloadManager.GetProviderForUrl(url, out realUrl);
+            var song = Song(url);
 
             var download = Download(realUrl, provider, song);
 
             Assert.Equal(DownloadState.Completed, download.State);
             Assert.Same(song, download.MediaInfo);
             Assert.Equal("Downloads/The Game - Put You On The Game.mp3", download.IsolatedStorageFileLocation);
-            Assert.Equal(Fetch(SongUrl), Stored(download.IsolatedStorageFileLocation));
+            Assert.Equal(Fetch(url), Stored(download.IsolatedStorageFileLocation));
         }
 
         [Theory]
@@ -197,7 +199,8 @@ namespace MediaDownloader.Tests
             Assert.Equal(typeof(DirectAudioDownloadProvider), read.ProviderType);
             Assert.Equal(finished.BytesDownloadTotal, read.BytesDownloadTotal);
             Assert.Equal(finished.IsolatedStorageFileLocation, read.IsolatedStorageFileLocation);
-            Assert.False(reader.Read());
+            // It stops at its own end, so the view model reads on from its own object.
+            Assert.True(reader.Read() && reader.TokenType == JsonToken.EndObject && reader.Depth == 0);
         }
 
         [Fact]
