@@ -45,20 +45,18 @@ namespace Services
         /// </summary>
         private static ServiceResponse Answer(ServiceRequest request)
         {
-            var id = request.Query(request.Url.AbsolutePath == "/get_video_info" ? "video_id" : "id");
-            if (id == null || !Regex.IsMatch(id, @"^[\w-]{11}$"))
+            var info = request.Url.AbsolutePath == "/get_video_info";
+            var id = request.Query(info ? "video_id" : "id");
+            var valid = id != null && Regex.IsMatch(id, @"^[\w-]{11}$");
+            if (info)
             {
-                return Form("status=fail&reason=" + Uri.EscapeDataString("Invalid video id"));
+                return ServiceResponse.Text(valid
+                    ? "status=ok&title=" + Uri.EscapeDataString("Video " + id) + "&url_encoded_fmt_stream_map=" + Map(id, false) + "&adaptive_fmts=" + Map(id, true)
+                    : "status=fail&reason=" + Uri.EscapeDataString("Invalid video id"), "application/x-www-form-urlencoded");
             }
 
-            if (request.Url.AbsolutePath == "/get_video_info")
-            {
-                return Form("status=ok&title=" + Uri.EscapeDataString("Video " + id) +
-                    "&url_encoded_fmt_stream_map=" + Map(id, false) + "&adaptive_fmts=" + Map(id, true));
-            }
-
-            var stream = Streams.FirstOrDefault(s => request.Url.AbsolutePath == "/videoplayback" && s.Itag.ToString() == request.Query("itag"));
-            if (stream == null)
+            var stream = Streams.FirstOrDefault(s => s.Itag.ToString() == request.Query("itag"));
+            if (!valid || stream == null || request.Url.AbsolutePath != "/videoplayback")
             {
                 return ServiceResponse.Text("Not found", status: 404);
             }
@@ -77,11 +75,6 @@ namespace Services
         private static int Seed(string id)
         {
             return id.Aggregate(17, (seed, c) => seed * 31 + c);
-        }
-
-        private static ServiceResponse Form(string text)
-        {
-            return ServiceResponse.Text(text, "application/x-www-form-urlencoded");
         }
     }
 }
