@@ -74,6 +74,7 @@ namespace Services
                     Mp3SkullServer.Register();
                     NotificationsServer.Register();
                     MediaServer.Register();
+                    YouTubeVideos.Register();
                     PcCompanion.Usb.Register(PcCompanion.UsbHost);
                 }
             }

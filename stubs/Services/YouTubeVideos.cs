@@ -31,10 +31,9 @@ namespace Services
             };
 
         /// <summary>
-        /// Runs when this assembly loads, before the proxy starts.
+        /// Called by the proxy's first start with the other built-in servers.
         /// </summary>
-        [System.Runtime.CompilerServices.ModuleInitializer]
-        internal static void Register()
+        public static void Register()
         {
             ServicesProxy.Register(Host, Answer);
         }
