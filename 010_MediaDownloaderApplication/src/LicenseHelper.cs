@@ -19,22 +19,15 @@ namespace MediaDownloader.Application
         {
             var url = string.Format(TrialTimeLeftUrlFormat, Uri.EscapeDataString(deviceId ?? string.Empty),
                 Uri.EscapeDataString(deviceName ?? string.Empty), Uri.EscapeDataString(deviceManufacturer ?? string.Empty));
-            try
-            {
-                HttpUtil.Instance.GetData(url, answer =>
+            HttpUtil.Instance.GetData(url, answer =>
+                {
+                    TimeSpan timeLeft;
+                    if (string.IsNullOrEmpty(answer) || !TimeSpan.TryParse(answer.Trim(), CultureInfo.InvariantCulture, out timeLeft))
                     {
-                        TimeSpan timeLeft;
-                        if (string.IsNullOrEmpty(answer) || !TimeSpan.TryParse(answer.Trim(), CultureInfo.InvariantCulture, out timeLeft))
-                        {
-                            timeLeft = TimeSpan.MinValue;
-                        }
-                        callback(timeLeft);
-                    });
-            }
-            catch (Exception)
-            {
-                callback(TimeSpan.MinValue);
-            }
+                        timeLeft = TimeSpan.MinValue;
+                    }
+                    callback(timeLeft);
+                });
         }
     }
 }

@@ -76,6 +76,8 @@ namespace Services
                     MediaServer.Register();
                     YouTubeVideos.Register();
                     PcCompanion.Usb.Register(PcCompanion.UsbHost);
+                    LicenceServer.Register();
+                    TrackingServer.Register();
                 }
             }
             CertificateAuthority.Trust();

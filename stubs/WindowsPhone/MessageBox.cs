@@ -10,15 +10,6 @@ namespace System.Windows
         OKCancel = 1
     }
 
-    public enum MessageBoxResult
-    {
-        None = 0,
-        OK = 1,
-        Cancel = 2,
-        Yes = 6,
-        No = 7
-    }
-
     public static class MessageBox
     {
         /// <summary>The answer "Cancel" (any case) is Cancel, no answer (back) None, any other OK.</summary>
