@@ -1,5 +1,5 @@
 // Stand-in for the Windows Phone platform: the text wrapping and input scope values the
-// Coding4Fun prompts take.
+// Coding4Fun prompts take, and the key events of text input.
 using System.Collections.Generic;
 
 namespace System.Windows
@@ -13,6 +13,20 @@ namespace System.Windows
 
 namespace System.Windows.Input
 {
+    public enum Key
+    {
+        None = 0,
+        Back = 1,
+        Enter = 3
+    }
+
+    public class KeyEventArgs : RoutedEventArgs
+    {
+        public Key Key { get; set; }
+
+        public bool Handled { get; set; }
+    }
+
     public enum InputScopeNameValue
     {
         Default = 0,
