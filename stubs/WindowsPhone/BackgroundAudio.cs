@@ -153,8 +153,6 @@ namespace Microsoft.Phone.BackgroundAudio
 
         private static readonly BackgroundAudioPlayer CurrentPlayer = new BackgroundAudioPlayer();
 
-        private static readonly HttpClient Client = new HttpClient();
-
         /// <summary>True on the player's thread while an agent call runs: the agent's calls act at once.</summary>
         [ThreadStatic]
         private static bool _inAgent;
@@ -396,7 +394,10 @@ namespace Microsoft.Phone.BackgroundAudio
             {
                 throw new NotSupportedException("The player cannot play from " + source.Scheme + " addresses.");
             }
-            return Client.GetByteArrayAsync(source).GetAwaiter().GetResult().Length;
+            using (var client = new HttpClient())
+            {
+                return client.GetByteArrayAsync(source).GetAwaiter().GetResult().Length;
+            }
         }
 
         private void StartPlaying()

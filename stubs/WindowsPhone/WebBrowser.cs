@@ -22,8 +22,6 @@ namespace Microsoft.Phone.Controls
 
     public class WebBrowser
     {
-        private static readonly HttpClient Client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
-
         public event EventHandler<NavigatingEventArgs> Navigating;
 
         public event EventHandler<NavigationEventArgs> Navigated;
@@ -52,7 +50,8 @@ namespace Microsoft.Phone.Controls
                     Uri next = null;
                     try
                     {
-                        using (HttpResponseMessage response = await Client.GetAsync(uri))
+                        using (var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
+                        using (HttpResponseMessage response = await client.GetAsync(uri))
                         {
                             int status = (int)response.StatusCode;
                             if (status >= 300 && status < 400 && response.Headers.Location != null)

@@ -6,13 +6,12 @@ using System.Threading.Tasks;
 namespace MediaDownloader.Http
 {
     /// <summary>
-    /// Fetches text over HTTP through the system proxy. Callbacks run on a worker thread; a failed
-    /// request calls back with null and raises HttpException.
+    /// Fetches text over HTTP through the system proxy (HttpClient.DefaultProxy, read at each
+    /// request). Callbacks run on a worker thread; a failed request calls back with null and raises
+    /// HttpException.
     /// </summary>
     public class HttpUtil
     {
-        private static readonly HttpClient Client = new HttpClient();
-
         private static HttpUtil _instance;
 
         public static HttpUtil Instance
@@ -42,7 +41,8 @@ namespace MediaDownloader.Http
                         {
                             request.Content = new StringContent(data, Encoding.UTF8, "application/x-www-form-urlencoded");
                         }
-                        using (HttpResponseMessage response = await Client.SendAsync(request))
+                        using (var client = new HttpClient())
+                        using (HttpResponseMessage response = await client.SendAsync(request))
                         {
                             response.EnsureSuccessStatusCode();
                             result = await response.Content.ReadAsStringAsync();
