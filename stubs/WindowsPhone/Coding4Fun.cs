@@ -43,7 +43,7 @@ namespace Coding4Fun.Phone.Controls
         public void Show()
         {
             IsOpen = true;
-            Host.Show("Toast", string.IsNullOrEmpty(Title) ? Message : Title + ": " + Message);
+            Host.Show("toast", string.IsNullOrEmpty(Title) ? Message : Title + ": " + Message);
             if (MillisecondsUntilHidden > 0)
             {
                 _timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(MillisecondsUntilHidden) };
@@ -84,7 +84,7 @@ namespace Coding4Fun.Phone.Controls
         public void Show()
         {
             string text = string.IsNullOrEmpty(Message) ? Title : Title + ": " + Message;
-            string answer = Host.Ask("InputPrompt", text + " (value: " + Value + ")");
+            string answer = Host.Ask("input", text + " (value: " + Value + ")");
             var args = new PopUpEventArgs<string, PopUpResult>
             {
                 Result = answer,

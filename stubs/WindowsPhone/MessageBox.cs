@@ -12,18 +12,17 @@ namespace System.Windows
 
     public static class MessageBox
     {
-        /// <summary>The answer "Cancel" (any case) is Cancel, no answer (back) None, any other OK.</summary>
+        /// <summary>Asked as the XNA message box is: the answer is a button's text or index; none (back) is None.</summary>
         public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button)
         {
-            string text = string.IsNullOrEmpty(caption) ? messageBoxText : caption + ": " + messageBoxText;
-            string answer = button == MessageBoxButton.OKCancel
-                ? Host.Ask("MessageBox", text, "OK", "Cancel")
-                : Host.Ask("MessageBox", text, "OK");
-            if (answer == null)
+            string[] choices = button == MessageBoxButton.OKCancel ? new[] { "OK", "Cancel" } : new[] { "OK" };
+            string answer = Host.Ask("message", string.IsNullOrEmpty(caption) ? messageBoxText : caption + ": " + messageBoxText, choices);
+            int index = Array.IndexOf(choices, answer);
+            if (index < 0 && !(int.TryParse(answer, out index) && index >= 0 && index < choices.Length))
             {
                 return MessageBoxResult.None;
             }
-            return string.Equals(answer.Trim(), "Cancel", StringComparison.OrdinalIgnoreCase) ? MessageBoxResult.Cancel : MessageBoxResult.OK;
+            return index == 0 ? MessageBoxResult.OK : MessageBoxResult.Cancel;
         }
     }
 }

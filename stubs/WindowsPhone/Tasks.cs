@@ -20,7 +20,7 @@ namespace Microsoft.Phone.Tasks
 
         public void Show()
         {
-            Host.Show("EmailComposeTask", TaskLine.Of("To", To, "Subject", Subject, "Body", Body));
+            Host.Show("email", TaskLine.Of("To", To, "Subject", Subject, "Body", Body));
         }
     }
 
@@ -28,7 +28,7 @@ namespace Microsoft.Phone.Tasks
     {
         public void Show()
         {
-            Host.Show("MarketplaceReviewTask", "review this app");
+            Host.Show("marketplace review", "review this app");
         }
     }
 
@@ -38,7 +38,7 @@ namespace Microsoft.Phone.Tasks
 
         public void Show()
         {
-            Host.Show("MarketplaceDetailTask", TaskLine.Of("ContentType", ContentType.ToString(), "Content", "this app"));
+            Host.Show("marketplace", TaskLine.Of("ContentType", ContentType.ToString(), "Content", "this app"));
         }
     }
 
@@ -48,7 +48,7 @@ namespace Microsoft.Phone.Tasks
 
         public void Show()
         {
-            Host.Show("WebBrowserTask", TaskLine.Of("Uri", Uri == null ? null : Uri.OriginalString));
+            Host.Show("browser", TaskLine.Of("Uri", Uri == null ? null : Uri.OriginalString));
         }
     }
 
@@ -63,7 +63,7 @@ namespace Microsoft.Phone.Tasks
             {
                 throw new InvalidOperationException("Media is not set");
             }
-            Host.Show("MediaPlayerLauncher", TaskLine.Of("Media", Media.OriginalString));
+            Host.Show("media player", TaskLine.Of("Media", Media.OriginalString));
         }
     }
 
