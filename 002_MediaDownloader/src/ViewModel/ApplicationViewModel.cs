@@ -14,6 +14,7 @@ using MediaDownloader.UI.Controls;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Net.NetworkInformation;
 using Microsoft.Phone.Tasks;
+using NetworkInterfaceType = Microsoft.Phone.Net.NetworkInformation.NetworkInterfaceType;
 using SdkHelper;
 
 // ReSharper disable CheckNamespace

@@ -5,6 +5,7 @@ using System.Windows;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using Microsoft.Phone.BackgroundAudio;
+using AudioTrack = Microsoft.Phone.BackgroundAudio.AudioTrack;
 using MediaDownloader.Application;
 using MediaDownloader.Debug;
 using MediaDownloader.Localization;

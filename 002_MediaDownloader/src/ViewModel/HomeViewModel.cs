@@ -10,7 +10,6 @@ using System.Windows.Input;
 using Coding4Fun.Phone.Controls;
 
 using GalaSoft.MvvmLight.Command;
-using GalaSoft.MvvmLight.Extras;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
 

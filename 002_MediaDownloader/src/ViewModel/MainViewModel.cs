@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using Coding4Fun.Phone.Controls;
 
 using GalaSoft.MvvmLight.Command;
-using GalaSoft.MvvmLight.Extras;
 
 using Microsoft.Phone.Controls;
 
