@@ -1,5 +1,6 @@
 using System;
 using MediaDownloader.Application;
+using System.Windows;
 using Xunit;
 
 namespace MediaDownloader.Tests
@@ -48,6 +49,8 @@ namespace MediaDownloader.Tests
             manager.Restore(RestoreType.PreviouslyExited);
             var home = new Preservable { RestoreAppliesToAction = RestoreType.Undefined };
             manager.AddObject(home);
+            Assert.Equal(0, home.Restored);
+            Deployment.Current.Dispatcher.RunPending();
             Assert.Equal(new[] { 1, 1, 1 }, new[] { activity.Restored, downloaded.Restored, home.Restored });
 
             manager.Restore(RestoreType.Tombstoned);

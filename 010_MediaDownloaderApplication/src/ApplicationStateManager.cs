@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows;
 
 namespace MediaDownloader.Application
 {
@@ -22,7 +23,8 @@ namespace MediaDownloader.Application
         }
 
         /// <summary>
-        /// Registers the object; once the start restore has run, it is restored at once.
+        /// Registers the object; once the start restore has run, it is restored next on the UI
+        /// thread, after the constructor that registers it has returned.
         /// </summary>
         public void AddObject(IPreservable preservable)
         {
@@ -38,7 +40,7 @@ namespace MediaDownloader.Application
             }
             if (restore)
             {
-                RestoreOnce(preservable);
+                Deployment.Current.Dispatcher.BeginInvoke(() => RestoreOnce(preservable));
             }
         }
 

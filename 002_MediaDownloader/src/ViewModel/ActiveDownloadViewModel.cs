@@ -1,0 +1,170 @@
+using System;
+using System.ComponentModel;
+using MediaDownloader.Application;
+using MediaDownloader.Downloader.Model;
+using MediaDownloader.Downloader.Types;
+using Newtonsoft.Json;
+
+namespace MediaDownloader.ViewModel
+{
+    /// <summary>
+    /// One entry of the Activity list over a download of the downloader. It waits queued while
+    /// ActivityViewModel.AskForQueuing says so, and when completed hands the download to the
+    /// Downloaded list and leaves the Activity list.
+    /// </summary>
+    public class ActiveDownloadViewModel : MediaDownloaderViewModelBase, IJsonSerializable
+    {
+        #region Fields
+
+        private ActiveDownload _activeDownload;
+
+        #endregion
+
+        #region Public properties
+
+        public Guid Id
+        {
+            get { return _activeDownload.Id; }
+        }
+
+        public DownloadState State
+        {
+            get { return _activeDownload.State; }
+        }
+
+        public MediaDownloadTask MediaDownloadTask
+        {
+            get { return _activeDownload.MediaDownloadTask; }
+        }
+
+        public string MediaTitle
+        {
+            get { return _activeDownload.MediaInfo != null ? _activeDownload.MediaInfo.Title : _activeDownload.Url; }
+        }
+
+        public long BytesDownloaded
+        {
+            get { return _activeDownload.BytesDownloaded; }
+        }
+
+        public long BytesDownloadTotal
+        {
+            get { return _activeDownload.BytesDownloadTotal; }
+        }
+
+        /// <summary>
+        /// Percent done, 0 while the size is not known yet.
+        /// </summary>
+        public double Progress
+        {
+            get { return BytesDownloadTotal > 0 ? 100.0 * BytesDownloaded / BytesDownloadTotal : 0; }
+        }
+
+        #endregion
+
+        #region Constructors
+
+        /// <summary>
+        /// For reading back with ReadJson; UpdateAfterDeserialization attaches it afterwards.
+        /// </summary>
+        public ActiveDownloadViewModel()
+        {
+        }
+
+        public ActiveDownloadViewModel(ActiveDownload activeDownload)
+        {
+            _activeDownload = activeDownload;
+            _activeDownload.PropertyChanged += OnActiveDownloadPropertyChanged;
+            TriggerDownloadingSinceQueueReleased();
+        }
+
+        #endregion
+
+        #region Methods
+
+        /// <summary>
+        /// Starts the download while it is queued and the queue has room.
+        /// </summary>
+        public void TriggerDownloadingSinceQueueReleased()
+        {
+            if (State == DownloadState.Queued && !ViewModelLocator.ActivityStatic.AskForQueuing())
+            {
+                _activeDownload.Start();
+            }
+        }
+
+        /// <summary>
+        /// After restoring: a finished download is handed on, a queued one waits for room, any
+        /// other is re-attached to its transfer or started again.
+        /// </summary>
+        public void UpdateAfterDeserialization()
+        {
+            _activeDownload.PropertyChanged += OnActiveDownloadPropertyChanged;
+            if (State == DownloadState.Completed)
+            {
+                Finish();
+            }
+            else if (State == DownloadState.Queued)
+            {
+                TriggerDownloadingSinceQueueReleased();
+            }
+            else
+            {
+                _activeDownload.Resume();
+            }
+        }
+
+        private void Finish()
+        {
+            _activeDownload.PropertyChanged -= OnActiveDownloadPropertyChanged;
+            ViewModelLocator.DownloadedStatic.AddFinishedDownload(_activeDownload);
+            ViewModelLocator.ActivityStatic.Downloads.Remove(this);
+        }
+
+        private void OnActiveDownloadPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            RaisePropertyChanged(e.PropertyName);
+            if (e.PropertyName == "BytesDownloaded" || e.PropertyName == "BytesDownloadTotal")
+            {
+                RaisePropertyChanged("Progress");
+            }
+            else if (e.PropertyName == "State" && State == DownloadState.Completed)
+            {
+                Finish();
+            }
+        }
+
+        #endregion
+
+        #region Implementation of IJsonSerializable
+
+        public void ReadJson(JsonTextReader jsonTextReader)
+        {
+            while (jsonTextReader.Read())
+            {
+                if (jsonTextReader.TokenType == JsonToken.EndObject)
+                {
+                    break;
+                }
+                if (jsonTextReader.TokenType == JsonToken.PropertyName && (string)jsonTextReader.Value == "ActiveDownload")
+                {
+                    // The nested model reads from its own start to its own end object.
+                    _activeDownload = new ActiveDownload();
+                    _activeDownload.ReadJson(jsonTextReader);
+                }
+            }
+        }
+
+        public void WriteJson(JsonTextWriter jsonTextWriter)
+        {
+            jsonTextWriter.WriteStartObject();
+            jsonTextWriter.WritePropertyName("$type");
+            jsonTextWriter.WriteValue(GetType().ToString());
+            jsonTextWriter.WritePropertyName("ActiveDownload");
+            _activeDownload.WriteJson(jsonTextWriter);
+            jsonTextWriter.WriteEndObject();
+        }
+
+        #endregion
+    }
+}
