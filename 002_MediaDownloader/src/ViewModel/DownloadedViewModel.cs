@@ -860,9 +860,8 @@ namespace MediaDownloader.ViewModel
                 {
                     var audioDownloads = Downloads.Where(download => download.IsAudio);
                     // The order here must match the list the user sees. The flat list keeps
-                    // insertion order, and the grouped list is sorted by the raw first char. Case
-                    // is not folded here, unlike GetKeyFromDownload.
-                    var sortableAudioDownloads = new List<FinishedDownloadViewModel>(IsFlatList ? audioDownloads : audioDownloads.OrderBy(download => download.MediaTitle[0]));
+                    // insertion order, and the grouped list is sorted by the key of its group.
+                    var sortableAudioDownloads = new List<FinishedDownloadViewModel>(IsFlatList ? audioDownloads : audioDownloads.OrderBy(GetKeyFromDownload));
                     var convertedTracks = new List<AudioTrack>(sortableAudioDownloads.Count);
                     convertedTracks.AddRange(sortableAudioDownloads.Cast<FinishedAudioDownloadViewModel>().Select(finishedAudioDownload => new AudioTrack
                                                                                                                                                        {
