@@ -1,0 +1,241 @@
+using System;
+using System.IO;
+using System.IO.IsolatedStorage;
+using System.Linq;
+using System.Windows;
+using MediaDownloader.Application;
+using MediaDownloader.Downloader.Model;
+using MediaDownloader.Downloader.Types;
+using MediaDownloader.ViewModel;
+using Microsoft.Phone.BackgroundAudio;
+using Newtonsoft.Json.Linq;
+using PhoneHost;
+using WindowsPhone;
+using Xunit;
+
+namespace MediaDownloader.Tests
+{
+    /// <summary>The Downloaded list's jobs (issue 11), each on the app as the start command runs it.</summary>
+    public class DownloadedJobsTests : AppTest
+    {
+        private static readonly BackgroundAudioPlayer Player = BackgroundAudioPlayer.Instance;
+
+        private static DownloadedViewModel Downloaded
+        {
+            get { return Locator.Downloaded; }
+        }
+
+        /// <summary>What the downloader hands over when a download is done: its file a minute long at 128 kbit/s.</summary>
+        private static ActiveDownload Finished(string title, bool audio = true)
+        {
+            string location = "Downloads/" + title + (audio ? ".mp3" : ".mp4");
+            var storage = IsolatedStorageFile.GetUserStoreForApplication();
+            storage.CreateDirectory("Downloads");
+            using (var file = storage.OpenFile(location, FileMode.Create))
+            {
+                file.SetLength(60 * 16000);
+            }
+            MediaLink link = audio ? new AudioLink("http://203.0.113.10/mp3/1.mp3", AudioStreamType.Compressed) : (MediaLink)new VideoLink { Url = "http://www.youtube.com/videoplayback?id=1", MediaFormat = "mp4" };
+            return new ActiveDownload { MediaInfo = audio ? new AudioInfo { Title = title } : new MediaInfo { Title = title }, Link = link, IsolatedStorageFileLocation = location, BytesDownloadTotal = 60 * 16000 };
+        }
+
+        private static FinishedDownloadViewModel[] Add(params string[] titles)
+        {
+            foreach (string title in titles)
+            {
+                Downloaded.AddFinishedDownload(Finished(title));
+            }
+            return titles.Select(title => Downloaded.Downloads.Single(d => d.MediaTitle == title)).ToArray();
+        }
+
+        private static FinishedAudioDownloadViewModel Song(string title)
+        {
+            return (FinishedAudioDownloadViewModel)Downloaded.Downloads.Single(d => d.MediaTitle == title);
+        }
+
+        private static string[] Titles(System.Collections.IEnumerable downloads)
+        {
+            return downloads.Cast<FinishedDownloadViewModel>().Select(d => d.MediaTitle).ToArray();
+        }
+
+        private static bool Exists(string path)
+        {
+            return File.Exists(IsolatedStorageFile.GetFullPath(path));
+        }
+
+        /// <summary>The titles in a JSON file of the app's store, or null while it is missing or being written.</summary>
+        private static string[] Read(string path, string titlePath)
+        {
+            try
+            {
+                var text = File.ReadAllText(IsolatedStorageFile.GetFullPath(path));
+                var json = text.StartsWith("[") ? (JToken)JArray.Parse(text) : JObject.Parse(text)["Downloads"];
+                return json.Select(item => (string)item.SelectToken(titlePath)).ToArray();
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
+        private static string[] Playlist()
+        {
+            return Read(@"Data\Playlist.json", "Title");
+        }
+
+        private static bool IsPlaying(FinishedAudioDownloadViewModel song)
+        {
+            return Player.PlayerState == PlayState.Playing && song.IsSelected && song.IsPlaying && song.IsTimelineVisible;
+        }
+
+        public override void Dispose()
+        {
+            Player.Close();
+            RunUntil(() => Player.PlayerState == PlayState.Shutdown);
+            base.Dispose();
+        }
+
+        [Fact]
+        public void TheListComesBackFromItsFileWithoutEntriesWhoseFileIsGoneAndEachChangeIsSaved()
+        {
+            Start();
+            Add("Song");
+            Downloaded.AddFinishedDownload(Finished("Film", false));
+            RunUntil(() => "Song Film" == string.Join(" ", Read(@"Data\Downloaded.json", "FinishedDownload.MediaInfo.Title") ?? new string[0]));
+            Close();
+            IsolatedStorageFile.GetUserStoreForApplication().DeleteFile("Downloads/Film.mp4");
+
+            Start();
+            Assert.Equal(new[] { "Song" }, Titles(Downloaded.Downloads));
+            Assert.True(Downloaded.Downloads[0].IsAudio);
+            Downloaded.RemoveFromDownloads(Downloaded.Downloads[0]);
+            RunUntil(() => Read(@"Data\Downloaded.json", "FinishedDownload.MediaInfo.Title")?.Length == 0);
+        }
+
+        [Fact]
+        public void TheGroupPickerShowsTheCountsAndFiltersAndVideoStopsTheAudioTimer()
+        {
+            Start();
+            var songs = Add("A", "B");
+            Downloaded.AddFinishedDownload(Finished("Film", false));
+            Downloaded.PlayAudioCommand.Execute(songs[0]);
+            Player.Position = TimeSpan.FromSeconds(30);
+            RunUntil(() => ((FinishedAudioDownloadViewModel)songs[0]).TrackPosition >= 30);
+
+            Host.Answers.Enqueue("2");
+            Downloaded.FilterDownloadsCommand.Execute(null);
+            Assert.Contains("groups: Pick a group [[All (3), All] | [Audio (2), Audio] | [Video (1), Video]]", Host.Shown);
+            Assert.Equal(new[] { "Film" }, Titles(Downloaded.DownloadsView.View));
+            Player.Position = TimeSpan.FromSeconds(10);
+            Deployment.Current.Dispatcher.RunUntil(() => false, TimeSpan.FromSeconds(1.5));
+            Assert.True(((FinishedAudioDownloadViewModel)songs[0]).TrackPosition >= 30);
+
+            Host.Answers.Enqueue("[Audio (2), Audio]");
+            Downloaded.FilterDownloadsCommand.Execute(null);
+            Assert.Equal(new[] { "A", "B" }, Titles(Downloaded.DownloadsView.View));
+            RunUntil(() => ((FinishedAudioDownloadViewModel)songs[0]).TrackPosition < 30);
+        }
+
+        [Fact]
+        public void GroupedModeIsKeptAcrossARestartAndNewDownloadsJoinOrOpenTheirGroup()
+        {
+            Start();
+            Add("beta", "(live)", "Alpha", "9 lives");
+            Downloaded.IsFlatList = false;
+            Restart();
+
+            Assert.False(Downloaded.IsFlatList);
+            Assert.Same(Downloaded.GroupedDownloads, Downloaded.DownloadsView.Source);
+            Add("apple", "zoo", "Cat");
+            Assert.Equal("# 9 a b c z", string.Join(" ", Downloaded.GroupedDownloads.Select(g => g.Key)));
+            Assert.Equal(new[] { "Alpha", "apple" }, Titles(Downloaded.GroupedDownloads[2]));
+        }
+
+        [Fact]
+        public void PicksAreDeletedWithTheirFilesAfterTheConfirmationAndCancelClearsThem()
+        {
+            Start();
+            var downloads = Add("A", "B", "C");
+            Downloaded.SelectDownloadsCommand.Execute(null);
+            downloads[0].IsDownloadSelected = true;
+            Downloaded.CancelSelectDownloadsCommand.Execute(null);
+            Assert.False(Downloaded.IsInSelectionMode || downloads[0].IsDownloadSelected);
+
+            Downloaded.SelectDownloadsCommand.Execute(null);
+            downloads[0].IsDownloadSelected = downloads[1].IsDownloadSelected = true;
+            Host.Answers.Enqueue("Delete");
+            Downloaded.DeleteSelectedDownloadsCommand.Execute(null);
+            RunUntil(() => Downloaded.Downloads.Count == 1 && !Downloaded.IsInSelectionMode);
+            Assert.False(Exists("Downloads/A.mp3") || Exists("Downloads/B.mp3"));
+
+            Host.Answers.Enqueue("Cancel");
+            Host.Answers.Enqueue("Delete");
+            downloads[2].DeleteDownloadCommand.Execute(downloads[2]);
+            downloads[2].DeleteDownloadCommand.Execute(downloads[2]);
+            RunUntil(() => Downloaded.Downloads.Count == 0);
+            Assert.Equal(2, Host.Shown.Count(line => line.StartsWith("message: ") && line.Contains("C?")));
+            Assert.False(Exists("Downloads/C.mp3"));
+        }
+
+        [Fact]
+        public void AVideoGoesToTheMediaPlayerAfterBackgroundAudioIsClosed()
+        {
+            Start();
+            var song = (FinishedAudioDownloadViewModel)Add("Song")[0];
+            Downloaded.AddFinishedDownload(Finished("Film", false));
+            Downloaded.DownloadDoubleTapCommand.Execute(song);
+            RunUntil(() => IsPlaying(song));
+
+            Downloaded.Downloads[1].PlayCommand.Execute(Downloaded.Downloads[1]);
+            Assert.Contains("media player: Media=Downloads/Film.mp4", Host.Shown);
+            RunUntil(() => Player.PlayerState == PlayState.Shutdown && !song.IsSelected);
+        }
+
+        [Fact]
+        public void AudioPlaysFromThePlaylistSeeksPausesStopsAndTheVolumeControlMovesTheMark()
+        {
+            Start();
+            Add("b", "a", "c");
+            var b = Song("b");
+            Downloaded.PlayAudioCommand.Execute(b);
+            Assert.Equal(new[] { "b", "a", "c" }, Playlist());
+            RunUntil(() => IsPlaying(b) && b.Duration == 60);
+
+            Downloaded.PlaybackTimelineMouseEnterCommand.Execute(null);
+            Downloaded.PlaybackTimelineValueChangedCommand.Execute(new RoutedPropertyChangedEventArgs<double>(0, 42));
+            RunUntil(() => b.TrackPosition >= 42);
+            Downloaded.PlaybackTimelineMouseLeaveCommand.Execute(null);
+
+            Downloaded.PlayAudioCommand.Execute(b);
+            RunUntil(() => Player.PlayerState == PlayState.Paused && !b.IsPlaying && b.IsSelected);
+            Phone.Execute("volume next");
+            RunUntil(() => IsPlaying(Song("a")) && !b.IsSelected);
+            Phone.Execute("volume next");
+            Phone.Execute("volume previous");
+            Phone.Execute("volume previous");
+            RunUntil(() => IsPlaying(b) && !Song("a").IsSelected && b.TrackPosition < 42);
+
+            Downloaded.StopAudioCommand.Execute(b);
+            RunUntil(() => Player.PlayerState == PlayState.Stopped && !b.IsSelected);
+        }
+
+        [Fact]
+        public void ThePlaylistIsRebuiltWhenTheListTheModeOrTheOwnerChanges()
+        {
+            Start();
+            Add("beta", "apple");
+            Downloaded.PlayAudioCommand.Execute(Song("beta"));
+            Add("Zulu");
+            Assert.Equal(new[] { "beta", "apple", "Zulu" }, Playlist());
+            Downloaded.IsFlatList = false;
+            Assert.Equal(new[] { "apple", "beta", "Zulu" }, Playlist());
+
+            // Another list (Search) takes the playlist over.
+            IsolatedStorageSettings.ApplicationSettings.Set("LastPlaylistModifier", LastPlaylistModifier.Search);
+            IsolatedStorageFile.GetUserStoreForApplication().DeleteFile(@"Data\Playlist.json");
+            Downloaded.PlayAudioCommand.Execute(Song("Zulu"));
+            Assert.Equal(new[] { "apple", "beta", "Zulu" }, Playlist());
+            RunUntil(() => IsPlaying(Song("Zulu")));
+        }
+    }
+}
