@@ -34,6 +34,9 @@ namespace System.Windows
 
         public object RootVisual { get; set; }
 
+        /// <summary>The services App.xaml lists (PhoneApplicationService), made by LoadComponent.</summary>
+        public System.Collections.IList ApplicationLifetimeObjects { get; } = new System.Collections.Generic.List<object>();
+
         public System.Windows.Interop.SilverlightHost Host { get; } = new System.Windows.Interop.SilverlightHost();
 
         /// <summary>Raises UnhandledException for an exception on the UI thread; true when a handler handled it.</summary>
