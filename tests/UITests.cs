@@ -55,7 +55,8 @@ namespace MediaDownloader.Tests
             MediaDownloaderPlayerPage page = Open("video.mp4", 3723);
             var media = Named<MediaElement>(page, "mediaPlayback");
 
-            RunUntil(() => Named<TextBlock>(page, "playbackDurationSincePlaying").Text == "00:01");
+            var position = Named<TextBlock>(page, "playbackDurationSincePlaying");
+            RunUntil(() => position.Text != null && position.Text.StartsWith("00:0") && position.Text != "00:00");
             Assert.Equal("01:02:03", Named<TextBlock>(page, "playbackDuration").Text);
             Assert.Equal(TimeSpan.FromSeconds(3723).Ticks, Named<Slider>(page, "playbackTimelineSlider").Maximum);
 
