@@ -4,6 +4,7 @@ using System;
 using System.Collections;
 using System.ComponentModel;
 using System.Globalization;
+using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Reflection;
 using System.Windows;
@@ -77,10 +78,14 @@ namespace PhoneHost
             Locator.Application.IsNetworkConnectionEstablished.ToString();
         }
 
-        /// <summary>The app goes to the background (start key): it is deactivated and stays dormant.</summary>
+        /// <summary>
+        /// The app goes to the background (start key): it is deactivated and stays dormant. As on the phone,
+        /// the application settings are saved when the app leaves or closes.
+        /// </summary>
         public static void Leave()
         {
             PhoneApplicationService.Current.RaiseDeactivated();
+            IsolatedStorageSettings.ApplicationSettings.Save();
         }
 
         /// <summary>The dormant app comes back.</summary>
@@ -92,6 +97,7 @@ namespace PhoneHost
         public static void Close()
         {
             PhoneApplicationService.Current.RaiseClosing();
+            IsolatedStorageSettings.ApplicationSettings.Save();
             IsClosed = true;
         }
 
@@ -235,11 +241,12 @@ namespace PhoneHost
                 if (parts[0].Length > 0)
                 {
                     PropertyInfo property = value.GetType().GetProperty(parts[0]);
-                    if (property == null)
+                    FieldInfo field = property == null ? value.GetType().GetField(parts[0]) : null;
+                    if (property == null && field == null)
                     {
                         throw new ArgumentException("no " + parts[0] + " on " + value.GetType().Name);
                     }
-                    value = property.GetValue(value, null);
+                    value = property != null ? property.GetValue(value, null) : field.GetValue(value);
                 }
                 if (parts.Length > 1)
                 {

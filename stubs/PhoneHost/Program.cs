@@ -68,18 +68,16 @@ namespace PhoneHost
             string line;
             while (!Phone.IsClosed && (line = Console.ReadLine()) != null)
             {
+                bool answered;
                 lock (Sync)
                 {
-                    if (_asking)
-                    {
-                        _answer = line;
-                        _asking = false;
-                        Monitor.PulseAll(Sync);
-                        continue;
-                    }
+                    answered = _asking;
+                    _answer = line;
+                    _asking = false;
+                    Monitor.PulseAll(Sync);
                 }
                 string typed = line;
-                RunAndSettle(dispatcher, () => Phone.Execute(typed));
+                RunAndSettle(dispatcher, answered ? (Action)(() => { }) : () => Phone.Execute(typed));
             }
             // The input ended: the app is closed as the back key on its first page would.
             if (!Phone.IsClosed)
