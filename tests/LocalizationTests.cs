@@ -1,6 +1,7 @@
 using System.Globalization;
-using System.Threading;
+using System.Linq;
 using MediaDownloader.Localization;
+using MediaDownloader.ViewModel;
 using Xunit;
 
 namespace MediaDownloader.Tests
@@ -41,13 +42,16 @@ namespace MediaDownloader.Tests
             string changed = null;
             BindableResources.Resources.PropertyChanged += (s, e) => changed = e.PropertyName;
 
-            // As SettingsViewModel.SetCulture does for the language picked in Settings.
-            Thread.CurrentThread.CurrentCulture = new CultureInfo("ru-RU");
-            Thread.CurrentThread.CurrentUICulture = new CultureInfo("ru");
-            BindableResources.RaiseNotifyPropertyChanged();
+            var settings = new SettingsViewModel();
+            settings.SelectedCulture = settings.SupportedCultures.Single(c => c.CultureCode == "ru");
 
             Assert.Equal("Instance", changed);
             Assert.Equal("ОК", Strings.Ok);
+            Assert.Equal("Отмена", Strings.Cancel);
+
+            // The next run restores the language picked.
+            SetUICulture("en");
+            new SettingsViewModel().RestorePreferedLanguage();
             Assert.Equal("Отмена", Strings.Cancel);
         }
 

@@ -1,0 +1,78 @@
+using System.Globalization;
+using System.Linq;
+using System.Windows;
+using GalaSoft.MvvmLight.Messaging;
+using MediaDownloader.Application;
+using MediaDownloader.ViewModel;
+using Microsoft.Phone.BackgroundAudio;
+using Microsoft.Phone.Net.NetworkInformation;
+using PhoneHost;
+using WindowsPhone;
+using Xunit;
+
+namespace MediaDownloader.Tests
+{
+    /// <summary>
+    /// The app started as README's start command starts it (PhoneHost's start routine), in this process.
+    /// Each start is a new run: what a new process would not remember (its statics) is forgotten.
+    /// </summary>
+    public abstract class AppTest : PhoneTest, IClassFixture<ServicesFixture>
+    {
+        private readonly CultureInfo _culture = CultureInfo.CurrentCulture;
+        private readonly CultureInfo _uiCulture = CultureInfo.CurrentUICulture;
+
+        protected static ViewModelLocator Locator
+        {
+            get { return Phone.Locator; }
+        }
+
+        /// <summary>Starts the app and runs the UI thread until the start page is shown.</summary>
+        protected static void Start()
+        {
+            Messenger.Reset();
+            ApplicationViewModel.TrackingSent = false;
+            Phone.Start();
+            RunUntil(() => Phone.Page is MainPage);
+        }
+
+        /// <summary>Closes the app (back on its first page); the view models it had are gone with the process.</summary>
+        protected static void Close()
+        {
+            var preserved = new IPreservable[] { ViewModelLocator.HomeStatic, ViewModelLocator.ActivityStatic, ViewModelLocator.DownloadedStatic };
+            Phone.Close();
+            foreach (IPreservable preservable in preserved)
+            {
+                preservable.RemoveFromStateManager();
+            }
+        }
+
+        protected static void Restart()
+        {
+            Close();
+            Start();
+        }
+
+        protected static int CountShown(string text)
+        {
+            lock (Host.Shown)
+            {
+                return Host.Shown.Count(line => line.Contains(text));
+            }
+        }
+
+        public override void Dispose()
+        {
+            if (Phone.App != null && !Phone.IsClosed)
+            {
+                Close();
+            }
+            // A new process has no App, and the phone's settings are its own again.
+            new System.Windows.Application();
+            BackgroundAudioPlayer.AgentType = null;
+            NetworkInterface.NetworkInterfaceType = NetworkInterfaceType.Wireless80211;
+            CultureInfo.CurrentCulture = _culture;
+            CultureInfo.CurrentUICulture = _uiCulture;
+            base.Dispose();
+        }
+    }
+}
