@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Windows;
 using GalaSoft.MvvmLight.Messaging;
@@ -44,6 +45,11 @@ namespace MediaDownloader.Tests
             {
                 preservable.RemoveFromStateManager();
             }
+            // The settings in memory go with the process: the next run reads them from the file.
+            string root = IsolatedStorageFile.Root;
+            IsolatedStorageFile.Root = root + "-gone";
+            IsolatedStorageSettings.ApplicationSettings.Clear();
+            IsolatedStorageFile.Root = root;
         }
 
         protected static void Restart()

@@ -205,6 +205,8 @@ namespace MediaDownloader.Tests
         [Fact]
         public void TheTrackingAddressIsCalledOncePerRunWithNetwork()
         {
+            // Visits of earlier tests' runs land first.
+            RunFor(1);
             int before = TrackingServer.Versions.Length;
             Start();
             RunUntil(() => TrackingServer.Versions.Length == before + 1);
