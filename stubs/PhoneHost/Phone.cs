@@ -73,9 +73,9 @@ namespace PhoneHost
             Locator = new ViewModelLocator();
             PhoneApplicationService.Current.RaiseLaunching();
             App.RootFrame.Navigate(new Uri("/" + startPage, UriKind.Relative));
-            // The start page's command bindings ask CanExecute at once, which reads the connection state
-            // and so starts the app's network check.
-            Locator.Application.IsNetworkConnectionEstablished.ToString();
+            // The start page's command bindings ask CanExecute at once (MainPage.xaml's bindings, which the
+            // stand-in's loader leaves out), which reads the connection state and so starts the app's network check.
+            Locator.Activity.AddNewDownloadCommand.CanExecute(null);
         }
 
         /// <summary>
@@ -159,6 +159,7 @@ namespace PhoneHost
                 case "run +":
                     return Run(first, rest);
                 case "swipe ":
+                    // As MainPage's pivot bindings: SelectedIndex two-way, SelectionChanged to the command.
                     Action select = Set("Main.PivotSelectedIndex", first);
                     Action change = Run("Main.PivotItemSelectionChangedCommand", "swipe " + first);
                     return () =>
