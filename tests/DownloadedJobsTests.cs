@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
+using System.Threading;
 using System.Windows;
 using MediaDownloader.Application;
 using MediaDownloader.Downloader.Model;
@@ -63,19 +64,30 @@ namespace MediaDownloader.Tests
             return File.Exists(IsolatedStorageFile.GetFullPath(path));
         }
 
-        /// <summary>The titles in a JSON file of the app's store, or null while it is missing or being written.</summary>
+        /// <summary>The titles in a JSON file of the app's store (null when there is none), read once the app has let go of it.</summary>
         private static string[] Read(string path, string titlePath)
         {
-            try
+            path = IsolatedStorageFile.GetFullPath(path);
+            for (var tries = 0; File.Exists(path); tries++)
             {
-                var text = File.ReadAllText(IsolatedStorageFile.GetFullPath(path));
-                var json = text.StartsWith("[") ? (JToken)JArray.Parse(text) : JObject.Parse(text)["Downloads"];
-                return json.Select(item => (string)item.SelectToken(titlePath)).ToArray();
+                try
+                {
+                    var text = File.ReadAllText(path);
+                    var json = text.StartsWith("[") ? (JToken)JArray.Parse(text) : JObject.Parse(text)["Downloads"];
+                    return json.Select(item => (string)item.SelectToken(titlePath)).ToArray();
+                }
+                catch (IOException) when (tries < 100)
+                {
+                    Thread.Sleep(20);
+                }
             }
-            catch (Exception)
-            {
-                return null;
-            }
+            return null;
+        }
+
+        private static string Saved()
+        {
+            var titles = Read(@"Data\Downloaded.json", "FinishedDownload.MediaInfo.Title");
+            return titles == null ? null : string.Join(" ", titles);
         }
 
         private static string[] Playlist()
@@ -101,7 +113,7 @@ namespace MediaDownloader.Tests
             Start();
             Add("Song");
             Downloaded.AddFinishedDownload(Finished("Film", false));
-            RunUntil(() => "Song Film" == string.Join(" ", Read(@"Data\Downloaded.json", "FinishedDownload.MediaInfo.Title") ?? new string[0]));
+            RunUntil(() => Saved() == "Song Film");
             Close();
             IsolatedStorageFile.GetUserStoreForApplication().DeleteFile("Downloads/Film.mp4");
 
@@ -109,7 +121,7 @@ namespace MediaDownloader.Tests
             Assert.Equal(new[] { "Song" }, Titles(Downloaded.Downloads));
             Assert.True(Downloaded.Downloads[0].IsAudio);
             Downloaded.RemoveFromDownloads(Downloaded.Downloads[0]);
-            RunUntil(() => Read(@"Data\Downloaded.json", "FinishedDownload.MediaInfo.Title")?.Length == 0);
+            RunUntil(() => Saved() == string.Empty);
         }
 
         [Fact]
@@ -142,6 +154,7 @@ namespace MediaDownloader.Tests
             Start();
             Add("beta", "(live)", "Alpha", "9 lives");
             Downloaded.IsFlatList = false;
+            RunUntil(() => Saved() == "beta (live) Alpha 9 lives");
             Restart();
 
             Assert.False(Downloaded.IsFlatList);
