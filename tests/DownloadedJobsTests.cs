@@ -102,6 +102,11 @@ namespace MediaDownloader.Tests
 
         public override void Dispose()
         {
+            // The list is saved off the UI thread: the store goes only once the last change is in it.
+            if (Phone.App != null && !Phone.IsClosed)
+            {
+                RunUntil(() => Saved() == string.Join(" ", Titles(Downloaded.Downloads)));
+            }
             Player.Close();
             RunUntil(() => Player.PlayerState == PlayState.Shutdown);
             base.Dispose();
