@@ -17,6 +17,7 @@ using Microsoft.Phone.BackgroundAudio;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Net.NetworkInformation;
 using Microsoft.Phone.Shell;
+using Services;
 using WindowsPhone;
 
 namespace PhoneHost
@@ -39,6 +40,8 @@ namespace PhoneHost
             "leave | return | close        sends the app to the background, brings it back, closes it\n" +
             "volume play|pause|next|previous   the phone's volume control for the background audio\n" +
             "network wifi|ethernet|gsm|cdma|none   the phone's connection for the app's next check\n" +
+            "pc wifi <address> | list | get <name>   the PC companion: reached at a Wi-Fi address too; asks the\n" +
+            "                              connected phone for its media list or a file\n" +
             "When a question is open, the next line is the answer (a button's text or number, or the typed text).";
 
         public static App App { get; private set; }
@@ -201,6 +204,18 @@ namespace PhoneHost
                             return player.SkipPrevious;
                     }
                     return null;
+                case "pc ":
+                case "pc +":
+                    PcSession session = PcCompanion.Usb.Session;
+                    if (first == "wifi")
+                    {
+                        return () => PcCompanion.Usb.Register(rest);
+                    }
+                    if (session == null || session.Ended)
+                    {
+                        throw new InvalidOperationException("no phone connected to the PC companion");
+                    }
+                    return first == "list" ? () => session.QueueList() : first == "get" ? () => session.QueueFile(rest) : (Action)null;
                 case "network ":
                     NetworkInterfaceType type = NetworkInterface.FromSetting(first);
                     return () => NetworkInterface.NetworkInterfaceType = type;
