@@ -107,6 +107,8 @@ namespace MediaDownloader.Tests
             {
                 RunUntil(() => Saved() == string.Join(" ", Titles(Downloaded.Downloads)));
             }
+            // No agent call may outlive the store: one that fails keeps the playlist's lock.
+            BackgroundAudioPlayer.AgentType = null;
             Player.Close();
             RunUntil(() => Player.PlayerState == PlayState.Shutdown);
             base.Dispose();
