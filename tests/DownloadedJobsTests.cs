@@ -165,8 +165,8 @@ namespace MediaDownloader.Tests
             Restart();
 
             Assert.False(Downloaded.IsFlatList);
-            Assert.Same(Downloaded.GroupedDownloads, Downloaded.DownloadsView.Source);
             Add("apple", "zoo", "Cat");
+            Assert.Same(Downloaded.GroupedDownloads, Downloaded.DownloadsView.Source);
             Assert.Equal("# 9 a b c z", string.Join(" ", Downloaded.GroupedDownloads.Select(g => g.Key)));
             Assert.Equal(new[] { "Alpha", "apple" }, Titles(Downloaded.GroupedDownloads[2]));
         }

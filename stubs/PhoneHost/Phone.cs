@@ -79,6 +79,8 @@ namespace PhoneHost
             // The start page's command bindings ask CanExecute at once (MainPage.xaml's bindings, which the
             // stand-in's loader leaves out), which reads the connection state and so starts the app's network check.
             Locator.Activity.AddNewDownloadCommand.CanExecute(null);
+            // The Downloaded tab's list binds its view once the page is up, after the lists are restored.
+            Deployment.Current.Dispatcher.BeginInvoke(() => Locator.Downloaded.DownloadsView.ToString());
         }
 
         /// <summary>
