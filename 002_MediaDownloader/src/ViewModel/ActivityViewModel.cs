@@ -128,8 +128,10 @@ namespace MediaDownloader.ViewModel
 
             try
             {
-                // The check is by URL as entered, before any provider rewrites it, so the same
-                // media pasted in another form is not caught here.
+                string realUrl;
+                downloadProvider = DownloadManager.GetProviderForUrl(url, out realUrl);
+                url = realUrl;
+
                 if (_currentDownloads.ContainsValue(url))
                 {
                     var toastPrompt = new ToastPrompt
@@ -141,10 +143,6 @@ namespace MediaDownloader.ViewModel
                     toastPrompt.Show();
                     return;
                 }
-
-                string realUrl;
-                downloadProvider = DownloadManager.GetProviderForUrl(url, out realUrl);
-                url = realUrl;
             }
             catch (MediaDownloaderException e)
             {
@@ -259,18 +257,6 @@ namespace MediaDownloader.ViewModel
         {
             Log.Trace("CALL ActivityViewModel.AddYouTubeAudioDownload(string)");
 
-            if (_currentDownloads.ContainsValue(url))
-            {
-                var toastPrompt = new ToastPrompt
-                {
-                    Message = Strings.AlreadyDownloading,
-                    TextWrapping = TextWrapping.Wrap,
-                    MillisecondsUntilHidden = 2500
-                };
-                toastPrompt.Show();
-                return;
-            }
-
             var provider = new YouTubeAudioDownloadProvider();
 
             // A link matching both patterns is treated as mobile and transformed.
@@ -293,6 +279,18 @@ namespace MediaDownloader.ViewModel
             if (isMobile)
             {
                 url = provider.TransformMobileUrlIntoDesktop(url);
+            }
+
+            if (_currentDownloads.ContainsValue(url))
+            {
+                var toastPrompt = new ToastPrompt
+                {
+                    Message = Strings.AlreadyDownloading,
+                    TextWrapping = TextWrapping.Wrap,
+                    MillisecondsUntilHidden = 2500
+                };
+                toastPrompt.Show();
+                return;
             }
 
             AddActiveDownload(url, provider);
