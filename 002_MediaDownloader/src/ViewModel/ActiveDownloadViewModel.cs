@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using MediaDownloader.Application;
 using MediaDownloader.Downloader.Model;
@@ -15,6 +16,12 @@ namespace MediaDownloader.ViewModel
     public class ActiveDownloadViewModel : MediaDownloaderViewModelBase, IJsonSerializable
     {
         #region Fields
+
+        /// <summary>
+        /// The entry of each download this process has run, by Id: a return to the app that kept
+        /// running reads the list back from its file, and the entries read follow these downloads.
+        /// </summary>
+        private static readonly Dictionary<Guid, ActiveDownloadViewModel> Running = new Dictionary<Guid, ActiveDownloadViewModel>();
 
         private ActiveDownload _activeDownload;
 
@@ -75,6 +82,7 @@ namespace MediaDownloader.ViewModel
         {
             _activeDownload = activeDownload;
             _activeDownload.PropertyChanged += OnActiveDownloadPropertyChanged;
+            Running[Id] = this;
             TriggerDownloadingSinceQueueReleased();
         }
 
@@ -94,11 +102,19 @@ namespace MediaDownloader.ViewModel
         }
 
         /// <summary>
-        /// After restoring: a finished download is handed on, a queued one waits for room, any
-        /// other is re-attached to its transfer or started again.
+        /// After restoring: one this process still runs is taken over from its former entry; else
+        /// a finished download is handed on, a queued one waits for room, any other is re-attached
+        /// to its transfer or started again.
         /// </summary>
         public void UpdateAfterDeserialization()
         {
+            ActiveDownloadViewModel running;
+            if (Running.TryGetValue(Id, out running))
+            {
+                running._activeDownload.PropertyChanged -= running.OnActiveDownloadPropertyChanged;
+                _activeDownload = running._activeDownload;
+            }
+            Running[Id] = this;
             _activeDownload.PropertyChanged += OnActiveDownloadPropertyChanged;
             if (State == DownloadState.Completed)
             {
@@ -108,7 +124,7 @@ namespace MediaDownloader.ViewModel
             {
                 TriggerDownloadingSinceQueueReleased();
             }
-            else
+            else if (running == null)
             {
                 _activeDownload.Resume();
             }
