@@ -25,6 +25,9 @@ namespace MediaDownloader.Tests
         /// <summary>Video ids whose media the YouTube stand-in holds back until their gate opens.</summary>
         private static readonly ConcurrentDictionary<string, ManualResetEventSlim> Held = new ConcurrentDictionary<string, ManualResetEventSlim>();
 
+        /// <summary>How often each held video's media was asked for.</summary>
+        private static readonly ConcurrentDictionary<string, int> Fetched = new ConcurrentDictionary<string, int>();
+
         private static ActivityViewModel Start()
         {
             new App();
@@ -61,6 +64,7 @@ namespace MediaDownloader.Tests
                 ManualResetEventSlim gate;
                 if (request.Url.AbsolutePath == "/videoplayback" && Held.TryGetValue(request.Query("id"), out gate))
                 {
+                    Fetched.AddOrUpdate(request.Query("id"), 1, (id, count) => count + 1);
                     gate.Wait(TimeSpan.FromSeconds(20));
                 }
                 return server(request);
@@ -191,6 +195,7 @@ namespace MediaDownloader.Tests
             }, "leaveVideo1");
             RunUntil(() => activity.Downloads.Count == 0);
             Assert.Single(ViewModelLocator.DownloadedStatic.Downloads);
+            Assert.Equal(1, Fetched["leaveVideo1"]);
         }
 
         [Fact]
