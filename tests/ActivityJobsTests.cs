@@ -11,14 +11,14 @@ using MediaDownloader.Localization;
 using MediaDownloader.ViewModel;
 using Microsoft.Phone.BackgroundTransfer;
 using Microsoft.Phone.Net.NetworkInformation;
-using Microsoft.Phone.Shell;
+using PhoneHost;
 using Services;
 using WindowsPhone;
 using Xunit;
 
 namespace MediaDownloader.Tests
 {
-    public class ActivityJobsTests : PhoneTest, IClassFixture<ServicesFixture>
+    public class ActivityJobsTests : AppTest
     {
         private const string WatchUrl = "http://www.youtube.com/watch?v=";
 
@@ -28,14 +28,10 @@ namespace MediaDownloader.Tests
         /// <summary>How often each held video's media was asked for.</summary>
         private static readonly ConcurrentDictionary<string, int> Fetched = new ConcurrentDictionary<string, int>();
 
-        private static ActivityViewModel Start()
+        private static ActivityViewModel StartActivity()
         {
-            new App();
-            new ViewModelLocator();
-            PhoneApplicationService.Current.RaiseLaunching();
-            ViewModelLocator.ApplicationStatic.IsNetworkConnectionEstablished.ToString();
-            Deployment.Current.Dispatcher.RunPending();
-            return ViewModelLocator.ActivityStatic;
+            Start();
+            return Locator.Activity;
         }
 
         /// <summary>Runs the command and answers its prompt with the text (null: cancelled).</summary>
@@ -77,9 +73,6 @@ namespace MediaDownloader.Tests
 
         public override void Dispose()
         {
-            ViewModelLocator.ActivityStatic.RemoveFromStateManager();
-            ViewModelLocator.Cleanup();
-            NetworkInterface.NetworkInterfaceType = NetworkInterfaceType.Wireless80211;
             // The Downloaded list saves itself on the pool after each change; that ends before the store goes.
             Thread.Sleep(500);
             base.Dispose();
@@ -88,7 +81,7 @@ namespace MediaDownloader.Tests
         [Fact]
         public void APastedLinkIsDownloadedIntoDownloaded()
         {
-            var activity = Start();
+            var activity = StartActivity();
 
             Paste(activity.AddNewDownloadCommand, "http://youtu.be/pastedVideo");
 
@@ -103,7 +96,7 @@ namespace MediaDownloader.Tests
         [Fact]
         public void PromptAnswersThatAreNoNewDownloadAddNothing()
         {
-            var activity = Start();
+            var activity = StartActivity();
             WhileHeld(() =>
             {
                 Paste(activity.AddNewDownloadCommand, null);
@@ -123,7 +116,7 @@ namespace MediaDownloader.Tests
         [Fact]
         public void YouTubeAudioTakesMobileLinksInTheDesktopFormAndRefusesOthers()
         {
-            var activity = Start();
+            var activity = StartActivity();
 
             Paste(activity.AddNewYouTubeAudioDownloadCommand, "http://vk.com/video?v=audioVideo1");
             Shown(Strings.UseCorrectYouTubeLink);
@@ -140,7 +133,7 @@ namespace MediaDownloader.Tests
         [Fact]
         public void AFourthDownloadWaitsQueuedAndStartsWhenOneEnds()
         {
-            var activity = Start();
+            var activity = StartActivity();
             WhileHeld(() =>
             {
                 Paste(activity.AddNewDownloadCommand, WatchUrl + "firstVideo1");
@@ -162,7 +155,7 @@ namespace MediaDownloader.Tests
         public void BackgroundDownloadsOnGsmShowTheNoticeOnce()
         {
             NetworkInterface.NetworkInterfaceType = NetworkInterfaceType.MobileBroadbandGsm;
-            var activity = Start();
+            var activity = StartActivity();
             ViewModelLocator.SettingsStatic.DownloadInBackground = true;
             RunUntil(() => ViewModelLocator.ApplicationStatic.ConnectedTo2G);
 
@@ -182,14 +175,14 @@ namespace MediaDownloader.Tests
         [Fact]
         public void LeavingAndReturningKeepsTheActiveDownloads()
         {
-            var activity = Start();
+            var activity = StartActivity();
             WhileHeld(() =>
             {
                 Paste(activity.AddNewDownloadCommand, WatchUrl + "leaveVideo1");
                 RunUntil(() => activity.Downloads[0].State == DownloadState.Downloading);
 
-                PhoneApplicationService.Current.RaiseDeactivated();
-                PhoneApplicationService.Current.RaiseActivated(true);
+                Phone.Leave();
+                Phone.Return();
 
                 Assert.Equal(DownloadState.Downloading, Assert.Single(activity.Downloads).State);
             }, "leaveVideo1");
@@ -214,7 +207,7 @@ namespace MediaDownloader.Tests
             var unowned = new BackgroundTransferRequest(new Uri(WatchUrl + "unownedVide"), new Uri("/shared/transfers/unowned", UriKind.Relative));
             BackgroundTransferService.Add(unowned);
 
-            var activity = Start();
+            var activity = StartActivity();
 
             Assert.Null(BackgroundTransferService.Find(unowned.RequestId));
             Assert.Equal(Guid.Parse(id), Assert.Single(activity.Downloads).Id);
