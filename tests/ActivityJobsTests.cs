@@ -179,7 +179,7 @@ namespace MediaDownloader.Tests
             WhileHeld(() =>
             {
                 Paste(activity.AddNewDownloadCommand, WatchUrl + "leaveVideo1");
-                RunUntil(() => activity.Downloads[0].State == DownloadState.Downloading);
+                RunUntil(() => Fetched.ContainsKey("leaveVideo1"));
 
                 Phone.Leave();
                 Phone.Return();
@@ -207,12 +207,16 @@ namespace MediaDownloader.Tests
             var unowned = new BackgroundTransferRequest(new Uri(WatchUrl + "unownedVide"), new Uri("/shared/transfers/unowned", UriKind.Relative));
             BackgroundTransferService.Add(unowned);
 
-            var activity = StartActivity();
+            ActivityViewModel activity = null;
+            WhileHeld(() =>
+            {
+                activity = StartActivity();
 
-            Assert.Null(BackgroundTransferService.Find(unowned.RequestId));
-            Assert.Equal(Guid.Parse(id), Assert.Single(activity.Downloads).Id);
-            Paste(activity.AddNewDownloadCommand, WatchUrl + "backupVideo");
-            Shown(Strings.AlreadyDownloading);
+                Assert.Null(BackgroundTransferService.Find(unowned.RequestId));
+                Assert.Equal(Guid.Parse(id), Assert.Single(activity.Downloads).Id);
+                Paste(activity.AddNewDownloadCommand, WatchUrl + "backupVideo");
+                Shown(Strings.AlreadyDownloading);
+            }, "backupVideo");
             RunUntil(() => activity.Downloads.Count == 0);
             Assert.Single(ViewModelLocator.DownloadedStatic.Downloads);
         }
