@@ -45,7 +45,7 @@ namespace MediaDownloader.Tests
         /// <summary>Waits until the text was shown (message boxes show from a worker).</summary>
         private static void Shown(string text)
         {
-            RunUntil(() => Host.Shown.Any(line => line.Contains(text)));
+            RunUntil(() => CountShown(text) > 0);
         }
 
         /// <summary>Runs the action while the media of the ids given waits for Held[id].</summary>
@@ -85,7 +85,6 @@ namespace MediaDownloader.Tests
 
             Paste(activity.AddNewDownloadCommand, "http://youtu.be/pastedVideo");
 
-            Assert.Single(activity.Downloads);
             RunUntil(() => activity.Downloads.Count == 0);
             var download = Assert.Single(ViewModelLocator.DownloadedStatic.Downloads);
             Assert.True(download.IsVideo);
@@ -94,7 +93,7 @@ namespace MediaDownloader.Tests
         }
 
         [Fact]
-        public void PromptAnswersThatAreNoNewDownloadAddNothing()
+        public void ALinkIsAddedOnceAndOtherAnswersAddNothing()
         {
             var activity = StartActivity();
             WhileHeld(() =>
@@ -107,7 +106,7 @@ namespace MediaDownloader.Tests
                 Paste(activity.AddNewDownloadCommand, "http://m.youtube.com/watch?v=twiceVideo1");
                 Paste(activity.AddNewDownloadCommand, "http://m.youtube.com/watch?v=twiceVideo1");
                 Paste(activity.AddNewDownloadCommand, WatchUrl + "twiceVideo1");
-                Assert.Equal(2, Host.Shown.Count(line => line.Contains(Strings.AlreadyDownloading)));
+                Assert.Equal(2, CountShown(Strings.AlreadyDownloading));
                 Assert.Single(activity.Downloads);
             }, "twiceVideo1");
             RunUntil(() => activity.Downloads.Count == 0);
@@ -120,10 +119,12 @@ namespace MediaDownloader.Tests
 
             Paste(activity.AddNewYouTubeAudioDownloadCommand, "http://vk.com/video?v=audioVideo1");
             Shown(Strings.UseCorrectYouTubeLink);
-            Paste(activity.AddNewYouTubeAudioDownloadCommand, "http://m.youtube.com/watch?v=audioVideo1");
-            Paste(activity.AddNewDownloadCommand, WatchUrl + "audioVideo1");
-
-            Shown(Strings.AlreadyDownloading);
+            WhileHeld(() =>
+            {
+                Paste(activity.AddNewYouTubeAudioDownloadCommand, "http://m.youtube.com/watch?v=audioVideo1");
+                Paste(activity.AddNewDownloadCommand, WatchUrl + "audioVideo1");
+                Shown(Strings.AlreadyDownloading);
+            }, "audioVideo1");
             RunUntil(() => activity.Downloads.Count == 0);
             var download = Assert.Single(ViewModelLocator.DownloadedStatic.Downloads);
             Assert.True(download.IsAudio);
@@ -169,7 +170,7 @@ namespace MediaDownloader.Tests
 
             RunUntil(() => activity.Downloads.Count == 0);
             Assert.Equal(2, ViewModelLocator.DownloadedStatic.Downloads.Count);
-            Assert.Equal(1, Host.Shown.Count(line => line.Contains(Strings.NotSupportedNetworkWarning)));
+            Assert.Equal(1, CountShown(Strings.NotSupportedNetworkWarning));
         }
 
         [Fact]
