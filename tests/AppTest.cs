@@ -1,12 +1,15 @@
 using System.Globalization;
 using System.IO.IsolatedStorage;
 using System.Linq;
+using System.Net.NetworkInformation;
+using System.Reflection;
 using System.Windows;
 using GalaSoft.MvvmLight.Messaging;
 using MediaDownloader.Application;
 using MediaDownloader.ViewModel;
 using Microsoft.Phone.BackgroundAudio;
 using Microsoft.Phone.Net.NetworkInformation;
+using NetworkInterface = Microsoft.Phone.Net.NetworkInformation.NetworkInterface;
 using PhoneHost;
 using WindowsPhone;
 using Xunit;
@@ -45,6 +48,8 @@ namespace MediaDownloader.Tests
             {
                 preservable.RemoveFromStateManager();
             }
+            // Nor does anything of it still listen to the phone's network changes.
+            typeof(NetworkChange).GetField("NetworkAddressChanged", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             // The settings in memory go with the process: the next run reads them from the file.
             string root = IsolatedStorageFile.Root;
             IsolatedStorageFile.Root = root + "-gone";

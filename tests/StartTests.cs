@@ -133,6 +133,10 @@ namespace MediaDownloader.Tests
             WaitForNetworkCheck();
             RunFor(0.5);
             Assert.Equal(1, CountShown("message: " + Strings.OfflineMode));
+
+            NetworkInterface.NetworkInterfaceType = NetworkInterfaceType.Wireless80211;
+            RunUntil(() => Locator.Activity.AddNewDownloadCommand.CanExecute(null));
+            RunUntil(() => Locator.Home.NotificationsStatus != Strings.NoInternetAccess);
         }
 
         [Fact]

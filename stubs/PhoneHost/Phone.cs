@@ -39,7 +39,7 @@ namespace PhoneHost
             "back                          the back key (on the first page it closes the app)\n" +
             "leave | return | close        sends the app to the background, brings it back, closes it\n" +
             "volume play|pause|next|previous   the phone's volume control for the background audio\n" +
-            "network wifi|ethernet|gsm|cdma|none   the phone's connection for the app's next check\n" +
+            "network wifi|ethernet|gsm|cdma|none   the phone's connection; the app is told of the change\n" +
             "pc wifi <address> | list | get <name>   the PC companion: reached at a Wi-Fi address too; asks the\n" +
             "                              connected phone for its media list or a file\n" +
             "When a question is open, the next line is the answer (a button's text or number, or the typed text).";

@@ -19,12 +19,21 @@ namespace Microsoft.Phone.Net.NetworkInformation
 
         /// <summary>
         /// The phone's connection: set by the host or a test (or PHONE_NETWORK: none, wifi, ethernet,
-        /// gsm, cdma), Wi-Fi by default.
+        /// gsm, cdma), Wi-Fi by default. A change is announced as the phone does, through
+        /// NetworkChange.NetworkAddressChanged.
         /// </summary>
         public static NetworkInterfaceType NetworkInterfaceType
         {
             get { return _type; }
-            set { _type = value; }
+            set
+            {
+                bool changed = _type != value;
+                _type = value;
+                if (changed)
+                {
+                    System.Net.NetworkInformation.NetworkChange.RaiseNetworkAddressChanged();
+                }
+            }
         }
 
         /// <summary>A setting's text (none, wifi, ethernet, gsm, cdma or an enum name); Wi-Fi when empty.</summary>
@@ -45,6 +54,26 @@ namespace Microsoft.Phone.Net.NetworkInformation
                     return NetworkInterfaceType.MobileBroadbandCdma;
                 default:
                     return (NetworkInterfaceType)Enum.Parse(typeof(NetworkInterfaceType), setting, true);
+            }
+        }
+    }
+}
+
+namespace System.Net.NetworkInformation
+{
+    public delegate void NetworkAddressChangedEventHandler(object sender, EventArgs e);
+
+    /// <summary>Silverlight's NetworkChange, raised when the host changes the phone's connection.</summary>
+    public static class NetworkChange
+    {
+        public static event NetworkAddressChangedEventHandler NetworkAddressChanged;
+
+        internal static void RaiseNetworkAddressChanged()
+        {
+            NetworkAddressChangedEventHandler handler = NetworkAddressChanged;
+            if (handler != null)
+            {
+                handler(null, EventArgs.Empty);
             }
         }
     }
