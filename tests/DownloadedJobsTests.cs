@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows;
 using MediaDownloader.Application;
@@ -64,35 +65,44 @@ namespace MediaDownloader.Tests
             return File.Exists(IsolatedStorageFile.GetFullPath(path));
         }
 
-        /// <summary>The titles in a JSON file of the app's store (null when there is none), read once the app has let go of it.</summary>
+        /// <summary>The titles in a JSON file of the app's store, null when there is none.</summary>
         private static string[] Read(string path, string titlePath)
         {
             path = IsolatedStorageFile.GetFullPath(path);
-            for (var tries = 0; File.Exists(path); tries++)
+            if (!File.Exists(path))
             {
-                try
-                {
-                    var text = File.ReadAllText(path);
-                    var json = text.StartsWith("[") ? (JToken)JArray.Parse(text) : JObject.Parse(text)["Downloads"];
-                    return json.Select(item => (string)item.SelectToken(titlePath)).ToArray();
-                }
-                catch (IOException) when (tries < 100)
-                {
-                    Thread.Sleep(20);
-                }
+                return null;
             }
-            return null;
+            var text = File.ReadAllText(path);
+            var json = text.StartsWith("[") ? (JToken)JArray.Parse(text) : JObject.Parse(text)["Downloads"];
+            return json.Select(item => (string)item.SelectToken(titlePath)).ToArray();
         }
 
+        /// <summary>The titles saved in the list's file, read under the lock the app saves it under.</summary>
         private static string Saved()
         {
-            var titles = Read(@"Data\Downloaded.json", "FinishedDownload.MediaInfo.Title");
-            return titles == null ? null : string.Join(" ", titles);
+            lock (typeof(DownloadedViewModel).GetField("Locker", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))
+            {
+                var titles = Read(@"Data\Downloaded.json", "FinishedDownload.MediaInfo.Title");
+                return titles == null ? null : string.Join(" ", titles);
+            }
         }
 
+        /// <summary>The playlist's titles, read under the mutex the app and the agent share for it.</summary>
         private static string[] Playlist()
         {
-            return Read(@"Data\Playlist.json", "Title");
+            using (var mutex = new Mutex(false, "MediaDownloaderMutex_322SkullAndBones"))
+            {
+                mutex.WaitOne();
+                try
+                {
+                    return Read(@"Data\Playlist.json", "Title");
+                }
+                finally
+                {
+                    mutex.ReleaseMutex();
+                }
+            }
         }
 
         private static bool IsPlaying(FinishedAudioDownloadViewModel song)
