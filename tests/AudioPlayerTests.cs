@@ -23,9 +23,9 @@ namespace MediaDownloader.Tests
 
         public override void Dispose()
         {
+            BackgroundAudioPlayer.AgentType = null;
             _player.Close();
             RunUntil(() => _player.PlayerState == PlayState.Shutdown);
-            BackgroundAudioPlayer.AgentType = null;
             base.Dispose();
         }
 

@@ -88,6 +88,14 @@ namespace MediaDownloader.Tests
             }
         }
 
+        /// <summary>Waits until the list's file holds these titles and the saves (off the UI thread) are over.</summary>
+        private static void WaitUntilSaved(string titles)
+        {
+            RunUntil(() => Saved() == titles);
+            Deployment.Current.Dispatcher.RunUntil(() => false, TimeSpan.FromMilliseconds(300));
+            Assert.Equal(titles, Saved());
+        }
+
         /// <summary>The playlist's titles, read under the mutex the app and the agent share for it.</summary>
         private static string[] Playlist()
         {
@@ -115,7 +123,7 @@ namespace MediaDownloader.Tests
             // The list is saved off the UI thread: the store goes only once the last change is in it.
             if (Phone.App != null && !Phone.IsClosed)
             {
-                RunUntil(() => Saved() == string.Join(" ", Titles(Downloaded.Downloads)));
+                WaitUntilSaved(string.Join(" ", Titles(Downloaded.Downloads)));
             }
             // No agent call may outlive the store: one that fails keeps the playlist's lock.
             BackgroundAudioPlayer.AgentType = null;
@@ -130,7 +138,7 @@ namespace MediaDownloader.Tests
             Start();
             Add("Song");
             Downloaded.AddFinishedDownload(Finished("Film", false));
-            RunUntil(() => Saved() == "Song Film");
+            WaitUntilSaved("Song Film");
             Close();
             IsolatedStorageFile.GetUserStoreForApplication().DeleteFile("Downloads/Film.mp4");
 
@@ -138,7 +146,7 @@ namespace MediaDownloader.Tests
             Assert.Equal(new[] { "Song" }, Titles(Downloaded.Downloads));
             Assert.True(Downloaded.Downloads[0].IsAudio);
             Downloaded.RemoveFromDownloads(Downloaded.Downloads[0]);
-            RunUntil(() => Saved() == string.Empty);
+            WaitUntilSaved(string.Empty);
         }
 
         [Fact]
@@ -171,7 +179,7 @@ namespace MediaDownloader.Tests
             Start();
             Add("beta", "(live)", "Alpha", "9 lives");
             Downloaded.IsFlatList = false;
-            RunUntil(() => Saved() == "beta (live) Alpha 9 lives");
+            WaitUntilSaved("beta (live) Alpha 9 lives");
             Restart();
 
             Assert.False(Downloaded.IsFlatList);
