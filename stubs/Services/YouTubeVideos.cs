@@ -1,6 +1,7 @@
 // Stand-in for YouTube's video information and media servers (www.youtube.com): for any video id
-// a title and stream maps of several qualities (picture and sound together; DASH picture-only and
-// sound-only), and the bytes behind each stream, computed from the id and the stream's itag.
+// a title and stream maps of several qualities (picture and sound together, except for a live video;
+// DASH picture-only and sound-only), and the bytes behind each stream, computed from the id and the
+// stream's itag.
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -49,8 +50,9 @@ namespace Services
             var valid = id != null && Regex.IsMatch(id, @"^[\w-]{11}$");
             if (info)
             {
+                // One video in ten is a live broadcast, offered only as DASH streams.
                 return ServiceResponse.Text(valid
-                    ? "status=ok&title=" + Uri.EscapeDataString("Video " + id) + "&url_encoded_fmt_stream_map=" + Map(id, false) + "&adaptive_fmts=" + Map(id, true)
+                    ? "status=ok&title=" + Uri.EscapeDataString("Video " + id) + "&url_encoded_fmt_stream_map=" + (MediaServer.Number(id) % 10 == 9 ? string.Empty : Map(id, false)) + "&adaptive_fmts=" + Map(id, true)
                     : "status=fail&reason=" + Uri.EscapeDataString("Invalid video id"), "application/x-www-form-urlencoded");
             }
 
