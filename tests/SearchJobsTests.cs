@@ -2,9 +2,10 @@ using System;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
-using System.Windows;
+using GalaSoft.MvvmLight.Messaging;
 using MediaDownloader.Application;
 using MediaDownloader.Downloader.Providers;
+using MediaDownloader.Messages;
 using MediaDownloader.Pages;
 using MediaDownloader.Search;
 using MediaDownloader.ViewModel;
@@ -58,12 +59,16 @@ namespace MediaDownloader.Tests
         public void VideoSearchFindsAPageTheSameQueryOnlyDropsTheKeyboardAndTheNextPageAppends()
         {
             Start();
+            int dropped = 0;
+            Messenger.Default.Register<DismissSIPOnSearchMessage>(this, message => dropped++);
 
             Search("funny cats");
             RunUntil(() => Locator.Search.Results.Count == 20);
             Type("run Search.QueryTextBoxKeyDownCommand Enter");
             Assert.False(Locator.Main.IsBusy);
-            Type("set Search.Query  ", "run Search.QueryTextBoxKeyDownCommand Enter");
+            Assert.Equal(2, dropped);
+            Locator.Search.Query = " ";
+            Type("run Search.QueryTextBoxKeyDownCommand Enter");
             Assert.False(Locator.Main.IsBusy);
             Type("set Search.Query funny cats", "run Search.QueryForNextResultsCommand");
             RunUntil(() => Locator.Search.Results.Count == 40);
@@ -187,6 +192,7 @@ namespace MediaDownloader.Tests
                 Type("volume " + button);
                 RunUntil(() => IsMarked(BackgroundAudioPlayer.Instance.Track) && BackgroundAudioPlayer.Instance.Track.Source.OriginalString != before);
             }
+            BackgroundAudioPlayer.Instance.Close();
         }
 
         /// <summary>The player's track is the one result marked playing.</summary>
