@@ -213,8 +213,9 @@ namespace MediaDownloader.Tests
             RunUntil(() => CountShown("media player: Media=http://www.youtube.com/videoplayback?id=") == 1);
             Assert.Equal(1, CountShown("&itag=36"));
 
-            // The third is live: DASH streams only.
-            Type("run Search.WatchFoundVideoOnlineCommand Search.Results[2]");
+            // The second is live: DASH streams only.
+            Search("live match");
+            Type("run Search.WatchFoundVideoOnlineCommand Search.Results[1]");
             RunUntil(() => CountShown("toast: " + Localization.Strings.NoSuitableStreamsForPlaying) == 1);
             Assert.Equal(1, CountShown("media player:"));
         }

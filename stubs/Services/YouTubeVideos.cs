@@ -50,9 +50,9 @@ namespace Services
             var valid = id != null && Regex.IsMatch(id, @"^[\w-]{11}$");
             if (info)
             {
-                // One video in ten is a live broadcast, offered only as DASH streams.
+                // A video whose id ends in '-' is a live broadcast, offered only as DASH streams.
                 return ServiceResponse.Text(valid
-                    ? "status=ok&title=" + Uri.EscapeDataString("Video " + id) + "&url_encoded_fmt_stream_map=" + (MediaServer.Number(id) % 10 == 9 ? string.Empty : Map(id, false)) + "&adaptive_fmts=" + Map(id, true)
+                    ? "status=ok&title=" + Uri.EscapeDataString("Video " + id) + "&url_encoded_fmt_stream_map=" + (id.EndsWith("-") ? string.Empty : Map(id, false)) + "&adaptive_fmts=" + Map(id, true)
                     : "status=fail&reason=" + Uri.EscapeDataString("Invalid video id"), "application/x-www-form-urlencoded");
             }
 
