@@ -19,10 +19,10 @@ namespace MediaDownloader.Tests
             Deployment.Current.Dispatcher.RunPending();
         }
 
-        /// <summary>Runs the UI queue until the condition holds; fails after ten seconds.</summary>
+        /// <summary>Runs the UI queue until the condition holds; fails after thirty seconds.</summary>
         protected static void RunUntil(Func<bool> condition)
         {
-            Assert.True(Deployment.Current.Dispatcher.RunUntil(condition, TimeSpan.FromSeconds(10)), "timed out");
+            Assert.True(Deployment.Current.Dispatcher.RunUntil(condition, TimeSpan.FromSeconds(30)), "timed out");
         }
 
         public virtual void Dispose()

@@ -176,8 +176,10 @@ namespace MediaDownloader.Tests
             Start();
             SearchAudio("cats");
 
+            bool buffering = false;
+            Audio(0).PropertyChanged += (sender, e) => buffering |= e.PropertyName == "IsBuffering" && Audio(0).IsPlaying && Audio(0).IsBuffering;
             Type("run Search.ListenAudioOnlineCommand Search.Results[0]");
-            RunUntil(() => Audio(0).IsPlaying && Audio(0).IsBuffering);
+            RunUntil(() => buffering);
             RunUntil(() => !Audio(0).IsBuffering && Audio(0).TrackPosition >= 1);
             using (var storage = IsolatedStorageFile.GetUserStoreForApplication())
             using (var reader = new StreamReader(storage.OpenFile(@"Data\Playlist.json", FileMode.Open)))
