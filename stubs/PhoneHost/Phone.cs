@@ -230,6 +230,11 @@ namespace PhoneHost
         {
             int dot = path.LastIndexOf('.');
             object owner = dot < 0 ? Locator : Get(path.Substring(0, dot));
+            // The app's own state (licence and trial time among it) is the app's to set, never a finger's.
+            if (owner is ApplicationViewModel)
+            {
+                throw new InvalidOperationException("the application's own state is not set from the keyboard");
+            }
             PropertyInfo property = owner.GetType().GetProperty(path.Substring(dot + 1));
             object value = Convert(text, property.PropertyType);
             return () => property.SetValue(owner, value, null);
