@@ -153,6 +153,24 @@ namespace MediaDownloader.Tests
         }
 
         [Fact]
+        public void FailedDownloadsAreToldAndFreeTheirPlaces()
+        {
+            var activity = StartActivity();
+            // A live video (its id ends in '-') has only DASH streams, none of which is downloaded.
+            foreach (var id in new[] { "liveVideo1-", "liveVideo2-", "liveVideo3-", "goodVideo01" })
+            {
+                Paste(activity.AddNewDownloadCommand, WatchUrl + id);
+            }
+            RunUntil(() => activity.Downloads.Count == 0);
+            Assert.Equal(3, CountShown(Strings.NoSuitableStreamsForDownload));
+            Assert.Single(ViewModelLocator.DownloadedStatic.Downloads);
+
+            Paste(activity.AddNewDownloadCommand, WatchUrl + "liveVideo1-");
+            RunUntil(() => CountShown(Strings.NoSuitableStreamsForDownload) == 4);
+            Assert.Equal(0, CountShown(Strings.AlreadyDownloading));
+        }
+
+        [Fact]
         public void BackgroundDownloadsOnGsmShowTheNoticeOnce()
         {
             NetworkInterface.NetworkInterfaceType = NetworkInterfaceType.MobileBroadbandGsm;

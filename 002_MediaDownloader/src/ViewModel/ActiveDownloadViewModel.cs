@@ -1,9 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Windows;
+using Coding4Fun.Phone.Controls;
 using MediaDownloader.Application;
+using MediaDownloader.Downloader;
 using MediaDownloader.Downloader.Model;
 using MediaDownloader.Downloader.Types;
+using MediaDownloader.Localization;
 using Newtonsoft.Json;
 
 namespace MediaDownloader.ViewModel
@@ -11,7 +15,7 @@ namespace MediaDownloader.ViewModel
     /// <summary>
     /// One entry of the Activity list over a download of the downloader. It waits queued while
     /// ActivityViewModel.AskForQueuing says so, and when completed hands the download to the
-    /// Downloaded list and leaves the Activity list.
+    /// Downloaded list and leaves the Activity list; when failed it tells the user and leaves it.
     /// </summary>
     public class ActiveDownloadViewModel : MediaDownloaderViewModelBase, IJsonSerializable
     {
@@ -147,6 +151,19 @@ namespace MediaDownloader.ViewModel
             else if (e.PropertyName == "State" && State == DownloadState.Completed)
             {
                 Finish();
+            }
+            else if (e.PropertyName == "State" && State == DownloadState.Failed)
+            {
+                _activeDownload.PropertyChanged -= OnActiveDownloadPropertyChanged;
+                ViewModelLocator.ActivityStatic.Downloads.Remove(this);
+                var toastPrompt = new ToastPrompt
+                {
+                    // The downloader fails with its own exception when no stream fits, else the transfer failed.
+                    Message = _activeDownload.Error is MediaDownloaderException ? Strings.NoSuitableStreamsForDownload : Strings.NetworkErrorMessage,
+                    TextWrapping = TextWrapping.Wrap,
+                    MillisecondsUntilHidden = 2500
+                };
+                toastPrompt.Show();
             }
         }
 

@@ -110,7 +110,7 @@ namespace MediaDownloader.Downloader.Model
                     request.TransferStatusChanged -= OnTransferStatusChanged;
                     BackgroundTransferService.Remove(request);
                     _download.OnTransferCompleted(request.TransferError ??
-                        (request.StatusCode == 200 || request.StatusCode == 206 ? null : new MediaDownloaderException("HTTP status " + request.StatusCode)));
+                        (request.StatusCode == 200 || request.StatusCode == 206 ? null : new WebException("HTTP status " + request.StatusCode)));
                     break;
                 case TransferStatus.Transferring:
                     _download.OnWaiting(false);
