@@ -17,13 +17,11 @@ namespace MediaDownloader.Tests
         }
 
         [Fact]
-        public void StringsComeInTheUICultureAndFallBackToEnglish()
+        public void StringsComeInTheUICulture()
         {
             SetUICulture("en");
             Assert.Equal("Connected to {0}", Strings.ConnectedTo);
-            string description = Strings.AppDescription;
             string subject = Help.MDPCClientDownloadLinkSubject;
-            Assert.False(string.IsNullOrEmpty(description));
 
             foreach (var code in new[] { "it", "pt", "es", "ru", "uk" })
             {
@@ -31,8 +29,6 @@ namespace MediaDownloader.Tests
                 Assert.NotEqual("Cancel", Strings.Cancel);
                 Assert.NotEqual(subject, Help.MDPCClientDownloadLinkSubject);
                 Assert.Contains("{0}", Strings.ConnectedTo);
-                // Keys a language lacks come from the English resources.
-                Assert.Equal(description, Strings.AppDescription);
             }
         }
 

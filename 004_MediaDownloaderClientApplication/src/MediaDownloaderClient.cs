@@ -82,12 +82,14 @@ namespace MediaDownloader.Client
         /// </summary>
         public static void Start(string host)
         {
+            Log.Trace("CALL MediaDownloaderClient.Start(string)");
             _instance.Open(host);
         }
 
         /// <summary>Ends the session: no more heartbeats or operations; raises Disconnected.</summary>
         public void Stop()
         {
+            Log.Trace("CALL MediaDownloaderClient.Stop()");
             if (Close())
             {
                 Raise(Disconnected);

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Windows;
 using Coding4Fun.Phone.Controls;
 using MediaDownloader.Application;
+using MediaDownloader.Debug;
 using MediaDownloader.Downloader;
 using MediaDownloader.Downloader.Model;
 using MediaDownloader.Downloader.Types;
@@ -99,6 +100,7 @@ namespace MediaDownloader.ViewModel
         /// </summary>
         public void TriggerDownloadingSinceQueueReleased()
         {
+            Log.Trace("CALL ActiveDownloadViewModel.TriggerDownloadingSinceQueueReleased()");
             if (State == DownloadState.Queued && !ViewModelLocator.ActivityStatic.AskForQueuing())
             {
                 _activeDownload.Start();
@@ -112,6 +114,7 @@ namespace MediaDownloader.ViewModel
         /// </summary>
         public void UpdateAfterDeserialization()
         {
+            Log.Trace("CALL ActiveDownloadViewModel.UpdateAfterDeserialization()");
             ActiveDownloadViewModel running;
             if (Running.TryGetValue(Id, out running))
             {

@@ -14,7 +14,6 @@ using MediaDownloader.UI.Controls;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Net.NetworkInformation;
 using Microsoft.Phone.Tasks;
-using NetworkInterfaceType = Microsoft.Phone.Net.NetworkInformation.NetworkInterfaceType;
 using SdkHelper;
 
 // ReSharper disable CheckNamespace

@@ -3,6 +3,7 @@ using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Windows;
+using MediaDownloader.Application;
 using MediaDownloader.Downloader.Providers;
 using MediaDownloader.Downloader.Types;
 using Newtonsoft.Json;
@@ -121,7 +122,7 @@ namespace MediaDownloader.Downloader.Model
 
         private void BeginTransfer()
         {
-            Link = _provider.ChooseLink(MediaInfo, GetSetting("PreferHD"));
+            Link = _provider.ChooseLink(MediaInfo, IsolatedStorageSettings.ApplicationSettings.GetOrDefault<bool>("PreferHD"));
             if (Link == null)
             {
                 Fail(new MediaDownloaderException("No suitable link"));
@@ -139,7 +140,7 @@ namespace MediaDownloader.Downloader.Model
             }
 
             State = DownloadState.Downloading;
-            MediaDownloadTask.InBackground = GetSetting("DownloadInBackground");
+            MediaDownloadTask.InBackground = IsolatedStorageSettings.ApplicationSettings.GetOrDefault<bool>("DownloadInBackground");
             try
             {
                 MediaDownloadTask.Start(this, Link.Url, TransferLocation);
@@ -217,13 +218,6 @@ namespace MediaDownloader.Downloader.Model
         private static void Dispatch(Action action)
         {
             Deployment.Current.Dispatcher.BeginInvoke(action);
-        }
-
-        private static bool GetSetting(string key)
-        {
-            bool value;
-            IsolatedStorageSettings.ApplicationSettings.TryGetValue(key, out value);
-            return value;
         }
 
         #region Json

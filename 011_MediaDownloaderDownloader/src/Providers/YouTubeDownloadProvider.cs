@@ -26,7 +26,6 @@ namespace MediaDownloader.Downloader.Providers
             {
                 { "small", 50 },
                 { "medium", 100 },
-                { "large", 500 },
                 { "hd720", 1000 },
                 { "hd1080", 2000 }
             };
@@ -35,7 +34,6 @@ namespace MediaDownloader.Downloader.Providers
             {
                 { "video/mp4", "mp4" },
                 { "video/3gpp", "3gp" },
-                { "video/webm", "webm" },
                 { "audio/mp4", "m4a" }
             };
 
