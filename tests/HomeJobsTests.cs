@@ -95,9 +95,9 @@ namespace MediaDownloader.Tests
 
             var titles = NewsAfterStart();
 
-            Assert.Equal(new[] { "Background downloads", "Welcome" }, titles);
-            Assert.Equal("2", Locator.Home.NewNotificationsCount);
-            Assert.Equal(new DateTime(2013, 5, 15, 12, 30, 0), Settings["LastNotificationCreationDate_en"]);
+            Assert.Equal(new[] { "Background downloads", "Audio from YouTube", "Welcome" }, titles);
+            Assert.Equal("3", Locator.Home.NewNotificationsCount);
+            Assert.Equal(DateTime.Today.AddDays(-2.5), Settings["LastNotificationCreationDate_en"]);
             Close();
 
             Assert.Equal(titles, NewsAfterStart());
@@ -112,8 +112,8 @@ namespace MediaDownloader.Tests
             Settings.Set("LastNotificationCreationDate_ru", new DateTime(2013, 2, 1));
             Settings.Set("SelectedCultureCode", "ru");
 
-            Assert.Equal(2, NewsAfterStart().Count);
-            Assert.Equal(new DateTime(2013, 5, 15, 12, 30, 0), Settings["LastNotificationCreationDate_ru"]);
+            Assert.Equal(3, NewsAfterStart().Count);
+            Assert.Equal(DateTime.Today.AddDays(-2.5), Settings["LastNotificationCreationDate_ru"]);
             Assert.Equal(new DateTime(2013, 4, 1), Settings["LastNotificationCreationDate_en"]);
         }
 

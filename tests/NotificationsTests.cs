@@ -33,7 +33,7 @@ namespace MediaDownloader.Tests
         [Fact]
         public void LoadNotifications_RaisesNewerNewsOfTheCultureOnTheUIThread()
         {
-            var since = new DateTime(2013, 4, 1);
+            var since = DateTime.Now.AddMonths(-1);
             var provider = new NotificationsProvider();
             bool onUIThread;
 

@@ -1,5 +1,5 @@
-// Stand-in for the notifications server: the news of News.xml newer than ticks for culture, written
-// as XmlSerializer writes List<Notification>.
+// Stand-in for the notifications server: the news of News.xml newer than ticks for culture, each dated
+// its age before today, written as XmlSerializer writes List<Notification>.
 using System;
 using System.Linq;
 using System.Xml;
@@ -34,12 +34,17 @@ namespace Services
             }
 
             var language = (request.Query("culture") ?? string.Empty).Split('-')[0];
+            // Ages count back from the start of today, so a day's runs serve the same dates and what
+            // the app has read stays read across its restarts.
+            var today = DateTime.Today;
             using (var stream = typeof(NotificationsServer).Assembly.GetManifestResourceStream("News.xml"))
             {
                 var news = XDocument.Load(stream).Root.Elements("Notification")
                     .Where(n => string.Equals((string)n.Attribute("Culture"), language, StringComparison.OrdinalIgnoreCase))
-                    .Where(n => XmlConvert.ToDateTime((string)n.Element("CreationDate"), XmlDateTimeSerializationMode.RoundtripKind).Ticks > ticks)
-                    .Select(n => new XElement("Notification", n.Elements()));
+                    .Select(n => new { Item = n, Date = today.AddDays(-(double)n.Attribute("AgeDays")) })
+                    .Where(n => n.Date.Ticks > ticks)
+                    .Select(n => new XElement("Notification", n.Item.Elements(),
+                        new XElement("CreationDate", XmlConvert.ToString(n.Date, XmlDateTimeSerializationMode.Unspecified))));
                 var list = new XElement("ArrayOfNotification", new XAttribute(XNamespace.Xmlns + "xsi", Xsi), new XAttribute(XNamespace.Xmlns + "xsd", Xsd), news);
                 return ServiceResponse.Xml(new XDeclaration("1.0", "utf-8", null) + Environment.NewLine + list);
             }
