@@ -24,6 +24,8 @@ namespace PhoneHost
         {
             Host.Output = Console.WriteLine;
             Host.AnswerSource = Ask;
+            // Media comes at 20 KB/s, so a download is seen under way.
+            ServicesProxy.MediaBytesPerSecond = 20000;
             using (ServicesProxy.Start())
             {
                 Dispatcher dispatcher = Deployment.Current.Dispatcher;

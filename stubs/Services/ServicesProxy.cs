@@ -28,6 +28,11 @@ namespace Services
         private readonly TcpListener _listener;
         private readonly ConcurrentDictionary<TcpClient, bool> _connections = new ConcurrentDictionary<TcpClient, bool>();
 
+        /// <summary>
+        /// Bytes a second at which audio/* and video/* bodies are sent; 0, the default, sends them at once.
+        /// </summary>
+        public static int MediaBytesPerSecond { get; set; }
+
         public int Port { get; private set; }
 
         public string Address
@@ -284,7 +289,17 @@ namespace Services
             head.Append("Content-Length: ").Append(response.Body.Length).Append("\r\n");
             head.Append("Connection: ").Append(keepAlive ? "keep-alive" : "close").Append("\r\n\r\n");
             stream.Write(Encoding.UTF8.GetBytes(head.ToString()));
-            Write(stream, request.Method == "HEAD" ? new byte[0] : response.Body);
+            var body = request.Method == "HEAD" ? new byte[0] : response.Body;
+            var type = response.ContentType ?? string.Empty;
+            var step = type.StartsWith("audio/") || type.StartsWith("video/") ? MediaBytesPerSecond / 10 : 0;
+            // Media goes at the set pace: a tenth of a second's bytes every tenth of a second.
+            for (var sent = 0; step > 0 && sent < body.Length; sent += step)
+            {
+                stream.Flush();
+                Thread.Sleep(100);
+                stream.Write(body, sent, Math.Min(step, body.Length - sent));
+            }
+            Write(stream, step > 0 ? new byte[0] : body);
         }
 
         private static void Write(Stream stream, byte[] bytes)
