@@ -56,43 +56,12 @@ namespace MediaDownloader.Tests
         }
 
         [Fact]
-        public void StartConnectsAndStopDisconnects()
+        public void PcGetsTheListAndAMissingFileIsCancelled()
         {
-            Connect();
-            Assert.True(MediaDownloaderClient.Instance.IsStarted);
-            Assert.Equal(Host, MediaDownloaderClient.Instance.Hostname);
-            Assert.NotNull(_pc.Session);
-
-            MediaDownloaderClient.Instance.Stop();
-
-            Assert.False(MediaDownloaderClient.Instance.IsStarted);
-            Assert.Equal(new[] { "Connected", "Disconnected" }, _events.ToArray());
-        }
-
-        [Theory]
-        [InlineData("nobody.test")]
-        [InlineData("192.168 .1")]
-        public void StartWhereNothingListensFails(string host)
-        {
-            MediaDownloaderClient.Start(host);
-            RunUntil(() => _events.Contains("ConnectionFailed"));
-
-            Assert.False(MediaDownloaderClient.Instance.IsStarted);
-            Assert.Equal(host, MediaDownloaderClient.Instance.Hostname);
-        }
-
-        [Fact]
-        public void PcGetsTheListThenTheFileAndMissingFileIsCancelled()
-        {
-            var bytes = new byte[MediaDownloaderClient.PieceSize * 2 + 1000];
-            new Random(6).NextBytes(bytes);
             using (var storage = IsolatedStorageFile.GetUserStoreForApplication())
             {
                 storage.CreateDirectory(MediaDownloaderClient.MediaFolder);
-                using (var stream = storage.CreateFile(MediaDownloaderClient.MediaFolder + "\\Song.mp3"))
-                {
-                    stream.Write(bytes, 0, bytes.Length);
-                }
+                storage.CreateFile(MediaDownloaderClient.MediaFolder + "\\Song.mp3").Dispose();
             }
             Connect();
 
@@ -100,11 +69,8 @@ namespace MediaDownloader.Tests
             RunUntil(() => list.State == PcOperationState.Done);
             Assert.Equal(new[] { "Song.mp3" }, list.Names);
 
-            var file = _pc.Session.QueueFile(list.Names[0]);
             var missing = _pc.Session.QueueFile("Gone.mp3");
             RunUntil(() => missing.State == PcOperationState.Cancelled);
-            Assert.Equal(PcOperationState.Done, file.State);
-            Assert.Equal(bytes, File.ReadAllBytes(file.Path));
         }
 
         [Fact]

@@ -3,9 +3,9 @@ using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Windows;
 using MediaDownloader.Application;
+using MediaDownloader.AudioPlaybackAgent;
 using MediaDownloader.Downloader.Model;
 using MediaDownloader.Downloader.Types;
 using MediaDownloader.ViewModel;
@@ -14,6 +14,7 @@ using Newtonsoft.Json.Linq;
 using PhoneHost;
 using WindowsPhone;
 using Xunit;
+using AudioTrack = Microsoft.Phone.BackgroundAudio.AudioTrack;
 
 namespace MediaDownloader.Tests
 {
@@ -65,26 +66,13 @@ namespace MediaDownloader.Tests
             return File.Exists(IsolatedStorageFile.GetFullPath(path));
         }
 
-        /// <summary>The titles in a JSON file of the app's store, null when there is none.</summary>
-        private static string[] Read(string path, string titlePath)
-        {
-            path = IsolatedStorageFile.GetFullPath(path);
-            if (!File.Exists(path))
-            {
-                return null;
-            }
-            var text = File.ReadAllText(path);
-            var json = text.StartsWith("[") ? (JToken)JArray.Parse(text) : JObject.Parse(text)["Downloads"];
-            return json.Select(item => (string)item.SelectToken(titlePath)).ToArray();
-        }
-
         /// <summary>The titles saved in the list's file, read under the lock the app saves it under.</summary>
         private static string Saved()
         {
             lock (typeof(DownloadedViewModel).GetField("Locker", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))
             {
-                var titles = Read(@"Data\Downloaded.json", "FinishedDownload.MediaInfo.Title");
-                return titles == null ? null : string.Join(" ", titles);
+                string path = IsolatedStorageFile.GetFullPath(@"Data\Downloaded.json");
+                return File.Exists(path) ? string.Join(" ", JObject.Parse(File.ReadAllText(path))["Downloads"].Select(item => (string)item.SelectToken("FinishedDownload.MediaInfo.Title"))) : null;
             }
         }
 
@@ -96,21 +84,12 @@ namespace MediaDownloader.Tests
             Assert.Equal(titles, Saved());
         }
 
-        /// <summary>The playlist's titles, read under the mutex the app and the agent share for it.</summary>
+        /// <summary>The playlist's titles as the audio agent reads them.</summary>
         private static string[] Playlist()
         {
-            using (var mutex = new Mutex(false, "MediaDownloaderMutex_322SkullAndBones"))
-            {
-                mutex.WaitOne();
-                try
-                {
-                    return Read(@"Data\Playlist.json", "Title");
-                }
-                finally
-                {
-                    mutex.ReleaseMutex();
-                }
-            }
+            new AudioPlayer();
+            var playlist = (System.Collections.Generic.List<AudioTrack>)typeof(AudioPlayer).GetField("_playlist", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            return playlist.Select(track => track.Title).ToArray();
         }
 
         private static bool IsPlaying(FinishedAudioDownloadViewModel song)
@@ -274,6 +253,40 @@ namespace MediaDownloader.Tests
             Downloaded.PlayAudioCommand.Execute(Song("Zulu"));
             Assert.Equal(new[] { "apple", "beta", "Zulu" }, Playlist());
             RunUntil(() => IsPlaying(Song("Zulu")));
+        }
+
+        [Fact]
+        public void AtItsEndTheLastSongGoesOnToTheFirst()
+        {
+            Start();
+            Add("a", "b");
+            Downloaded.PlayAudioCommand.Execute(Song("b"));
+            RunUntil(() => IsPlaying(Song("b")));
+
+            Player.Position = TimeSpan.FromSeconds(59.5);
+            RunUntil(() => IsPlaying(Song("a")));
+        }
+
+        [Fact]
+        public void ATrackNotInThePlaylistStaysOnSkipPreviousAndAnUnreachableOneIsCleared()
+        {
+            Start();
+            Add("a", "b");
+            Downloaded.PlayAudioCommand.Execute(Song("a"));
+            RunUntil(() => IsPlaying(Song("a")));
+            Finished("other");
+
+            Player.Track = new AudioTrack(new Uri("Downloads/other.mp3", UriKind.Relative), "other", null, null, null);
+            RunUntil(() => Player.PlayerState == PlayState.Playing && Player.Track.Title == "other");
+            Player.SkipPrevious();
+            Player.Pause();
+            RunUntil(() => Player.PlayerState == PlayState.Paused);
+            Assert.Equal("other", Player.Track.Title);
+
+            Player.Track = new AudioTrack(new Uri("Downloads/missing.mp3", UriKind.Relative), "missing", null, null, null);
+            RunUntil(() => Player.Track == null && Player.PlayerState == PlayState.Stopped);
+            Player.Track = new AudioTrack(new Uri("ftp://example.com/a.mp3"), "a", null, null, null);
+            RunUntil(() => Player.PlayerState == PlayState.Shutdown);
         }
     }
 }

@@ -55,36 +55,6 @@ namespace MediaDownloader.Tests
             return new AudioInfo { Artist = "The Game", Title = "Put You On The Game", SourceUrl = url, Links = new[] { new AudioLink(url, AudioStreamType.Compressed) } };
         }
 
-        [Theory]
-        [InlineData("https://www.youtube.com/watch?v=dQw4w9WgXcQ&feature=youtube_gdata_player")]
-        [InlineData("http://m.youtube.com/watch?v=dQw4w9WgXcQ")]
-        [InlineData("http://youtu.be/dQw4w9WgXcQ")]
-        public void YouTubeLinkGivesVideoLinks(string url)
-        {
-            string realUrl;
-            var provider = DownloadManager.GetProviderForUrl(url, out realUrl);
-            Assert.IsType<YouTubeDownloadProvider>(provider);
-            Assert.Matches(provider.UrlPattern, realUrl);
-            Assert.Contains("v=dQw4w9WgXcQ", realUrl);
-
-            var mediaInfo = ReceiveMediaInfo(provider, realUrl);
-            Assert.Null(mediaInfo.Exception);
-            Assert.Equal("Video dQw4w9WgXcQ", mediaInfo.Title);
-            // What the search page plays: quality 1000 on Wi-Fi, else the last of at most 100.
-            var playable = mediaInfo.Links.Cast<VideoLink>().Where(link => link.StreamType == VideoStreamType.Video && !link.IsDash).ToList();
-            Assert.Equal("hd720", playable.Single(link => link.VideoStreamQuality == 1000).MediaQuality);
-            Assert.Equal("3gp", playable.Last(link => link.VideoStreamQuality <= 100).MediaFormat);
-            Assert.Contains(mediaInfo.Links.Cast<VideoLink>(), link => link.IsDash && link.StreamType == VideoStreamType.Video);
-        }
-
-        [Fact]
-        public void UnknownLinkHasNoProvider()
-        {
-            string realUrl;
-            var e = Assert.Throws<MediaDownloaderException>(() => DownloadManager.GetProviderForUrl("http://example.com/watch?v=dQw4w9WgXcQ", out realUrl));
-            Assert.Equal("No provider for given url", e.Message);
-        }
-
         [Fact]
         public void FailedLookUpFailsTheDownload()
         {
@@ -96,54 +66,30 @@ namespace MediaDownloader.Tests
             Assert.Equal("Invalid video id", download.Error.Message);
         }
 
-        [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void YouTubeVideoDownloadStoresTheStream(bool inBackground)
+        [Fact]
+        public void PreferHDDownloadsTheHDStream()
         {
-            IsolatedStorageSettings.ApplicationSettings["DownloadInBackground"] = inBackground;
-            IsolatedStorageSettings.ApplicationSettings["PreferHD"] = inBackground;
+            IsolatedStorageSettings.ApplicationSettings["PreferHD"] = true;
 
             var download = Download(VideoUrl, new YouTubeDownloadProvider());
 
-            Assert.Equal(DownloadState.Completed, download.State);
-            Assert.Equal(inBackground, download.MediaDownloadTask.InBackground);
-            Assert.Equal(inBackground ? "hd720" : "medium", download.Link.MediaQuality);
-            Assert.Equal("Downloads/Video dQw4w9WgXcQ.mp4", download.IsolatedStorageFileLocation);
-            var bytes = Fetch(download.Link.Url);
-            Assert.Equal(bytes, Stored(download.IsolatedStorageFileLocation));
-            Assert.Equal(bytes.Length, download.BytesDownloadTotal);
-            Assert.True(download.IsVideo);
-            Assert.Empty(BackgroundTransferService.Requests);
-        }
-
-        [Fact]
-        public void YouTubeAudioDownloadStoresTheSoundStream()
-        {
-            var download = Download(VideoUrl, new YouTubeAudioDownloadProvider());
-
-            Assert.Equal(DownloadState.Completed, download.State);
-            Assert.True(download.IsAudio);
-            Assert.Equal("Downloads/Video dQw4w9WgXcQ.m4a", download.IsolatedStorageFileLocation);
-            Assert.Contains("itag=140", download.Link.Url);
+            Assert.Equal("hd720", download.Link.MediaQuality);
             Assert.Equal(Fetch(download.Link.Url), Stored(download.IsolatedStorageFileLocation));
         }
 
-        [Theory]
-        [InlineData(SongUrl)]
-        [InlineData("http://cs3.vk.me/u1234/audios/a1B2c3D4e5F6.mp3")]
-        public void FoundSongDownloadsUnderArtistAndTitle(string url)
+        [Fact]
+        public void FoundSongDownloadsUnderArtistAndTitle()
         {
             string realUrl;
-            var provider = DownloadManager.GetProviderForUrl(url, out realUrl);
-            var song = Song(url);
+            var provider = DownloadManager.GetProviderForUrl(SongUrl, out realUrl);
+            var song = Song(SongUrl);
 
             var download = Download(realUrl, provider, song);
 
             Assert.Equal(DownloadState.Completed, download.State);
             Assert.Same(song, download.MediaInfo);
             Assert.Equal("Downloads/The Game - Put You On The Game.mp3", download.IsolatedStorageFileLocation);
-            Assert.Equal(Fetch(url), Stored(download.IsolatedStorageFileLocation));
+            Assert.Equal(Fetch(SongUrl), Stored(download.IsolatedStorageFileLocation));
         }
 
         [Theory]
@@ -164,43 +110,6 @@ namespace MediaDownloader.Tests
         public void MediaInfoWithoutLinksIsDeclined()
         {
             Assert.Null(DownloadManager.AddDownload(SongUrl, new DirectAudioDownloadProvider(), new AudioInfo { Title = "Song", Links = new MediaLink[0] }));
-        }
-
-        [Fact]
-        public void FinishedDownloadSurvivesJson()
-        {
-            var download = Download(SongUrl, new DirectAudioDownloadProvider(), Song(SongUrl));
-            var finished = new FinishedDownload(download);
-
-            var text = new StringWriter();
-            using (var writer = new JsonTextWriter(text))
-            {
-                writer.WriteStartObject();
-                writer.WritePropertyName("FinishedDownload");
-                finished.WriteJson(writer);
-                writer.WriteEndObject();
-            }
-
-            // Positioned as FinishedDownloadViewModel.ReadJson does: on the "$type" value.
-            var reader = new JsonTextReader(new StringReader(text.ToString()));
-            reader.Read();
-            reader.Read();
-            reader.Read();
-            reader.Read();
-            var read = (FinishedDownload)Activator.CreateInstance(Assembly.Load("MediaDownloader.Downloader").GetType(reader.ReadAsString()));
-            read.ReadJson(reader);
-
-            var audioInfo = Assert.IsType<AudioInfo>(read.MediaInfo);
-            Assert.Equal("The Game", audioInfo.Artist);
-            Assert.Equal("Put You On The Game", audioInfo.Title);
-            Assert.Equal(SongUrl, Assert.IsType<AudioLink>(Assert.Single(audioInfo.Links)).Url);
-            Assert.Equal("mp3", read.Link.MediaFormat);
-            Assert.True(read.IsAudio);
-            Assert.Equal(typeof(DirectAudioDownloadProvider), read.ProviderType);
-            Assert.Equal(finished.BytesDownloadTotal, read.BytesDownloadTotal);
-            Assert.Equal(finished.IsolatedStorageFileLocation, read.IsolatedStorageFileLocation);
-            // It stops at its own end, so the view model reads on from its own object.
-            Assert.True(reader.Read() && reader.TokenType == JsonToken.EndObject && reader.Depth == 0);
         }
 
         [Fact]

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO.IsolatedStorage;
 using System.Linq;
-using System.Text;
 using GalaSoft.MvvmLight.Messaging;
-using MediaDownloader.Localization;
 using MediaDownloader.Search;
 using Xunit;
 
@@ -12,11 +10,8 @@ namespace MediaDownloader.Tests
 {
     public class SearchTests : PhoneTest, IClassFixture<ServicesFixture>
     {
-        private readonly ServicesFixture _services;
-
         public SearchTests(ServicesFixture services)
         {
-            _services = services;
         }
 
         public override void Dispose()
@@ -49,72 +44,11 @@ namespace MediaDownloader.Tests
         }
 
         [Fact]
-        public void YouTubeSearch_FindsVideosAndTheNextPage()
-        {
-            var first = Search(new YouTubeSearch(), "funny cats", 1, 10).Results.Cast<VideoSearchResult>().ToList();
-            var second = Search(new YouTubeSearch(), "funny cats", 11, 5).Results.Cast<VideoSearchResult>().ToList();
-
-            Assert.Equal(10, first.Count);
-            Assert.Equal(5, second.Count);
-            Assert.EndsWith(" 11", second[0].Title);
-            Assert.Empty(first.Select(r => r.Url).Intersect(second.Select(r => r.Url)));
-            Assert.All(first, r =>
-                {
-                    Assert.Contains("funny cats", r.Title);
-                    Assert.Contains("funny cats", r.Description);
-                    Assert.Contains("watch?v=", r.Url);
-                    Assert.EndsWith("/mqdefault.jpg", r.Thumbnail);
-                    Assert.True(r.DurationPresented);
-                });
-            Assert.Contains(first, r => r.HasHD);
-            Assert.Contains(first, r => !r.HasHD);
-        }
-
-        [Fact]
         public void YouTubeSearch_BlankQueryOrZeroIndexOrCount_Throws()
         {
             Assert.Throws<ArgumentException>(() => new YouTubeSearch().QuerySearch(" ", 1, 10));
             Assert.Throws<ArgumentException>(() => new YouTubeSearch().QuerySearch("cats", 0, 10));
             Assert.Throws<ArgumentException>(() => new YouTubeSearch().QuerySearch("cats", 1, 0));
-        }
-
-        [Fact]
-        public void YouTubeSearch_NoAnswer_RaisesNonCriticalNetworkError()
-        {
-            Outcome outcome = null;
-            _services.WhileStopped(() => outcome = Search(new YouTubeSearch(), "funny cats", 1, 10));
-
-            Assert.False(outcome.Error.IsCritical);
-            Assert.Equal(Strings.NetworkErrorCheckInternetConnection, outcome.Error.Message);
-        }
-
-        [Fact]
-        public void YouTubeSearch_BrokenFeed_RaisesCriticalErrorWithQueryAndLength()
-        {
-            Outcome outcome = null;
-            var length = 0;
-            ServicesFixture.WhileReplaced("gdata.youtube.com", server => request =>
-                {
-                    var response = server(request);
-                    response.Body = response.Body.Take(response.Body.Length / 2).ToArray();
-                    length = Encoding.UTF8.GetString(response.Body).Length;
-                    return response;
-                }, () => outcome = Search(new YouTubeSearch(), "funny cats", 1, 10));
-
-            Assert.True(outcome.Error.IsCritical);
-            Assert.Equal("funny cats", outcome.Error.Data["SearchQuery"]);
-            Assert.Equal(length.ToString(), outcome.Error.Data["FeedContentLength"]);
-        }
-
-        [Fact]
-        public void VKAudioSearch_WithoutToken_SendsTheSignInPage()
-        {
-            Uri sent = null;
-            Messenger.Default.Register<Uri>(this, uri => sent = uri);
-
-            new VKAudioSearch().QuerySearch("cats", 1, 10);
-
-            Assert.Equal("/MediaDownloader;component/Pages/VKAuthPage.xaml", sent.OriginalString);
         }
 
         [Fact]

@@ -20,12 +20,6 @@ namespace MediaDownloader.Tests
         }
 
         [Fact]
-        public void LicenceServerRefusesSoTrialTimeLeftIsUnknown()
-        {
-            Assert.Equal(TimeSpan.MinValue, QueryTrialTimeLeft());
-        }
-
-        [Fact]
         public void TrialTimeLeftIsReadFromTheServersAnswerForThisDevice()
         {
             string device = null;

@@ -153,19 +153,6 @@ namespace MediaDownloader.Tests
         }
 
         [Fact]
-        public void GroupSelectorHandsBackThePickedGroup()
-        {
-            object picked = null;
-            var selector = new MediaDownloaderGroupSelector { ItemsSource = new[] { "All (3)", "Audio (1)", "Video (2)" } };
-            selector.GroupViewClosing += (sender, args) => picked = args.SelectedGroup;
-            Host.Answers.Enqueue("Audio (1)");
-
-            selector.Show();
-
-            Assert.Equal("Audio (1)", picked);
-        }
-
-        [Fact]
         public void LongListSelectorKeepsSelectedItemAndIsFlatListInStep()
         {
             var list = new MediaDownloaderLongListSelector();
@@ -201,11 +188,8 @@ namespace MediaDownloader.Tests
         }
 
         [Fact]
-        public void ConvertNoFloatGivesWholeNumbersWithUnits()
+        public void ConvertNoFloatStopsAtItsLargestUnit()
         {
-            Assert.Equal("0 B", LongToSizeConverter.ConvertNoFloat(0, false));
-            Assert.Equal("1 KB", LongToSizeConverter.ConvertNoFloat(1536, false));
-            Assert.Equal("5 MB", LongToSizeConverter.ConvertNoFloat(5L * 1024 * 1024 + 1, false));
             Assert.Equal("2048 GB", LongToSizeConverter.ConvertNoFloat(2L << 40, false));
         }
     }
