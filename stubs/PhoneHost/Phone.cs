@@ -38,7 +38,7 @@ namespace PhoneHost
             "click <name>                  taps a named element of the current page\n" +
             "back                          the back key (on the first page it closes the app)\n" +
             "leave | return | close        sends the app to the background, brings it back, closes it\n" +
-            "volume play|pause|next|previous   the phone's volume control for the background audio\n" +
+            "volume play|pause|next|previous   the phone's volume control for the background audio (no buttons while it has no track)\n" +
             "network wifi|ethernet|gsm|cdma|none   the phone's connection; the app is told of the change\n" +
             "pc wifi <address> | list | get <name>   the PC companion: reached at a Wi-Fi address too; asks the\n" +
             "                              connected phone for its media list or a file\n" +
@@ -195,6 +195,11 @@ namespace PhoneHost
                     return Close;
                 case "volume ":
                     BackgroundAudioPlayer player = BackgroundAudioPlayer.Instance;
+                    if (player.Track == null)
+                    {
+                        // A phone shows no transport buttons while the background audio player has no track.
+                        return () => Say("volume: no track, so no buttons to press");
+                    }
                     switch (first)
                     {
                         case "play":
