@@ -275,6 +275,11 @@ namespace System.Windows.Controls
                         MediaEnded(this, new RoutedEventArgs { OriginalSource = this });
                     }
                 }
+                else if (_endTimer == timer && CurrentState == MediaElementState.Playing)
+                {
+                    // The timer can wake a moment before the clock reaches the end: it waits the rest.
+                    ScheduleEnd();
+                }
             }), null, left < TimeSpan.Zero ? TimeSpan.Zero : left, Timeout.InfiniteTimeSpan);
             Timer old = Interlocked.Exchange(ref _endTimer, timer);
             if (old != null)
