@@ -1,9 +1,11 @@
 // Stand-in for YouTube's video information and media servers (www.youtube.com): for any video id
 // a title and stream maps of several qualities (picture and sound together, except for a live video;
 // DASH picture-only and sound-only), and the bytes behind each stream, computed from the id and the
-// stream's itag.
+// stream's itag (an MP4 stream starts with its movie header).
 using System;
+using System.Buffers.Binary;
 using System.Linq;
+using System.Text;
 using System.Text.RegularExpressions;
 
 namespace Services
@@ -11,6 +13,9 @@ namespace Services
     public static class YouTubeVideos
     {
         public const string Host = "www.youtube.com";
+
+        /// <summary>Bytes a second (32 kbit/s): an MP4 stream's header gives the time its size takes at this rate.</summary>
+        private const int BytesPerSecond = 4000;
 
         private sealed class Stream
         {
@@ -63,6 +68,18 @@ namespace Services
             }
             var body = new byte[stream.Size];
             new Random(Seed(id) * 31 + stream.Itag).NextBytes(body);
+            if (stream.Type.EndsWith("/mp4"))
+            {
+                // A 'moov' box holding a version 0 'mvhd' (108 bytes) whose timescale is the byte rate
+                // and whose duration is the size, the rest of the stream random.
+                Array.Clear(body, 0, 116);
+                BinaryPrimitives.WriteInt32BigEndian(body, 116);
+                Encoding.ASCII.GetBytes("moov", 0, 4, body, 4);
+                BinaryPrimitives.WriteInt32BigEndian(body.AsSpan(8), 108);
+                Encoding.ASCII.GetBytes("mvhd", 0, 4, body, 12);
+                BinaryPrimitives.WriteInt32BigEndian(body.AsSpan(28), BytesPerSecond);
+                BinaryPrimitives.WriteInt32BigEndian(body.AsSpan(32), stream.Size);
+            }
             return ServiceResponse.Bytes(body, stream.Type);
         }
 
