@@ -36,6 +36,10 @@ namespace PhoneHost
             "                              or 'swipe N' (the pivot's SelectionChanged when swiped to tab N)\n" +
             "swipe <N>                     swipes the start page's pivot to tab N (0 Home, 1 Activity, 2 Downloaded, 3 Search)\n" +
             "click <name>                  taps a named element of the current page\n" +
+            "doubletap <name>              double-taps it\n" +
+            "slide <name> <value>          a finger on a named slider moves it to the value, then leaves it\n" +
+            "open <address>                opens a page address as a link into the app does; the address is the rest\n" +
+            "                              of the line (/MediaDownloader.UI;component/MediaDownloaderPlayerPage.xaml?path=<file>)\n" +
             "back                          the back key (on the first page it closes the app)\n" +
             "leave | return | close        sends the app to the background, brings it back, closes it\n" +
             "volume play|pause|next|previous   the phone's volume control for the background audio (no buttons while it has no track)\n" +
@@ -173,8 +177,22 @@ namespace PhoneHost
                         change();
                     };
                 case "click ":
+                case "doubletap ":
                     var element = (UIElement)Page.FindName(first);
-                    return element == null ? null : (Action)element.RaiseTap;
+                    return element == null ? null : verb == "click" ? element.RaiseTap : (Action)element.RaiseDoubleTap;
+                case "slide +":
+                    var slider = Page.FindName(first) as Slider;
+                    double to = double.Parse(rest, CultureInfo.InvariantCulture);
+                    return slider == null ? null : (Action)(() =>
+                    {
+                        slider.RaiseMouse(true);
+                        slider.Value = to;
+                        slider.RaiseMouse(false);
+                    });
+                case "open ":
+                case "open +":
+                    var address = new Uri(rest == null ? first : first + " " + rest, UriKind.Relative);
+                    return () => App.RootFrame.Navigate(address);
                 case "back":
                     return () =>
                     {
