@@ -176,7 +176,6 @@ namespace MediaDownloader.Tests
             NetworkInterface.NetworkInterfaceType = NetworkInterfaceType.MobileBroadbandGsm;
             var activity = StartActivity();
             ViewModelLocator.SettingsStatic.DownloadInBackground = true;
-            RunUntil(() => ViewModelLocator.ApplicationStatic.ConnectedTo2G);
 
             WhileHeld(() =>
             {

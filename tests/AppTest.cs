@@ -6,6 +6,8 @@ using System.Reflection;
 using System.Windows;
 using GalaSoft.MvvmLight.Messaging;
 using MediaDownloader.Application;
+using MediaDownloader.Client;
+using MediaDownloader.Notifications;
 using MediaDownloader.ViewModel;
 using Microsoft.Phone.BackgroundAudio;
 using Microsoft.Phone.Net.NetworkInformation;
@@ -30,13 +32,23 @@ namespace MediaDownloader.Tests
             get { return Phone.Locator; }
         }
 
-        /// <summary>Starts the app and runs the UI thread until the start page is shown.</summary>
+        /// <summary>
+        /// Starts the app and runs the UI thread until the start page is shown and the app has told its
+        /// view models the connection, as a user sees it before typing (the news answered or the offline text shown).
+        /// </summary>
         protected static void Start()
         {
             Messenger.Reset();
             ApplicationViewModel.TrackingSent = false;
+            // Nor have the news provider and the PC client, made once a process, any listener or news yet.
+            typeof(NotificationsProvider).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            foreach (var name in new[] { "Connected", "Disconnected", "ConnectionFailed" })
+            {
+                typeof(MediaDownloaderClient).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(MediaDownloaderClient.Instance, null);
+            }
             Phone.Start();
-            RunUntil(() => Phone.Page is MainPage);
+            RunUntil(() => Phone.Page is MainPage && Locator.Application.ConnectionType == NetworkInterface.NetworkInterfaceType &&
+                           (Locator.Home.NotificationsStatus != null || Locator.Home.HasNewNotifications));
         }
 
         /// <summary>Closes the app (back on its first page); the view models it had are gone with the process.</summary>

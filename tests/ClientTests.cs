@@ -38,6 +38,8 @@ namespace MediaDownloader.Tests
         public override void Dispose()
         {
             MediaDownloaderClient.Instance.Stop();
+            MediaDownloaderClient.HeartbeatInterval = TimeSpan.FromSeconds(5);
+            MediaDownloaderClient.PollInterval = TimeSpan.FromSeconds(1);
             MediaDownloaderClient.Instance.Connected -= _connected;
             MediaDownloaderClient.Instance.Disconnected -= _disconnected;
             MediaDownloaderClient.Instance.ConnectionFailed -= _failed;

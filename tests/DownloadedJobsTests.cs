@@ -275,6 +275,8 @@ namespace MediaDownloader.Tests
             Downloaded.PlayAudioCommand.Execute(Song("a"));
             RunUntil(() => IsPlaying(Song("a")));
             Finished("other");
+            Player.Stop();
+            RunUntil(() => Player.PlayerState == PlayState.Stopped);
 
             Player.Track = new AudioTrack(new Uri("Downloads/other.mp3", UriKind.Relative), "other", null, null, null);
             RunUntil(() => Player.PlayerState == PlayState.Playing && Player.Track.Title == "other");

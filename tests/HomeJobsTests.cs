@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
-using System.Reflection;
 using MediaDownloader.Application;
 using MediaDownloader.Client;
 using MediaDownloader.Localization;
-using MediaDownloader.Notifications;
 using MediaDownloader.ViewModel;
 using Microsoft.Phone.Net.NetworkInformation;
 using Services;
@@ -28,17 +26,6 @@ namespace MediaDownloader.Tests
             get { return IsolatedStorageSettings.ApplicationSettings; }
         }
 
-        /// <summary>Starts as a new process would: the news provider and the PC client have no listeners yet.</summary>
-        private static void StartNew()
-        {
-            typeof(NotificationsProvider).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            foreach (var name in new[] { "Connected", "Disconnected", "ConnectionFailed" })
-            {
-                typeof(MediaDownloaderClient).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(MediaDownloaderClient.Instance, null);
-            }
-            Start();
-        }
-
         private static void Download(params string[] urls)
         {
             int count = Locator.Downloaded.Downloads.Count + urls.Length;
@@ -52,7 +39,7 @@ namespace MediaDownloader.Tests
 
         private static List<string> NewsAfterStart()
         {
-            StartNew();
+            Start();
             RunUntil(() => !Locator.Home.IsNotificationsLoading && Locator.Home.NotificationsStatus != null || Locator.Home.HasNewNotifications);
             return Locator.Home.Notifications.Select(n => n.Title).ToList();
         }
@@ -67,7 +54,7 @@ namespace MediaDownloader.Tests
         [Fact]
         public void Statistics_FollowTheDownloadedListAndTheTilesOpenItFiltered()
         {
-            StartNew();
+            Start();
             var changed = new List<string>();
             Locator.Home.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
 
@@ -135,7 +122,7 @@ namespace MediaDownloader.Tests
         {
             var pc = new PcCompanion(Path.Combine(IsolatedStorageFile.Root, "pc")) { Output = line => { } };
             pc.Register(PcHost);
-            StartNew();
+            Start();
             Download(SongUrl);
 
             Host.Answers.Enqueue("nobody.test");
@@ -154,7 +141,7 @@ namespace MediaDownloader.Tests
             Assert.False(Locator.Home.IsConnectedToPCClient);
             Close();
 
-            StartNew();
+            Start();
             Locator.Home.ConnectToPCCommand.Execute(null);
             RunUntil(() => CountShown("toast: " + string.Format(Strings.ConnectedTo, PcHost)) == 2);
             Assert.Equal(1, CountShown("input: " + Strings.ConnectToPCClient2));
@@ -164,7 +151,7 @@ namespace MediaDownloader.Tests
         public void PcOnEthernet_UsesTheUsbAddressAndWarnsWhenItFails()
         {
             NetworkInterface.NetworkInterfaceType = NetworkInterfaceType.Ethernet;
-            StartNew();
+            Start();
 
             Locator.Home.ConnectToPCCommand.Execute(null);
             RunUntil(() => Locator.Home.IsConnectedToPCClient);

@@ -82,7 +82,6 @@ namespace MediaDownloader.Tests
         {
             NetworkInterface.NetworkInterfaceType = NetworkInterfaceType.MobileBroadbandGsm;
             Start();
-            RunUntil(() => Locator.Application.ConnectionType == NetworkInterfaceType.MobileBroadbandGsm);
 
             Type("run Search.SearchBoxGotFocusCommand", "set Search.Query funny cats", "run Search.ExpandSearchBoxCommand");
             RunUntil(() => Locator.Search.Results.Count == 10);
@@ -97,7 +96,12 @@ namespace MediaDownloader.Tests
             Type("set Search.IsAudioMode true");
             Restart();
 
-            Search("cats");
+            // What nothing holds is collected while the user signs in.
+            ServicesFixture.WhileReplaced("oauth.vk.com", server => request =>
+                {
+                    GC.Collect();
+                    return server(request);
+                }, () => Search("cats"));
             RunUntil(() => Phone.Page is MainPage && Locator.Search.Results.Count > 0);
 
             Assert.Equal(1, CountShown("navigate: /MediaDownloader;component/Pages/VKAuthPage.xaml"));
@@ -143,7 +147,6 @@ namespace MediaDownloader.Tests
         public void ACriticalErrorOffersAReportAndTheSameQueryCanBeTriedAgain()
         {
             Start();
-            RunUntil(() => Locator.Application.ConnectionType == NetworkInterfaceType.Wireless80211);
             Host.Answers.Enqueue("Send report");
 
             ServicesFixture.WhileReplaced("gdata.youtube.com", server => request =>

@@ -21,11 +21,6 @@ namespace MediaDownloader.Tests
     /// <summary>The jobs of issue 8, each as the start command runs them.</summary>
     public class StartTests : AppTest
     {
-        private static void WaitForNetworkCheck()
-        {
-            RunUntil(() => Locator.Application.ConnectionType == NetworkInterface.NetworkInterfaceType && Locator.Home.NotificationsStatus != null);
-        }
-
         /// <summary>Runs the UI thread for a while, for what should not happen.</summary>
         private static void RunFor(double seconds)
         {
@@ -123,14 +118,12 @@ namespace MediaDownloader.Tests
         {
             NetworkInterface.NetworkInterfaceType = NetworkInterfaceType.None;
             Start();
-            WaitForNetworkCheck();
             RunUntil(() => CountShown("message: " + Strings.OfflineMode) == 1);
             Assert.Equal(Strings.NoInternetAccess, Locator.Home.NotificationsStatus);
             Assert.False(Locator.Activity.AddNewDownloadCommand.CanExecute(null));
             Assert.False(Locator.Search.ExpandSearchBoxCommand.CanExecute(null));
 
             Restart();
-            WaitForNetworkCheck();
             RunFor(0.5);
             Assert.Equal(1, CountShown("message: " + Strings.OfflineMode));
 
@@ -161,7 +154,6 @@ namespace MediaDownloader.Tests
 
             IsolatedStorageSettings.ApplicationSettings.Set("TrialTimeLeft", TimeSpan.Zero);
             Restart();
-            WaitForNetworkCheck();
             Assert.False(Locator.Activity.AddNewDownloadCommand.CanExecute(null));
             Assert.False(Locator.Search.ExpandSearchBoxCommand.CanExecute(null));
             Locator.Application.BuyCommand.Execute(null);
@@ -194,7 +186,6 @@ namespace MediaDownloader.Tests
         {
             NetworkInterface.NetworkInterfaceType = NetworkInterfaceType.MobileBroadbandGsm;
             Start();
-            WaitForNetworkCheck();
             Host.Answers.Enqueue(Strings.Yes);
 
             Deployment.Current.Dispatcher.BeginInvoke(() => { throw new InvalidOperationException("Broken on purpose"); });

@@ -60,6 +60,12 @@ namespace MediaDownloader.ViewModel
         private ObservableCollection<SearchResult> _results;
 
         /// <summary>
+        /// The last search sent: held until it answers, as the sign-in reply reaches a VK search only
+        /// through the messenger, which holds it weakly.
+        /// </summary>
+        private BaseSearch _search;
+
+        /// <summary>
         /// Previous query.
         /// </summary>
         private string _previousQuery;
@@ -278,6 +284,7 @@ namespace MediaDownloader.ViewModel
                 search = new YouTubeSearch();
             }
 
+            _search = search;
             search.SearchCompleted += OnSearchCompleted;
             search.SearchError += OnSearchError;
             search.QuerySearch(Query, StartIndex, _maxResults);
@@ -454,6 +461,7 @@ namespace MediaDownloader.ViewModel
                 search = new YouTubeSearch();
             }
 
+            _search = search;
             search.SearchCompleted += OnSearchCompleted;
             search.SearchError += OnSearchError;
             search.QuerySearch(Query, StartIndex, _maxResults);
