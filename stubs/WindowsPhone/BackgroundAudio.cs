@@ -44,12 +44,6 @@ namespace Microsoft.Phone.BackgroundAudio
     [Flags]
     public enum EnabledPlayerControls
     {
-        None = 0,
-        SkipNext = 1,
-        SkipPrevious = 2,
-        FastForward = 4,
-        Rewind = 8,
-        Pause = 16,
         All = 31
     }
 
@@ -64,26 +58,14 @@ namespace Microsoft.Phone.BackgroundAudio
         {
             Source = source;
             Title = title;
-            Artist = artist;
-            Album = album;
-            AlbumArt = albumArt;
             Tag = tag;
-            PlayerControls = enabledControls;
         }
 
         public Uri Source { get; private set; }
 
         public string Title { get; set; }
 
-        public string Artist { get; set; }
-
-        public string Album { get; set; }
-
-        public Uri AlbumArt { get; set; }
-
         public string Tag { get; set; }
-
-        public EnabledPlayerControls PlayerControls { get; set; }
 
         /// <summary>Known once the player has loaded the track.</summary>
         public TimeSpan Duration { get; internal set; }

@@ -14,22 +14,12 @@ namespace Microsoft.Phone.BackgroundTransfer
     {
         None,
         Transferring,
-        Waiting,
-        WaitingForWiFi,
-        WaitingForExternalPower,
-        WaitingForExternalPowerDueToBatterySaverMode,
-        WaitingForNonVoiceBlockingNetwork,
-        Paused,
-        Completed,
-        Unknown
+        Completed
     }
 
     [Flags]
     public enum TransferPreferences
     {
-        None = 0,
-        AllowCellular = 1,
-        AllowBattery = 2,
         AllowCellularAndBattery = 3
     }
 
@@ -52,15 +42,12 @@ namespace Microsoft.Phone.BackgroundTransfer
             RequestId = Guid.NewGuid().ToString();
             RequestUri = requestUri;
             DownloadLocation = downloadLocation;
-            Method = "GET";
             TotalBytesToReceive = -1;
         }
 
         public string RequestId { get; private set; }
         public Uri RequestUri { get; private set; }
         public Uri DownloadLocation { get; set; }
-        public string Method { get; set; }
-        public string Tag { get; set; }
         public TransferPreferences TransferPreferences { get; set; }
         public TransferStatus TransferStatus { get; private set; }
         public long BytesReceived { get; private set; }

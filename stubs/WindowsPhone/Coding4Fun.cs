@@ -10,19 +10,11 @@ namespace Coding4Fun.Phone.Controls
 {
     public enum PopUpResult
     {
-        Ok,
-        Cancelled,
-        NoResponse,
-        UserDismissed
     }
 
     public class PopUpEventArgs<T, TPopUpResult> : EventArgs
     {
         public T Result { get; set; }
-
-        public TPopUpResult PopUpResult { get; set; }
-
-        public Exception Error { get; set; }
     }
 
     public class ToastPrompt
@@ -67,8 +59,6 @@ namespace Coding4Fun.Phone.Controls
     {
         public string Title { get; set; }
 
-        public string Message { get; set; }
-
         /// <summary>The text the field starts with.</summary>
         public string Value { get; set; }
 
@@ -83,12 +73,10 @@ namespace Coding4Fun.Phone.Controls
         /// </summary>
         public void Show()
         {
-            string text = string.IsNullOrEmpty(Message) ? Title : Title + ": " + Message;
-            string answer = Host.Ask("input", text + " (value: " + Value + ")");
+            string answer = Host.Ask("input", Title + " (value: " + Value + ")");
             var args = new PopUpEventArgs<string, PopUpResult>
             {
-                Result = answer,
-                PopUpResult = answer == null ? PopUpResult.Cancelled : PopUpResult.Ok
+                Result = answer
             };
             Deployment.Current.Dispatcher.BeginInvoke(() =>
             {

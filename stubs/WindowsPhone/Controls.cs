@@ -19,9 +19,7 @@ namespace System.Windows
     {
         None = 0,
         OK = 1,
-        Cancel = 2,
-        Yes = 6,
-        No = 7
+        Cancel = 2
     }
 
     public delegate void PropertyChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e);
@@ -53,16 +51,10 @@ namespace System.Windows
 
     public class DependencyPropertyChangedEventArgs : EventArgs
     {
-        public DependencyPropertyChangedEventArgs(DependencyProperty property, object oldValue, object newValue)
+        public DependencyPropertyChangedEventArgs(object newValue)
         {
-            Property = property;
-            OldValue = oldValue;
             NewValue = newValue;
         }
-
-        public DependencyProperty Property { get; private set; }
-
-        public object OldValue { get; private set; }
 
         public object NewValue { get; private set; }
     }
@@ -86,32 +78,27 @@ namespace System.Windows
             _values[dp] = value;
             if (!Equals(old, value) && dp.Metadata.PropertyChangedCallback != null)
             {
-                dp.Metadata.PropertyChangedCallback(this, new DependencyPropertyChangedEventArgs(dp, old, value));
+                dp.Metadata.PropertyChangedCallback(this, new DependencyPropertyChangedEventArgs(value));
             }
         }
     }
 
     public class RoutedEventArgs : EventArgs
     {
-        public object OriginalSource { get; set; }
     }
 
     public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);
 
     public class ExceptionRoutedEventArgs : RoutedEventArgs
     {
-        public Exception ErrorException { get; set; }
     }
 
     public class RoutedPropertyChangedEventArgs<T> : RoutedEventArgs
     {
         public RoutedPropertyChangedEventArgs(T oldValue, T newValue)
         {
-            OldValue = oldValue;
             NewValue = newValue;
         }
-
-        public T OldValue { get; private set; }
 
         public T NewValue { get; private set; }
     }
@@ -148,11 +135,6 @@ namespace System.Windows
             }
             set { base[key] = value; }
         }
-
-        public bool Contains(object key)
-        {
-            return ContainsKey(key);
-        }
     }
 
     public class UIElement : DependencyObject
@@ -178,7 +160,7 @@ namespace System.Windows
         /// <summary>The host's finger: a tap here, passed up to the parents until one handles it.</summary>
         public void RaiseTap()
         {
-            var args = new GestureEventArgs { OriginalSource = this };
+            var args = new GestureEventArgs();
             for (UIElement element = this; element != null && !args.Handled; element = element.ParentElement)
             {
                 if (element.Tap != null)
@@ -195,7 +177,7 @@ namespace System.Windows
 
         public void RaiseDoubleTap()
         {
-            var args = new GestureEventArgs { OriginalSource = this };
+            var args = new GestureEventArgs();
             for (UIElement element = this; element != null && !args.Handled; element = element.ParentElement)
             {
                 if (element.DoubleTap != null)
@@ -211,7 +193,7 @@ namespace System.Windows
             MouseEventHandler handler = enter ? MouseEnter : MouseLeave;
             if (handler != null)
             {
-                handler(this, new MouseEventArgs { OriginalSource = this });
+                handler(this, new MouseEventArgs());
             }
         }
 
@@ -233,8 +215,6 @@ namespace System.Windows
 
         public object DataContext { get; set; }
 
-        public object Tag { get; set; }
-
         public Thickness Margin { get; set; }
 
         public double Width
@@ -254,11 +234,6 @@ namespace System.Windows
             get { return _resources; }
         }
 
-        public DependencyObject Parent
-        {
-            get { return ParentElement; }
-        }
-
         public event RoutedEventHandler Loaded;
 
         public object FindName(string name)
@@ -275,7 +250,7 @@ namespace System.Windows
         {
             if (Loaded != null)
             {
-                Loaded(this, new RoutedEventArgs { OriginalSource = this });
+                Loaded(this, new RoutedEventArgs());
             }
         }
     }
@@ -307,31 +282,8 @@ namespace System.Windows.Controls
 {
     public class Control : FrameworkElement
     {
-        private static Control _focused;
-
-        public bool IsEnabled { get; set; }
-
-        public event RoutedEventHandler GotFocus;
-
-        public event RoutedEventHandler LostFocus;
-
-        public Control()
-        {
-            IsEnabled = true;
-        }
-
         public bool Focus()
         {
-            Control old = _focused;
-            _focused = this;
-            if (old != this && old != null && old.LostFocus != null)
-            {
-                old.LostFocus(old, new RoutedEventArgs { OriginalSource = old });
-            }
-            if (old != this && GotFocus != null)
-            {
-                GotFocus(this, new RoutedEventArgs { OriginalSource = this });
-            }
             return true;
         }
     }
@@ -389,7 +341,7 @@ namespace System.Windows.Controls
         {
             if (Click != null)
             {
-                Click(this, new RoutedEventArgs { OriginalSource = this });
+                Click(this, new RoutedEventArgs());
             }
         }
     }
@@ -445,7 +397,6 @@ namespace System.Windows.Controls
 
     public class TextBox : Control
     {
-        public string Text { get; set; }
     }
 
     public class Image : FrameworkElement
@@ -458,8 +409,6 @@ namespace System.Windows.Controls
         private double _value;
 
         private double _maximum = 10;
-
-        public double Minimum { get; set; }
 
         public double Maximum
         {
@@ -480,7 +429,7 @@ namespace System.Windows.Controls
                 _value = value;
                 if (old != value && ValueChanged != null)
                 {
-                    ValueChanged(this, new RoutedPropertyChangedEventArgs<double>(old, value) { OriginalSource = this });
+                    ValueChanged(this, new RoutedPropertyChangedEventArgs<double>(old, value));
                 }
             }
         }

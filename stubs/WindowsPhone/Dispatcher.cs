@@ -11,27 +11,14 @@ namespace System.Windows.Threading
     {
         private readonly BlockingCollection<Action> _queue = new BlockingCollection<Action>();
 
-        private Thread _uiThread;
-
-        public bool CheckAccess()
-        {
-            return _uiThread == null || _uiThread == Thread.CurrentThread;
-        }
-
         public void BeginInvoke(Action action)
         {
             _queue.Add(action);
         }
 
-        public void BeginInvoke(Delegate method, params object[] args)
-        {
-            _queue.Add(() => method.DynamicInvoke(args));
-        }
-
         /// <summary>Runs what is queued now on the calling thread; returns how many ran.</summary>
         public int RunPending()
         {
-            _uiThread = Thread.CurrentThread;
             int count = 0;
             Action action;
             while (_queue.TryTake(out action))
@@ -45,7 +32,6 @@ namespace System.Windows.Threading
         /// <summary>Runs queued work as it comes until the condition holds or the time is up; true if it holds.</summary>
         public bool RunUntil(Func<bool> condition, TimeSpan timeout)
         {
-            _uiThread = Thread.CurrentThread;
             var watch = Stopwatch.StartNew();
             while (true)
             {
@@ -70,7 +56,6 @@ namespace System.Windows.Threading
         /// <summary>The host's loop: runs queued work until cancelled.</summary>
         public void Run(CancellationToken cancellation)
         {
-            _uiThread = Thread.CurrentThread;
             try
             {
                 foreach (Action action in _queue.GetConsumingEnumerable(cancellation))
@@ -192,18 +177,6 @@ namespace GalaSoft.MvvmLight.Threading
             if (UIDispatcher == null)
             {
                 UIDispatcher = Deployment.Current.Dispatcher;
-            }
-        }
-
-        public static void CheckBeginInvokeOnUI(Action action)
-        {
-            if (UIDispatcher.CheckAccess())
-            {
-                action();
-            }
-            else
-            {
-                UIDispatcher.BeginInvoke(action);
             }
         }
     }

@@ -11,7 +11,6 @@ namespace System.IO.IsolatedStorage
     public class IsolatedStorageException : Exception
     {
         public IsolatedStorageException(string message) : base(message) { }
-        public IsolatedStorageException(string message, Exception inner) : base(message, inner) { }
     }
 
     public sealed class IsolatedStorageFile : IDisposable
@@ -57,16 +56,6 @@ namespace System.IO.IsolatedStorage
             return Path.Combine(Root, relative);
         }
 
-        public long AvailableFreeSpace
-        {
-            get { return new DriveInfo(Path.GetFullPath(Root)).AvailableFreeSpace; }
-        }
-
-        public long Quota
-        {
-            get { return long.MaxValue; }
-        }
-
         public bool FileExists(string path)
         {
             return File.Exists(GetFullPath(path));
@@ -82,11 +71,6 @@ namespace System.IO.IsolatedStorage
             Directory.CreateDirectory(GetFullPath(path));
         }
 
-        public void DeleteDirectory(string path)
-        {
-            Directory.Delete(GetFullPath(path));
-        }
-
         public void DeleteFile(string path)
         {
             string full = GetFullPath(path);
@@ -99,11 +83,6 @@ namespace System.IO.IsolatedStorage
             {
                 CreationTimes.Remove(full);
             }
-        }
-
-        public void CopyFile(string source, string destination)
-        {
-            CopyFile(source, destination, false);
         }
 
         public void CopyFile(string source, string destination, bool overwrite)
@@ -130,22 +109,7 @@ namespace System.IO.IsolatedStorage
             return File.GetCreationTime(full);
         }
 
-        public DateTimeOffset GetLastWriteTime(string path)
-        {
-            return File.GetLastWriteTime(GetFullPath(path));
-        }
-
         public string[] GetFileNames(string searchPattern)
-        {
-            return GetNames(searchPattern, false);
-        }
-
-        public string[] GetDirectoryNames(string searchPattern)
-        {
-            return GetNames(searchPattern, true);
-        }
-
-        private static string[] GetNames(string searchPattern, bool directories)
         {
             string full = GetFullPath(searchPattern);
             string folder = Path.GetDirectoryName(full);
@@ -154,7 +118,7 @@ namespace System.IO.IsolatedStorage
             {
                 return new string[0];
             }
-            string[] found = directories ? Directory.GetDirectories(folder, pattern) : Directory.GetFiles(folder, pattern);
+            string[] found = Directory.GetFiles(folder, pattern);
             for (int i = 0; i < found.Length; i++)
             {
                 found[i] = Path.GetFileName(found[i]);
@@ -170,11 +134,6 @@ namespace System.IO.IsolatedStorage
         public IsolatedStorageFileStream OpenFile(string path, FileMode mode, FileAccess access)
         {
             return new IsolatedStorageFileStream(path, mode, access, this);
-        }
-
-        public IsolatedStorageFileStream OpenFile(string path, FileMode mode, FileAccess access, FileShare share)
-        {
-            return new IsolatedStorageFileStream(path, mode, access, share, this);
         }
 
         public IsolatedStorageFileStream CreateFile(string path)

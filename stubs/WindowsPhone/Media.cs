@@ -43,8 +43,6 @@ namespace System.Windows.Media.Imaging
 {
     public class BitmapImage : ImageSource
     {
-        public BitmapImage() { }
-
         public BitmapImage(Uri uriSource)
         {
             UriSource = uriSource;
@@ -121,10 +119,6 @@ namespace System.Windows.Media.Animation
             }
             Deployment.Current.Dispatcher.BeginInvoke(() => RaiseCompleted());
         }
-
-        public void Stop()
-        {
-        }
     }
 }
 
@@ -134,7 +128,6 @@ namespace System.Windows.Controls
     {
         Closed,
         Opening,
-        Buffering,
         Playing,
         Paused,
         Stopped
@@ -206,12 +199,12 @@ namespace System.Windows.Controls
                 {
                     length = ReadLength(stream);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     CurrentState = MediaElementState.Closed;
                     if (MediaFailed != null)
                     {
-                        MediaFailed(this, new ExceptionRoutedEventArgs { OriginalSource = this, ErrorException = ex });
+                        MediaFailed(this, new ExceptionRoutedEventArgs());
                     }
                     return;
                 }
@@ -220,7 +213,7 @@ namespace System.Windows.Controls
                 CurrentState = MediaElementState.Paused;
                 if (MediaOpened != null)
                 {
-                    MediaOpened(this, new RoutedEventArgs { OriginalSource = this });
+                    MediaOpened(this, new RoutedEventArgs());
                 }
                 Play();
             });
@@ -245,15 +238,6 @@ namespace System.Windows.Controls
             }
         }
 
-        public void Stop()
-        {
-            lock (_sync)
-            {
-                _position = TimeSpan.Zero;
-                CurrentState = MediaElementState.Stopped;
-            }
-        }
-
         /// <summary>Raises MediaEnded on the UI thread when the clock reaches the end.</summary>
         private void ScheduleEnd()
         {
@@ -272,7 +256,7 @@ namespace System.Windows.Controls
                     CurrentState = MediaElementState.Stopped;
                     if (MediaEnded != null)
                     {
-                        MediaEnded(this, new RoutedEventArgs { OriginalSource = this });
+                        MediaEnded(this, new RoutedEventArgs());
                     }
                 }
                 else if (_endTimer == timer && CurrentState == MediaElementState.Playing)

@@ -6,8 +6,7 @@ namespace System.Windows
 {
     public enum MessageBoxButton
     {
-        OK = 0,
-        OKCancel = 1
+        OK = 0
     }
 
     public static class MessageBox
@@ -15,14 +14,14 @@ namespace System.Windows
         /// <summary>Asked as the XNA message box is: the answer is a button's text or index; none (back) is None.</summary>
         public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button)
         {
-            string[] choices = button == MessageBoxButton.OKCancel ? new[] { "OK", "Cancel" } : new[] { "OK" };
+            string[] choices = { "OK" };
             string answer = Host.Ask("message", string.IsNullOrEmpty(caption) ? messageBoxText : caption + ": " + messageBoxText, choices);
             int index = Array.IndexOf(choices, answer);
             if (index < 0 && !(int.TryParse(answer, out index) && index >= 0 && index < choices.Length))
             {
                 return MessageBoxResult.None;
             }
-            return index == 0 ? MessageBoxResult.OK : MessageBoxResult.Cancel;
+            return MessageBoxResult.OK;
         }
     }
 }

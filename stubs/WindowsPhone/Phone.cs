@@ -38,17 +38,12 @@ namespace System.Windows.Navigation
 
     public class NavigationFailedEventArgs : EventArgs
     {
-        public NavigationFailedEventArgs(Uri uri, Exception exception)
+        public NavigationFailedEventArgs(Exception exception)
         {
-            Uri = uri;
             Exception = exception;
         }
 
-        public Uri Uri { get; private set; }
-
         public Exception Exception { get; private set; }
-
-        public bool Handled { get; set; }
     }
 
     public sealed class NavigationService
@@ -58,16 +53,6 @@ namespace System.Windows.Navigation
         internal NavigationService(Microsoft.Phone.Controls.PhoneApplicationFrame frame)
         {
             _frame = frame;
-        }
-
-        public bool CanGoBack
-        {
-            get { return _frame.CanGoBack; }
-        }
-
-        public Uri CurrentSource
-        {
-            get { return _frame.CurrentSource; }
         }
 
         public bool Navigate(Uri source)
@@ -144,16 +129,12 @@ namespace Microsoft.Phone.Controls
                 }
                 catch (Exception ex)
                 {
-                    var args = new NavigationFailedEventArgs(source, ex is TargetInvocationException ? ex.InnerException : ex);
+                    var args = new NavigationFailedEventArgs(ex is TargetInvocationException ? ex.InnerException : ex);
                     if (NavigationFailed != null)
                     {
                         NavigationFailed(this, args);
                     }
-                    if (!args.Handled)
-                    {
-                        throw args.Exception;
-                    }
-                    return;
+                    throw args.Exception;
                 }
                 Show(source, page, NavigationMode.New);
             });
@@ -184,7 +165,7 @@ namespace Microsoft.Phone.Controls
         private void Show(Uri source, Page page, NavigationMode mode)
         {
             var old = Content as Page;
-            var args = new NavigationEventArgs(page, source, mode) { IsNavigationInitiator = true };
+            var args = new NavigationEventArgs(source) { IsNavigationInitiator = true };
             if (old != null)
             {
                 old.OnNavigatedFrom(args);
@@ -231,8 +212,6 @@ namespace Microsoft.Phone.Controls
         }
 
         public object SelectedGroup { get; private set; }
-
-        public bool Cancel { get; set; }
     }
 
     /// <summary>The phone toolkit's list: items or groups of items, one selected item, a group view to jump by.</summary>
@@ -243,8 +222,6 @@ namespace Microsoft.Phone.Controls
         public IEnumerable ItemsSource { get; set; }
 
         public bool IsFlatList { get; set; }
-
-        public DataTemplate ItemTemplate { get; set; }
 
         public DataTemplate GroupItemTemplate { get; set; }
 

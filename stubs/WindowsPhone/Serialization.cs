@@ -17,10 +17,7 @@ namespace Serialization
     {
         public SerializerAttribute(Type serializesType)
         {
-            SerializesType = serializesType;
         }
-
-        public Type SerializesType { get; private set; }
     }
 
     public interface ISerializeObject

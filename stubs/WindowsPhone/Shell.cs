@@ -1,7 +1,6 @@
 // Stand-in for the Windows Phone platform: Microsoft.Phone.Shell's PhoneApplicationService, the
 // application's lifetime events, which the host raises as the phone would.
 using System;
-using System.Collections.Generic;
 
 namespace Microsoft.Phone.Shell
 {
@@ -36,8 +35,6 @@ namespace Microsoft.Phone.Shell
 
     public class PhoneApplicationService
     {
-        private readonly Dictionary<string, object> _state = new Dictionary<string, object>();
-
         public PhoneApplicationService()
         {
             Current = this;
@@ -55,12 +52,6 @@ namespace Microsoft.Phone.Shell
         public event EventHandler<DeactivatedEventArgs> Deactivated;
 
         public event EventHandler<ClosingEventArgs> Closing;
-
-        /// <summary>Kept while the application is dormant or tombstoned, lost when it closes.</summary>
-        public IDictionary<string, object> State
-        {
-            get { return _state; }
-        }
 
         public IdleDetectionMode UserIdleDetectionMode { get; set; }
 
@@ -104,7 +95,6 @@ namespace Microsoft.Phone.Shell
             {
                 handler(this, new ClosingEventArgs());
             }
-            _state.Clear();
         }
     }
 }

@@ -89,15 +89,10 @@ namespace Microsoft.Phone.Marketplace
 {
     public sealed class LicenseInformation
     {
-        /// <summary>
-        /// What the store answers: true, unpaid. For tests only: a test may set false to play a
-        /// bought licence (and must set it back); nothing else sets it.
-        /// </summary>
-        public static bool TrialForTests = true;
-
+        /// <summary>What the store answers: true, unpaid.</summary>
         public bool IsTrial()
         {
-            return TrialForTests;
+            return true;
         }
     }
 }

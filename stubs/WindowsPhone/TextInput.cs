@@ -6,8 +6,7 @@ namespace System.Windows
 {
     public enum TextWrapping
     {
-        Wrap = 1,
-        NoWrap = 2
+        Wrap = 1
     }
 }
 
@@ -23,14 +22,10 @@ namespace System.Windows.Input
     public class KeyEventArgs : RoutedEventArgs
     {
         public Key Key { get; set; }
-
-        public bool Handled { get; set; }
     }
 
     public enum InputScopeNameValue
     {
-        Default = 0,
-        Url = 1,
         Number = 29
     }
 

@@ -76,7 +76,7 @@ namespace Microsoft.Phone.Controls
                                 EventHandler<NavigationEventArgs> navigated = Navigated;
                                 if (navigated != null)
                                 {
-                                    navigated(this, new NavigationEventArgs(null, uri));
+                                    navigated(this, new NavigationEventArgs(uri));
                                 }
                             });
                     }
