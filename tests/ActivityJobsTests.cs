@@ -71,13 +71,6 @@ namespace MediaDownloader.Tests
             }
         }
 
-        public override void Dispose()
-        {
-            // The Downloaded list saves itself on the pool after each change; that ends before the store goes.
-            Thread.Sleep(500);
-            base.Dispose();
-        }
-
         [Fact]
         public void APastedLinkIsDownloadedIntoDownloaded()
         {

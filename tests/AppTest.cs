@@ -1,8 +1,10 @@
+using System;
 using System.Globalization;
 using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Reflection;
+using System.Threading;
 using System.Windows;
 using GalaSoft.MvvmLight.Messaging;
 using MediaDownloader.Application;
@@ -54,6 +56,12 @@ namespace MediaDownloader.Tests
         /// <summary>Closes the app (back on its first page); the view models it had are gone with the process.</summary>
         protected static void Close()
         {
+            // The Downloaded list saves itself on the pool after each change: that ends before the app and its store go.
+            SpinWait.SpinUntil(() => ThreadPool.PendingWorkItemCount == 0, TimeSpan.FromSeconds(5));
+            Thread.Sleep(100);
+            lock (typeof(DownloadedViewModel).GetField("Locker", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))
+            {
+            }
             var preserved = new IPreservable[] { ViewModelLocator.HomeStatic, ViewModelLocator.ActivityStatic, ViewModelLocator.DownloadedStatic };
             Phone.Close();
             foreach (IPreservable preservable in preserved)
