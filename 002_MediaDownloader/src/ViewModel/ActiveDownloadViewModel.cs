@@ -137,10 +137,27 @@ namespace MediaDownloader.ViewModel
             }
         }
 
+        /// <summary>
+        /// Leaves the Activity list: a completed download goes to the Downloaded list, a failed one is told.
+        /// </summary>
         private void Finish()
         {
             _activeDownload.PropertyChanged -= OnActiveDownloadPropertyChanged;
-            ViewModelLocator.DownloadedStatic.AddFinishedDownload(_activeDownload);
+            if (State == DownloadState.Completed)
+            {
+                ViewModelLocator.DownloadedStatic.AddFinishedDownload(_activeDownload);
+            }
+            else
+            {
+                var toastPrompt = new ToastPrompt
+                {
+                    // The downloader fails with its own exception when no stream fits, else the transfer failed.
+                    Message = _activeDownload.Error is MediaDownloaderException ? Strings.NoSuitableStreamsForDownload : Strings.NetworkErrorMessage,
+                    TextWrapping = TextWrapping.Wrap,
+                    MillisecondsUntilHidden = 2500
+                };
+                toastPrompt.Show();
+            }
             ViewModelLocator.ActivityStatic.Downloads.Remove(this);
         }
 
@@ -151,22 +168,9 @@ namespace MediaDownloader.ViewModel
             {
                 RaisePropertyChanged("Progress");
             }
-            else if (e.PropertyName == "State" && State == DownloadState.Completed)
+            else if (e.PropertyName == "State" && (State == DownloadState.Completed || State == DownloadState.Failed))
             {
                 Finish();
-            }
-            else if (e.PropertyName == "State" && State == DownloadState.Failed)
-            {
-                _activeDownload.PropertyChanged -= OnActiveDownloadPropertyChanged;
-                ViewModelLocator.ActivityStatic.Downloads.Remove(this);
-                var toastPrompt = new ToastPrompt
-                {
-                    // The downloader fails with its own exception when no stream fits, else the transfer failed.
-                    Message = _activeDownload.Error is MediaDownloaderException ? Strings.NoSuitableStreamsForDownload : Strings.NetworkErrorMessage,
-                    TextWrapping = TextWrapping.Wrap,
-                    MillisecondsUntilHidden = 2500
-                };
-                toastPrompt.Show();
             }
         }
 
