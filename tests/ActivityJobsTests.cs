@@ -115,8 +115,9 @@ namespace MediaDownloader.Tests
             WhileHeld(() =>
             {
                 Paste(activity.AddNewYouTubeAudioDownloadCommand, "http://m.youtube.com/watch?v=audioVideo1");
+                Paste(activity.AddNewYouTubeAudioDownloadCommand, "http://m.youtube.com/watch?v=audioVideo1");
                 Paste(activity.AddNewDownloadCommand, WatchUrl + "audioVideo1");
-                Shown(Strings.AlreadyDownloading);
+                RunUntil(() => CountShown(Strings.AlreadyDownloading) == 2);
             }, "audioVideo1");
             RunUntil(() => activity.Downloads.Count == 0);
             var download = Assert.Single(ViewModelLocator.DownloadedStatic.Downloads);

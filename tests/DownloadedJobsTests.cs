@@ -3,6 +3,7 @@ using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows;
 using MediaDownloader.Application;
 using MediaDownloader.AudioPlaybackAgent;
@@ -104,7 +105,7 @@ namespace MediaDownloader.Tests
             {
                 WaitUntilSaved(string.Join(" ", Titles(Downloaded.Downloads)));
             }
-            // No agent call may outlive the store: one that fails keeps the playlist's lock.
+            // No agent call may outlive the store.
             BackgroundAudioPlayer.AgentType = null;
             Player.Close();
             RunUntil(() => Player.PlayerState == PlayState.Shutdown);
@@ -265,6 +266,54 @@ namespace MediaDownloader.Tests
 
             Player.Position = TimeSpan.FromSeconds(59.5);
             RunUntil(() => IsPlaying(Song("a")));
+        }
+
+        /// <summary>Writes the playlist anew, as the app does.</summary>
+        private static void WritePlaylist(string text)
+        {
+            var storage = IsolatedStorageFile.GetUserStoreForApplication();
+            storage.DeleteFile(@"Data\Playlist.json");
+            using (var writer = new StreamWriter(storage.OpenFile(@"Data\Playlist.json", FileMode.CreateNew)))
+            {
+                writer.Write(text);
+            }
+        }
+
+        [Fact]
+        public void AFileListedTwiceIsSkippedPastAndAnUnreadablePlaylistKeepsNoLock()
+        {
+            Start();
+            Add("a", "b");
+            Downloaded.PlayAudioCommand.Execute(Song("a"));
+            RunUntil(() => IsPlaying(Song("a")));
+            var playlist = JArray.Parse(File.ReadAllText(IsolatedStorageFile.GetFullPath(@"Data\Playlist.json")));
+            playlist.Insert(1, playlist[0].DeepClone());
+            WritePlaylist(playlist.ToString());
+
+            int starts = 0;
+            EventHandler started = (sender, e) => starts += Player.PlayerState == PlayState.Playing ? 1 : 0;
+            Player.PlayStateChanged += started;
+            try
+            {
+                Player.SkipNext();
+                RunUntil(() => starts == 1);
+                Player.SkipNext();
+                RunUntil(() => starts == 2);
+            }
+            finally
+            {
+                Player.PlayStateChanged -= started;
+            }
+            Assert.Equal("b", Player.Track.Title);
+
+            WritePlaylist("[{\"Url\": x}]");
+            Player.SkipNext();
+            RunUntil(() => CountShown("message: " + Localization.Strings.UnexpectedError) == 1);
+            using (var mutex = Mutex.OpenExisting("MediaDownloaderMutex_322SkullAndBones"))
+            {
+                Assert.True(mutex.WaitOne(TimeSpan.FromSeconds(5)));
+                mutex.ReleaseMutex();
+            }
         }
 
         [Fact]

@@ -29,7 +29,7 @@ namespace MediaDownloader.Tests
         {
             string text = Log.FormatException(new ArgumentException("bad"));
 
-            Assert.Contains("   bad" + Environment.NewLine + "No additional exception infoSystem.ArgumentException" + Environment.NewLine, text);
+            Assert.Contains("   bad" + Environment.NewLine + "No additional exception info" + Environment.NewLine + "System.ArgumentException" + Environment.NewLine, text);
         }
 
         private static InvalidOperationException Throw()

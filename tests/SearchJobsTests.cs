@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
+using System.Threading;
+using System.Windows;
 using GalaSoft.MvvmLight.Messaging;
 using MediaDownloader.Application;
 using MediaDownloader.Downloader.Providers;
@@ -62,7 +64,7 @@ namespace MediaDownloader.Tests
             int dropped = 0;
             Messenger.Default.Register<DismissSIPOnSearchMessage>(this, message => dropped++);
 
-            Search("funny cats");
+            Search("cats & dogs #1");
             RunUntil(() => Locator.Search.Results.Count == 20);
             Type("run Search.QueryTextBoxKeyDownCommand Enter");
             Assert.False(Locator.Main.IsBusy);
@@ -70,11 +72,42 @@ namespace MediaDownloader.Tests
             Locator.Search.Query = " ";
             Type("run Search.QueryTextBoxKeyDownCommand Enter");
             Assert.False(Locator.Main.IsBusy);
-            Type("set Search.Query funny cats", "run Search.QueryForNextResultsCommand");
+            // The text edited without Enter: the next page is still the listed query's.
+            Type("set Search.Query funny dogs", "run Search.QueryForNextResultsCommand");
             RunUntil(() => Locator.Search.Results.Count == 40);
 
-            Assert.EndsWith("video 1", Locator.Search.Results[0].Title);
-            Assert.EndsWith("video 21", Locator.Search.Results[20].Title);
+            Assert.Equal("cats & dogs #1 - video 1", Locator.Search.Results[0].Title);
+            Assert.Equal("cats & dogs #1 - video 21", Locator.Search.Results[20].Title);
+        }
+
+        [Fact]
+        public void TheAnswersOfASearchThatANewSearchOrAModeSwitchReplacedAddNothing()
+        {
+            Start();
+            var slow = new ManualResetEventSlim();
+            int answered = 0;
+            ServicesFixture.WhileReplaced("gdata.youtube.com", server => request =>
+                {
+                    if (request.Query("q") != "slow")
+                    {
+                        return server(request);
+                    }
+                    slow.Wait(TimeSpan.FromSeconds(20));
+                    var response = server(request);
+                    Interlocked.Increment(ref answered);
+                    return response;
+                }, () =>
+                {
+                    Type("set Search.Query slow", "run Search.QueryTextBoxKeyDownCommand Enter");
+                    Search("fast");
+                    Type("set Search.Query slow", "run Search.QueryTextBoxKeyDownCommand Enter", "set Search.IsAudioMode true");
+                    Assert.False(Locator.Main.IsBusy);
+                    slow.Set();
+                    RunUntil(() => answered == 2);
+                    Deployment.Current.Dispatcher.RunUntil(() => false, TimeSpan.FromSeconds(1));
+                });
+
+            Assert.Empty(Locator.Search.Results);
         }
 
         [Fact]
@@ -233,16 +266,16 @@ namespace MediaDownloader.Tests
             RunUntil(() => Locator.Search.Results.Count > 0);
             Type("run Search.DownloadResultCommand Search.Results[0]", "run Search.DownloadYouTubeAudioCommand Search.Results[1]");
             Assert.Equal(2, Locator.Activity.Downloads.Count);
-            SearchAudio("cats");
+            SearchAudio("cats & dogs");
             Type("run Search.DownloadResultCommand Search.Results[0]");
 
-            Assert.Equal("Song 1 of cats", Locator.Activity.Downloads.Last().MediaTitle);
+            Assert.Equal("Song 1 of cats & dogs", Locator.Activity.Downloads.Last().MediaTitle);
             RunUntil(() => Locator.Downloaded.Downloads.Count == 3 && Locator.Activity.Downloads.Count == 0);
             Assert.Equal(new[] { typeof(DirectAudioDownloadProvider), typeof(YouTubeAudioDownloadProvider), typeof(YouTubeDownloadProvider) },
                          Locator.Downloaded.Downloads.Select(d => d.ProviderType).OrderBy(type => type.Name));
             var song = Locator.Downloaded.Downloads.OfType<FinishedAudioDownloadViewModel>().Single(d => d.ProviderType == typeof(DirectAudioDownloadProvider));
-            Assert.Equal("cats", song.Artist);
-            Assert.Equal("Song 1 of cats", song.Title);
+            Assert.Equal("cats & dogs", song.Artist);
+            Assert.Equal("Song 1 of cats & dogs", song.Title);
         }
     }
 }

@@ -84,6 +84,22 @@ namespace MediaDownloader.Tests
         }
 
         [Fact]
+        public void VKAudioSearch_SignInAskedAgainAfterACancel_HearsItsReply()
+        {
+            var search = new VKAudioSearch();
+            int errors = 0;
+            search.SearchError += (sender, error) => errors++;
+
+            for (int time = 1; time <= 2; time++)
+            {
+                search.QuerySearch("cats", 1, 10);
+                // The user leaves the sign-in page.
+                Messenger.Default.Send(new VKAuthDetails());
+                Assert.Equal(time, errors);
+            }
+        }
+
+        [Fact]
         public void VKAudioSearch_OtherError_ReportsVKMessage()
         {
             SetVKToken("old", DateTime.Now.AddDays(-1));
@@ -97,12 +113,12 @@ namespace MediaDownloader.Tests
         [Fact]
         public void Mp3SkullSearch_FindsTitlesAndLinks()
         {
-            var results = Search(new Mp3SkullSearch(), "hello world", 1, 10).Results;
+            var results = Search(new Mp3SkullSearch(), "hello c++ #1", 1, 10).Results;
 
             Assert.NotEmpty(results);
             Assert.All(results, r =>
                 {
-                    Assert.Matches(@"^hello world \(\d+\)$", r.Title);
+                    Assert.Matches(@"^hello c\+\+ #1 \(\d+\)$", r.Title);
                     Assert.Matches(@"^http://mp3skull\.com/.+\.mp3$", r.Url);
                 });
         }

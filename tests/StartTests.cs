@@ -4,6 +4,7 @@ using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Reflection;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Threading;
 using MediaDownloader.Application;
 using MediaDownloader.Localization;
@@ -100,6 +101,8 @@ namespace MediaDownloader.Tests
         public void FirstStartTipsShowOnceEachAndASwipeSwitchesTheActiveViewModel()
         {
             Start();
+            // The pivot's first selection, as the page loads, leaves no tab.
+            Locator.Main.PivotItemSelectionChangedCommand.Execute(new SelectionChangedEventArgs(new object[0], Phone.Swipe(0).AddedItems));
             typeof(AudioPlayerViewModel).GetField("SelectedAudio", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Locator.Search, new AudioSearchResult());
             var timer = (DispatcherTimer)typeof(AudioPlayerViewModel).GetField("AudioPlayerTimer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Locator.Search);
 

@@ -90,61 +90,67 @@ namespace MediaDownloader.AudioPlaybackAgent
 
             // Wait for file existing and read write permissions
             _playlistMutex.WaitOne();
-            using (var storage = IsolatedStorageFile.GetUserStoreForApplication())
+            try
             {
-                // With no file, the cached playlist, if any, stays as it was.
-                if (storage.FileExists(PlaylistLocation))
+                using (var storage = IsolatedStorageFile.GetUserStoreForApplication())
                 {
-                    // Check the playlist file timestamp...
-                    var creationTime = storage.GetCreationTime(PlaylistLocation);
-
-                    // If is not cached or has another timestamp, should read file and reload playlist
-                    if (_playlist == null || creationTime > _playlistCreationTime)
+                    // With no file, the cached playlist, if any, stays as it was.
+                    if (storage.FileExists(PlaylistLocation))
                     {
-                        // Read file
-                        using (var pf = storage.OpenFile(PlaylistLocation, FileMode.Open))
-                        using (var sr = new StreamReader(pf))
-                        using (var jr = new JsonTextReader(sr))
+                        // Check the playlist file timestamp...
+                        var creationTime = storage.GetCreationTime(PlaylistLocation);
+
+                        // If is not cached or has another timestamp, should read file and reload playlist
+                        if (_playlist == null || creationTime > _playlistCreationTime)
                         {
-                            var tracks = new List<MediaDownloader.Application.AudioTrack>();
-                            // Only objects are turned into tracks, so array and other tokens
-                            // around them are passed over.
-                            while (jr.Read())
+                            // Read file
+                            using (var pf = storage.OpenFile(PlaylistLocation, FileMode.Open))
+                            using (var sr = new StreamReader(pf))
+                            using (var jr = new JsonTextReader(sr))
                             {
-                                if (jr.TokenType == JsonToken.StartObject)
+                                var tracks = new List<MediaDownloader.Application.AudioTrack>();
+                                // Only objects are turned into tracks, so array and other tokens
+                                // around them are passed over.
+                                while (jr.Read())
                                 {
-                                    var track = new MediaDownloader.Application.AudioTrack();
-                                    track.ReadJson(jr);
-                                    tracks.Add(track);
+                                    if (jr.TokenType == JsonToken.StartObject)
+                                    {
+                                        var track = new MediaDownloader.Application.AudioTrack();
+                                        track.ReadJson(jr);
+                                        tracks.Add(track);
+                                    }
                                 }
+
+                                // Reload playlist
+                                _playlist = new List<AudioTrack>(tracks.Count);
+                                foreach (var track in tracks)
+                                {
+                                    // Only the URL, title and artist are carried over; album and album
+                                    // art are left null.
+                                    _playlist.Add(new AudioTrack(new Uri((string)track.Url, UriKind.RelativeOrAbsolute),
+                                                                 track.Title,
+                                                                 track.Artist,
+                                                                 null,
+                                                                 null));
+                                }
+
+                                _playlistCreationTime = creationTime;
+
+                                // The old index may point at a different track in the new list, so it
+                                // is cleared and found again by source.
+                                _trackPlaylistIndex = -1;
+
+                                Log.Debug("AudioPlayer.ctor() => Playlist updated");
                             }
-
-                            // Reload playlist
-                            _playlist = new List<AudioTrack>(tracks.Count);
-                            foreach (var track in tracks)
-                            {
-                                // Only the URL, title and artist are carried over; album and album
-                                // art are left null.
-                                _playlist.Add(new AudioTrack(new Uri((string)track.Url, UriKind.RelativeOrAbsolute),
-                                                             track.Title,
-                                                             track.Artist,
-                                                             null,
-                                                             null));
-                            }
-
-                            _playlistCreationTime = creationTime;
-
-                            // The old index may point at a different track in the new list, so it
-                            // is cleared and found again by source.
-                            _trackPlaylistIndex = -1;
-
-                            Log.Debug("AudioPlayer.ctor() => Playlist updated");
                         }
                     }
                 }
             }
-            // Released on the normal path only; the handle stays open for the life of the process.
-            _playlistMutex.ReleaseMutex();
+            finally
+            {
+                // Released however the read ends; the handle stays open for the life of the process.
+                _playlistMutex.ReleaseMutex();
+            }
         }
 
         private void AudioPlayer_UnhandledException(object sender, ApplicationUnhandledExceptionEventArgs e)
@@ -307,8 +313,8 @@ namespace MediaDownloader.AudioPlaybackAgent
             if (_trackPlaylistIndex == -1)
             {
                 // Tracks are matched by their source string alone. If two entries share one
-                // source, SingleOrDefault throws InvalidOperationException.
-                var searchTrack = _playlist.SingleOrDefault(t => t.Source.OriginalString == track.Source.OriginalString);
+                // source, the first is taken.
+                var searchTrack = _playlist.FirstOrDefault(t => t.Source.OriginalString == track.Source.OriginalString);
                 // A track not found in the list gives null, and the caller passes that on to the
                 // player.
                 if (searchTrack == null) return null;
@@ -334,7 +340,7 @@ namespace MediaDownloader.AudioPlaybackAgent
 
             if (_trackPlaylistIndex == -1)
             {
-                var searchTrack = _playlist.SingleOrDefault(t => t.Source.OriginalString == track.Source.OriginalString);
+                var searchTrack = _playlist.FirstOrDefault(t => t.Source.OriginalString == track.Source.OriginalString);
                 if (searchTrack == null) return null;
                 _trackPlaylistIndex = _playlist.IndexOf(searchTrack);
             }
@@ -356,7 +362,13 @@ namespace MediaDownloader.AudioPlaybackAgent
             if (_playlist == null || _playlist.Count == 0)
                 return -1;
 
-            var searchTrack = _playlist.SingleOrDefault(t => t.Source.OriginalString == track.Source.OriginalString);
+            // The index held is kept while it points at an entry of this source, so a source listed
+            // twice moves on to the entry after it.
+            if (_trackPlaylistIndex >= 0 && _trackPlaylistIndex < _playlist.Count &&
+                _playlist[_trackPlaylistIndex].Source.OriginalString == track.Source.OriginalString)
+                return _trackPlaylistIndex;
+
+            var searchTrack = _playlist.FirstOrDefault(t => t.Source.OriginalString == track.Source.OriginalString);
             if (searchTrack == null) return -1;
             
             return _playlist.IndexOf(searchTrack);

@@ -130,12 +130,12 @@ namespace MediaDownloader.Debug
                             "{2}{3}" + Environment.NewLine +
                             "{4}" + Environment.NewLine;
 
-            // Slot {2} and the type name in slot {3} share a line with no separator. When Data is
-            // empty, the placeholder text runs straight into the type name on that line.
+            // Slot {2} ends with a line break, the Data lines' own or the placeholder's, so the type
+            // name in slot {3} starts its own line.
             return string.Format(format,
                                  DateTime.Now.ToLocalTime(),
                                  exception.Message,
-                                 builder.Length != 0 ? builder.ToString() : "No additional exception info",
+                                 builder.Length != 0 ? builder.ToString() : "No additional exception info" + Environment.NewLine,
                                  exception.GetType(),
                                  exception.StackTrace);
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
 using System.Text.RegularExpressions;
 using MediaDownloader.Debug;
 using MediaDownloader.Http;
@@ -32,7 +33,7 @@ namespace MediaDownloader.Search
             }
 
             Query = query;
-            query = query.Replace(' ', '+');
+            query = WebUtility.UrlEncode(query);
             // Only the query fills the format; startIndex and maxResults are ignored because the
             // URL has no placeholders for them.
             var requestUrl = string.Format(Mp3SkullQueryUrlFormat, query, startIndex, maxResults);
@@ -46,7 +47,7 @@ namespace MediaDownloader.Search
             if (string.IsNullOrEmpty(result))
             {
                 // An empty reply is treated as a network failure and marked non-critical.
-                RaiseSearchError(new MediaDownloaderSearchException(Strings.NetworkErrorCheckInternetConnection, string.Empty, result, false));
+                RaiseSearchError(new MediaDownloaderSearchException(Strings.NetworkErrorCheckInternetConnection, Query, result, false));
                 return;
             }
 
@@ -60,8 +61,8 @@ namespace MediaDownloader.Search
                 var title = Regex.Match(songs.Value, SongTitleRegexPattern, RegexOptions.Singleline).Groups[1].Value;
                 var url = Regex.Match(songs.Value, SongUrlRegexPattern, RegexOptions.Singleline).Groups[1].Value;
 
-                // Clean title ending
-                title = title.TrimEnd(' ', 'm', 'p', '3');
+                // Clean title ending: a trailing " mp3" and spaces
+                title = Regex.Replace(title, @"(\s+mp3)?\s*$", string.Empty);
 
                 results.Add(new AudioSearchResult { Title = title, Url = url });
             }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
+using System.Net;
 using System.Xml.Linq;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
@@ -46,8 +47,8 @@ namespace MediaDownloader.Search
 
         public VKAudioSearch()
         {
-            // Registration is removed after the first auth reply, so a later sign-in page result
-            // is not seen by this instance.
+            // Registration is removed after each auth reply, and made again when the sign-in page
+            // is asked for once more.
             Messenger.Default.Register<VKAuthDetails>(this, OnReceiveVKAuthDetails);
         }
 
@@ -80,7 +81,10 @@ namespace MediaDownloader.Search
             if (string.IsNullOrEmpty(AccessToken))
             {
                 // Navigating to the sign-in page ends this call; results come only after
-                // OnReceiveVKAuthDetails reruns the query.
+                // OnReceiveVKAuthDetails reruns the query, so the instance listens for the reply,
+                // once.
+                Messenger.Default.Unregister<VKAuthDetails>(this, OnReceiveVKAuthDetails);
+                Messenger.Default.Register<VKAuthDetails>(this, OnReceiveVKAuthDetails);
                 Messenger.Default.Send(new Uri("/MediaDownloader;component/Pages/VKAuthPage.xaml", UriKind.Relative));
             }
                 // Access token expire
@@ -92,7 +96,7 @@ namespace MediaDownloader.Search
             else
             {
                 Query = query;
-                query = query.Replace(' ', '+');
+                query = WebUtility.UrlEncode(query);
                 // startIndex counts from 1 and VK's offset from 0, so the offset is one less.
                 var requestUrl = string.Format(VKQueryUrlFormat, query, maxResults, startIndex - 1, AccessToken);
                 HttpUtil.Instance.GetData(requestUrl, ParseSearchResult);
@@ -204,7 +208,7 @@ namespace MediaDownloader.Search
                 RaiseSearchError(new MediaDownloaderSearchException(authDetails.ErrorDescription, false));
             }
 
-            // Unregistering runs on every outcome, so the one-time registration ends here.
+            // Unregistering runs on every outcome, so the registration for this reply ends here.
             Messenger.Default.Unregister<VKAuthDetails>(this, OnReceiveVKAuthDetails);
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Xml.Linq;
 using MediaDownloader.Debug;
 using MediaDownloader.Http;
@@ -50,7 +51,7 @@ namespace MediaDownloader.Search
             }
 
             Query = query;
-            query = query.Replace(' ', '+');
+            query = WebUtility.UrlEncode(query);
             // The index is one-based, which is why startIndex zero is rejected above.
             var requestUrl = string.Format(GdataYoutubeQueryUrlFormat, query, startIndex, maxResults);
             HttpUtil.Instance.GetData(requestUrl, ParseSearchResult);
@@ -62,7 +63,7 @@ namespace MediaDownloader.Search
 
             if (string.IsNullOrEmpty(result))
             {
-                RaiseSearchError(new MediaDownloaderSearchException(Strings.NetworkErrorCheckInternetConnection, string.Empty, result, false));
+                RaiseSearchError(new MediaDownloaderSearchException(Strings.NetworkErrorCheckInternetConnection, Query, result, false));
                 return;
             }
 

@@ -22,6 +22,10 @@ namespace MediaDownloader.UI.Controls
         /// timeline slider.
         /// </summary>
         private readonly DispatcherTimer _playbackTimer = new DispatcherTimer();
+        /// <summary>
+        /// The file the media element reads, closed when the page is left.
+        /// </summary>
+        private IsolatedStorageFileStream _fileStream;
         private bool _mediaPaused;
         private bool _playbackControlAreaVisible;
         private bool _playbackVolumeSliderShown;
@@ -61,10 +65,10 @@ namespace MediaDownloader.UI.Controls
                 using (IsolatedStorageFile storage = IsolatedStorageFile.GetUserStoreForApplication())
                 {
                     // The stream outlives the using block because the media element keeps reading
-                    // from it after SetSource returns. A missing "path" query key throws
-                    // KeyNotFoundException, which this catch does not handle.
-                    IsolatedStorageFileStream fileStream = new IsolatedStorageFileStream(NavigationContext.QueryString["path"], FileMode.Open, FileAccess.Read, storage);
-                    mediaPlayback.SetSource(fileStream);
+                    // from it after SetSource returns; it is closed in OnNavigatedFrom. A missing
+                    // "path" query key throws KeyNotFoundException, which this catch does not handle.
+                    _fileStream = new IsolatedStorageFileStream(NavigationContext.QueryString["path"], FileMode.Open, FileAccess.Read, storage);
+                    mediaPlayback.SetSource(_fileStream);
                 }
             }
             catch (IsolatedStorageException)
@@ -73,6 +77,19 @@ namespace MediaDownloader.UI.Controls
                 // still on screen.
                 XNAMessageBox.ShowAsync(Strings.Ooops, Strings.PlayError, new[] { Strings.Ok }, 0, XNAMessageBoxIcon.Error, null, null);
                 NavigationService.GoBack();
+            }
+        }
+
+        protected override void OnNavigatedFrom(NavigationEventArgs e)
+        {
+            base.OnNavigatedFrom(e);
+
+            // Coming back opens the file and starts the timer again (OnNavigatedTo, MediaOpened).
+            _playbackTimer.Stop();
+            if (_fileStream != null)
+            {
+                _fileStream.Dispose();
+                _fileStream = null;
             }
         }
 
@@ -85,6 +102,8 @@ namespace MediaDownloader.UI.Controls
             if (_mediaPaused)
             {
                 mediaPlayback.Play();
+                // The timer stops at the media's end, so playing again starts it again.
+                _playbackTimer.Start();
                 
                 _mediaPaused = false;
                 playPauseButonIcon.Source = new BitmapImage(new Uri("/Resources/Images/appbar.transport.pause.rest.png", UriKind.Relative));
@@ -143,6 +162,10 @@ namespace MediaDownloader.UI.Controls
         private void mediaPlayback_MediaEnded(Object sender, RoutedEventArgs e)
         {
             _playbackTimer.Stop();
+
+            // At the end the button offers play, so the first tap plays again.
+            _mediaPaused = true;
+            playPauseButonIcon.Source = new BitmapImage(new Uri("/Resources/Images/appbar.transport.play.rest.png", UriKind.Relative));
         }
 
         private void playbackVolumeButton_Tap(Object sender, GestureEventArgs e)

@@ -204,6 +204,9 @@ namespace MediaDownloader.ViewModel
 			}
 			catch (InvalidOperationException)
 			{
+				// The player took nothing, so the marks set above are taken back.
+				DispatcherHelper.UIDispatcher.BeginInvoke(audioTrack.ResetAudioTrack);
+				SelectedAudio = null;
 			}
 		}
 
@@ -217,9 +220,12 @@ namespace MediaDownloader.ViewModel
 				case PlayState.Playing:
 					if (SelectedAudio != null)
 					{
+						// The track is taken now: a change of the queue's owner queued before this
+						// clears the field.
+						var selectedAudio = SelectedAudio;
 						DispatcherHelper.UIDispatcher.BeginInvoke(() =>
 						{
-							SelectedAudio.IsPlaying = true;
+							selectedAudio.IsPlaying = true;
 						});
 					}
 					break;
@@ -227,9 +233,10 @@ namespace MediaDownloader.ViewModel
 				case PlayState.Paused:
 					if (SelectedAudio != null)
 					{
+						var selectedAudio = SelectedAudio;
 						DispatcherHelper.UIDispatcher.BeginInvoke(() =>
 						{
-							SelectedAudio.IsPlaying = false;
+							selectedAudio.IsPlaying = false;
 						});
 					}
 					break;
@@ -239,9 +246,13 @@ namespace MediaDownloader.ViewModel
 					// seen while a new source loads does not clear the Buffering display.
 					if (SelectedAudio != null && !SelectedAudio.IsBuffering)
 					{
-						SelectedAudio.IsPlaying = false;
-						SelectedAudio.IsBuffering = false;
-						SelectedAudio.IsTimelineVisible = false;
+						var selectedAudio = SelectedAudio;
+						DispatcherHelper.UIDispatcher.BeginInvoke(() =>
+						{
+							selectedAudio.IsPlaying = false;
+							selectedAudio.IsBuffering = false;
+							selectedAudio.IsTimelineVisible = false;
+						});
 					}
 					break;
 

@@ -31,6 +31,12 @@ namespace MediaDownloader.ViewModel
         private const string BackupedDownloadsPath = @"Data\DownloadedBackup.json";
         private static readonly object Locker = new object();
 
+        /// <summary>
+        /// The list as it stood at its last change, copied on the UI thread that changes it, for the
+        /// save on the pool.
+        /// </summary>
+        private volatile FinishedDownloadViewModel[] _downloadsToSave;
+
         #region Properties
         private ObservableCollection<FinishedDownloadViewModel> _downloads;
         public ObservableCollection<FinishedDownloadViewModel> Downloads
@@ -571,9 +577,8 @@ namespace MediaDownloader.ViewModel
                 {
                     try
                     {
-                        // If the main file fails to parse, the backup is read into the same
-                        // _downloads, which may already hold items from the partial read of the
-                        // main file.
+                        // If the main file fails to parse, the items read from it so far are
+                        // dropped before the backup is read into _downloads.
                         RestoreStateInternal(storage, SerializedDownloadsPath);
                     }
                     catch (Exception)
@@ -582,6 +587,7 @@ namespace MediaDownloader.ViewModel
 
                         try
                         {
+                            _downloads.Clear();
                             RestoreStateInternal(storage, BackupedDownloadsPath);
                         }
                         catch
@@ -710,9 +716,10 @@ namespace MediaDownloader.ViewModel
                     jsonWriter.WriteStartArray();
 
                     // Write array items
-                    for (var i = 0; i < Downloads.Count; i++)
+                    var downloadsToSave = _downloadsToSave;
+                    for (var i = 0; i < downloadsToSave.Length; i++)
                     {
-                        var download = Downloads[i];
+                        var download = downloadsToSave[i];
                         download.WriteJson(jsonWriter);
                     }
 
@@ -725,6 +732,7 @@ namespace MediaDownloader.ViewModel
         private void OnDownloadsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             // Save changes from Downloads to storage
+            _downloadsToSave = Downloads.ToArray();
             System.Threading.ThreadPool.QueueUserWorkItem(state =>
             {
                 lock (Locker)
@@ -838,58 +846,62 @@ namespace MediaDownloader.ViewModel
 
         protected override void UpdatePlaylist()
         {
-            // The mutex guards the playlist file. It is released only at the end with no finally,
-            // so an exception in between leaves it held.
+            // The mutex guards the playlist file, and is released however the update ends.
             PlaylistMutex.WaitOne();
 
             Log.Trace("DownloadedViewModel.UpdatePlaylist()");
             
-            using (var storage = IsolatedStorageFile.GetUserStoreForApplication())
+            try
             {
-                // Check whether internal directory already exists
-                if (!storage.DirectoryExists("Data"))
-                    storage.CreateDirectory("Data");
-
-                // Delete existing file first
-                if (storage.FileExists(PlaylistLocation))
-                    storage.DeleteFile(PlaylistLocation);
-
-                using (var dataFile = storage.OpenFile(PlaylistLocation, FileMode.OpenOrCreate))
-                using (var containerTextWriter = new StreamWriter(dataFile))
-                using (var jsonWriter = new JsonTextWriter(containerTextWriter))
+                using (var storage = IsolatedStorageFile.GetUserStoreForApplication())
                 {
-                    var audioDownloads = Downloads.Where(download => download.IsAudio);
-                    // The order here must match the list the user sees. The flat list keeps
-                    // insertion order, and the grouped list is sorted by the key of its group.
-                    var sortableAudioDownloads = new List<FinishedDownloadViewModel>(IsFlatList ? audioDownloads : audioDownloads.OrderBy(GetKeyFromDownload));
-                    var convertedTracks = new List<AudioTrack>(sortableAudioDownloads.Count);
-                    convertedTracks.AddRange(sortableAudioDownloads.Cast<FinishedAudioDownloadViewModel>().Select(finishedAudioDownload => new AudioTrack
-                                                                                                                                                       {
-                                                                                                                                                           Artist = finishedAudioDownload.Artist,
-                                                                                                                                                           Title = finishedAudioDownload.Title,
-                                                                                                                                                           Url = finishedAudioDownload.Url
-                                                                                                                                                       }));
+                    // Check whether internal directory already exists
+                    if (!storage.DirectoryExists("Data"))
+                        storage.CreateDirectory("Data");
 
-                    // Write array items
-                    jsonWriter.WriteStartArray();
-                    foreach (var audioDownload in convertedTracks)
+                    // Delete existing file first
+                    if (storage.FileExists(PlaylistLocation))
+                        storage.DeleteFile(PlaylistLocation);
+
+                    using (var dataFile = storage.OpenFile(PlaylistLocation, FileMode.OpenOrCreate))
+                    using (var containerTextWriter = new StreamWriter(dataFile))
+                    using (var jsonWriter = new JsonTextWriter(containerTextWriter))
                     {
-                        audioDownload.WriteJson(jsonWriter);
+                        var audioDownloads = Downloads.Where(download => download.IsAudio);
+                        // The order here must match the list the user sees. The flat list keeps
+                        // insertion order, and the grouped list is sorted by the key of its group.
+                        var sortableAudioDownloads = new List<FinishedDownloadViewModel>(IsFlatList ? audioDownloads : audioDownloads.OrderBy(GetKeyFromDownload));
+                        var convertedTracks = new List<AudioTrack>(sortableAudioDownloads.Count);
+                        convertedTracks.AddRange(sortableAudioDownloads.Cast<FinishedAudioDownloadViewModel>().Select(finishedAudioDownload => new AudioTrack
+                                                                                                                                                           {
+                                                                                                                                                               Artist = finishedAudioDownload.Artist,
+                                                                                                                                                               Title = finishedAudioDownload.Title,
+                                                                                                                                                               Url = finishedAudioDownload.Url
+                                                                                                                                                           }));
+
+                        // Write array items
+                        jsonWriter.WriteStartArray();
+                        foreach (var audioDownload in convertedTracks)
+                        {
+                            audioDownload.WriteJson(jsonWriter);
+                        }
+                        jsonWriter.WriteEndArray();
+
+                        // Update flags because function was called directly by the user changing the
+                        // filter setting or the setter of the property will recall this method
+                        UpdatePlaylistFlag = false;
+                        LastPlaylistModifier = LastPlaylistModifier.Downloaded;
+                        TracksInAudioAgentPlaylist = convertedTracks.Count;
+
+                        // Notify Search(VM) that Downloaded (V) has became the last playlist modifier (VM)
+                        ViewModelLocator.SearchStatic.MediaQueueOwnerChanged();
                     }
-                    jsonWriter.WriteEndArray();
-
-                    // Update flags because function was called directly by the user changing the
-                    // filter setting or the setter of the property will recall this method
-                    UpdatePlaylistFlag = false;
-                    LastPlaylistModifier = LastPlaylistModifier.Downloaded;
-                    TracksInAudioAgentPlaylist = convertedTracks.Count;
-
-                    // Notify Search(VM) that Downloaded (V) has became the last playlist modifier (VM)
-                    ViewModelLocator.SearchStatic.MediaQueueOwnerChanged();
                 }
             }
-
-            PlaylistMutex.ReleaseMutex();
+            finally
+            {
+                PlaylistMutex.ReleaseMutex();
+            }
         }
 
         protected override void CleanupTracklist()
@@ -915,19 +927,22 @@ namespace MediaDownloader.ViewModel
                         if (SelectedAudio != null)
                         {
                             // The player raises this event off the UI thread, so changes to bound
-                            // properties are sent through the UI dispatcher.
-                            DispatcherHelper.UIDispatcher.BeginInvoke(() => SelectedAudio.IsPlaying = true);
+                            // properties are sent through the UI dispatcher, on the track taken now:
+                            // a change of the queue's owner queued before them clears the field.
+                            var selectedAudio = SelectedAudio;
+                            DispatcherHelper.UIDispatcher.BeginInvoke(() => selectedAudio.IsPlaying = true);
                         }
                         else if(SelectedAudio == null && player.Track != null)
                         {
                             SelectedAudio = (IAudioTrack)Downloads.Where(download => download.IsAudio).SingleOrDefault(download => ((IAudioTrack)download).Url == player.Track.Source.OriginalString);
                             if (SelectedAudio != null)
                             {
+                                var selectedAudio = SelectedAudio;
                                 DispatcherHelper.UIDispatcher.BeginInvoke(() =>
                                                                               {
-                                                                                  SelectedAudio.IsSelected = true;
-                                                                                  SelectedAudio.IsPlaying = true;
-                                                                                  SelectedAudio.IsTimelineVisible = true;
+                                                                                  selectedAudio.IsSelected = true;
+                                                                                  selectedAudio.IsPlaying = true;
+                                                                                  selectedAudio.IsTimelineVisible = true;
                                                                               });
                             }
                         }
@@ -936,19 +951,21 @@ namespace MediaDownloader.ViewModel
                     case PlayState.Paused:
                         if (SelectedAudio != null)
                         {
-                            DispatcherHelper.UIDispatcher.BeginInvoke(() => SelectedAudio.IsPlaying = false);
+                            var selectedAudio = SelectedAudio;
+                            DispatcherHelper.UIDispatcher.BeginInvoke(() => selectedAudio.IsPlaying = false);
                         }
                         else if (SelectedAudio == null && player.Track != null)
                         {
                             SelectedAudio = (IAudioTrack)Downloads.Where(download => download.IsAudio).SingleOrDefault(download => ((IAudioTrack)download).Url == player.Track.Source.OriginalString);
                             if (SelectedAudio != null)
                             {
+                                var selectedAudio = SelectedAudio;
                                 DispatcherHelper.UIDispatcher.BeginInvoke(() =>
                                                                               {
-                                                                                  SelectedAudio.IsSelected = true;
-                                                                                  ((FinishedAudioDownloadViewModel)SelectedAudio).Duration = (uint)player.Track.Duration.TotalSeconds;
-                                                                                  SelectedAudio.TrackPosition = (uint)player.Position.TotalSeconds;
-                                                                                  SelectedAudio.IsTimelineVisible = true;
+                                                                                  selectedAudio.IsSelected = true;
+                                                                                  ((FinishedAudioDownloadViewModel)selectedAudio).Duration = (uint)player.Track.Duration.TotalSeconds;
+                                                                                  selectedAudio.TrackPosition = (uint)player.Position.TotalSeconds;
+                                                                                  selectedAudio.IsTimelineVisible = true;
                                                                               });
                             }
                         }
@@ -960,7 +977,8 @@ namespace MediaDownloader.ViewModel
                             SelectedAudio = (IAudioTrack)Downloads.Where(download => download.IsAudio).SingleOrDefault(download => ((IAudioTrack) download).Url == BackgroundAudioPlayer.Instance.Track.Source.OriginalString);
                             if (SelectedAudio != null)
                             {
-                                DispatcherHelper.UIDispatcher.BeginInvoke(() => { SelectedAudio.IsSelected = true; });
+                                var selectedAudio = SelectedAudio;
+                                DispatcherHelper.UIDispatcher.BeginInvoke(() => { selectedAudio.IsSelected = true; });
                             }
                         }
                         break;
@@ -970,9 +988,13 @@ namespace MediaDownloader.ViewModel
                         // Unknown state while the track starts up does not hide its timeline.
                         if (SelectedAudio != null && !SelectedAudio.IsBuffering)
                         {
-                            SelectedAudio.IsPlaying = false;
-                            SelectedAudio.IsBuffering = false;
-                            SelectedAudio.IsTimelineVisible = false;
+                            var selectedAudio = SelectedAudio;
+                            DispatcherHelper.UIDispatcher.BeginInvoke(() =>
+                                                                          {
+                                                                              selectedAudio.IsPlaying = false;
+                                                                              selectedAudio.IsBuffering = false;
+                                                                              selectedAudio.IsTimelineVisible = false;
+                                                                          });
                         }
                         break;
                 }

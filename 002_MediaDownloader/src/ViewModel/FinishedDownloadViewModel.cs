@@ -199,8 +199,11 @@ namespace MediaDownloader.ViewModel
         public object Deserialize(object[] data)
         {
             // Expects exactly the one-element array produced by Serialize; any other shape fails
-            // the cast or indexing.
-            return new FinishedDownloadViewModel((MediaDownloader.Downloader.Model.FinishedDownload) data[0]);
+            // the cast or indexing. The view model is of this serializer's own type, so an audio
+            // item comes back as an audio view model.
+            var fvm = (FinishedDownloadViewModel) Activator.CreateInstance(GetType());
+            fvm._finishedDownload = (MediaDownloader.Downloader.Model.FinishedDownload) data[0];
+            return fvm;
         }
 
         #endregion

@@ -67,16 +67,17 @@ namespace MediaDownloader.ViewModel
 
 		private void OnPivotItemSelectionChanged(SelectionChangedEventArgs e)
 		{
-			// Assumes one item is removed and one added per change; an empty list here would
-			// throw.
-			MediaDownloaderViewModelBase viewModelRemovedItem = 
+			// One item is added per change, and one removed but for the first selection, which the
+			// pivot reports when the page loads.
+			MediaDownloaderViewModelBase viewModelRemovedItem = e.RemovedItems.Count == 0 ? null :
 				(MediaDownloaderViewModelBase)((PivotItem)e.RemovedItems[0]).DataContext;
 
 			MediaDownloaderViewModelBase viewModelAddedItem =
 				(MediaDownloaderViewModelBase)((PivotItem)e.AddedItems[0]).DataContext;
 
 			// The leaving tab is deactivated before the new one is activated.
-			viewModelRemovedItem.OnDeactive();
+			if (viewModelRemovedItem != null)
+				viewModelRemovedItem.OnDeactive();
 			viewModelAddedItem.OnActive();			
 		}
 

@@ -126,10 +126,13 @@ namespace MediaDownloader.ViewModel
             set
             {
                 // Switching between audio and video search discards everything tied to the old
-                // mode. Old results would be the wrong item type for the new mode, and
-                // UpdatePlaylist casts every result to AudioSearchResult. Clearing PreviousQuery
-                // makes the next Enter run a fresh search even when the text is unchanged.
+                // mode, the search still under way too. Old results would be the wrong item type
+                // for the new mode, and UpdatePlaylist casts every result to AudioSearchResult.
+                // Clearing PreviousQuery makes the next Enter run a fresh search even when the text
+                // is unchanged.
                 _isAudioMode = value;
+                _search = null;
+                ViewModelLocator.MainStatic.IsBusy = false;
                 RaisePropertyChanged("IsAudioMode");
                 // The mode is persisted so the constructor can restore it on the next launch.
                 IsolatedStorageSettings.ApplicationSettings.Set("IsSearchInAudioMode", _isAudioMode);
@@ -264,10 +267,11 @@ namespace MediaDownloader.ViewModel
 
         private void OnQueryForNextResults()
         {
-            // Appends the next page for the current query. Unlike Search, it neither clears
-            // Results nor updates PreviousQuery, so StartIndex continues from the results already
-            // listed.
-            if (string.IsNullOrWhiteSpace(Query))
+            // Appends the next page for the query whose results are listed (the text box's, when a
+            // failed request has cleared PreviousQuery). Unlike Search, it neither clears Results
+            // nor updates PreviousQuery, so StartIndex continues from the results already listed.
+            var query = string.IsNullOrEmpty(PreviousQuery) ? Query : PreviousQuery;
+            if (string.IsNullOrWhiteSpace(query))
             {
                 return;
             }
@@ -287,7 +291,7 @@ namespace MediaDownloader.ViewModel
             _search = search;
             search.SearchCompleted += OnSearchCompleted;
             search.SearchError += OnSearchError;
-            search.QuerySearch(Query, StartIndex, _maxResults);
+            search.QuerySearch(query, StartIndex, _maxResults);
             ViewModelLocator.MainStatic.IsBusy = true;
         }
 
@@ -382,10 +386,11 @@ namespace MediaDownloader.ViewModel
                     {
                         // The callback may run off the UI thread, so the busy flag is cleared
                         // through the dispatcher before checking the outcome. When retrieval fails
-                        // it returns silently.
+                        // the user is told so.
                         DispatcherHelper.UIDispatcher.BeginInvoke(() => ViewModelLocator.MainStatic.IsBusy = false);
                         if (mediaInfo.Exception != null)
                         {
+                            DispatcherHelper.UIDispatcher.BeginInvoke(() => new ToastPrompt { TextWrapping = TextWrapping.Wrap, Message = Strings.NetworkErrorMessage, MillisecondsUntilHidden = 5000 }.Show());
                             return;
                         }
 
@@ -495,6 +500,12 @@ namespace MediaDownloader.ViewModel
             // change goes through the dispatcher.
             DispatcherHelper.UIDispatcher.BeginInvoke(() =>
             {
+                // A search that a newer one or a mode switch has replaced adds nothing.
+                if (sender != _search)
+                {
+                    return;
+                }
+
                 if (IsAudioMode)
                 {
                     foreach (SearchResult searchResult in results)
@@ -668,49 +679,54 @@ namespace MediaDownloader.ViewModel
 
         protected override void UpdatePlaylist()
         {
-            // The mutex serialises playlist file writes with other writers. Nothing here releases
-            // it if an exception is thrown before the release call.
+            // The mutex serialises playlist file writes with other writers, and is released however
+            // the write ends.
             PlaylistMutex.WaitOne();
 
             Log.Trace("SearchViewModel.UpdatePlaylist()");
-            using (IsolatedStorageFile isolatedStorage = IsolatedStorageFile.GetUserStoreForApplication())
+            try
             {
-                if (!isolatedStorage.DirectoryExists("Data"))
+                using (IsolatedStorageFile isolatedStorage = IsolatedStorageFile.GetUserStoreForApplication())
                 {
-                    isolatedStorage.CreateDirectory("Data");
-                }
-
-                // The file is deleted and recreated so that no leftover bytes from a longer
-                // previous playlist remain.
-                if (isolatedStorage.FileExists(PlaylistLocation))
-                {
-                    isolatedStorage.DeleteFile(PlaylistLocation);
-                }
-
-                using (IsolatedStorageFileStream stream = isolatedStorage.OpenFile(PlaylistLocation, FileMode.CreateNew))
-                using (var streamWriter = new StreamWriter(stream))
-                using (var jsonTextWriter = new JsonTextWriter(streamWriter))
-                {
-                    var audioTracks = new List<AudioTrack>(Results.Count);
-                    // Every result must be an AudioSearchResult. This holds only in audio mode,
-                    // which is the only mode that calls this method from here.
-                    audioTracks.AddRange(Results.Cast<AudioSearchResult>().Select(audioSearchResult => new AudioTrack { Artist = audioSearchResult.Artist, Title = audioSearchResult.Title, Url = audioSearchResult.Url }));
-
-                    jsonTextWriter.WriteStartArray();
-                    foreach(AudioTrack audioTrack in audioTracks) {
-                        audioTrack.WriteJson(jsonTextWriter);
+                    if (!isolatedStorage.DirectoryExists("Data"))
+                    {
+                        isolatedStorage.CreateDirectory("Data");
                     }
-                    jsonTextWriter.WriteEndArray();
 
-                    // Once written, search is the playlist's owner and the downloaded list is told
-                    // it lost ownership.
-                    UpdatePlaylistFlag = false;
-                    LastPlaylistModifier = LastPlaylistModifier.Search;
-                    ViewModelLocator.DownloadedStatic.MediaQueueOwnerChanged();
+                    // The file is deleted and recreated so that no leftover bytes from a longer
+                    // previous playlist remain.
+                    if (isolatedStorage.FileExists(PlaylistLocation))
+                    {
+                        isolatedStorage.DeleteFile(PlaylistLocation);
+                    }
+
+                    using (IsolatedStorageFileStream stream = isolatedStorage.OpenFile(PlaylistLocation, FileMode.CreateNew))
+                    using (var streamWriter = new StreamWriter(stream))
+                    using (var jsonTextWriter = new JsonTextWriter(streamWriter))
+                    {
+                        var audioTracks = new List<AudioTrack>(Results.Count);
+                        // Every result must be an AudioSearchResult. This holds only in audio mode,
+                        // which is the only mode that calls this method from here.
+                        audioTracks.AddRange(Results.Cast<AudioSearchResult>().Select(audioSearchResult => new AudioTrack { Artist = audioSearchResult.Artist, Title = audioSearchResult.Title, Url = audioSearchResult.Url }));
+
+                        jsonTextWriter.WriteStartArray();
+                        foreach(AudioTrack audioTrack in audioTracks) {
+                            audioTrack.WriteJson(jsonTextWriter);
+                        }
+                        jsonTextWriter.WriteEndArray();
+
+                        // Once written, search is the playlist's owner and the downloaded list is told
+                        // it lost ownership.
+                        UpdatePlaylistFlag = false;
+                        LastPlaylistModifier = LastPlaylistModifier.Search;
+                        ViewModelLocator.DownloadedStatic.MediaQueueOwnerChanged();
+                    }
                 }
             }
-
-            PlaylistMutex.ReleaseMutex();
+            finally
+            {
+                PlaylistMutex.ReleaseMutex();
+            }
         }
 
         protected override void CleanupTracklist()
