@@ -121,11 +121,6 @@ namespace MediaDownloader.ViewModel
             _finishedDownload = new MediaDownloader.Downloader.Model.FinishedDownload(activeDownload);
         }
 
-        private FinishedDownloadViewModel(MediaDownloader.Downloader.Model.FinishedDownload finishedDownload)
-        {
-            _finishedDownload = finishedDownload;
-        }
-
         #endregion
 
         #region Commands
