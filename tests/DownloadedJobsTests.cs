@@ -19,7 +19,7 @@ using AudioTrack = Microsoft.Phone.BackgroundAudio.AudioTrack;
 
 namespace MediaDownloader.Tests
 {
-    /// <summary>The Downloaded list's jobs (issue 11), each on the app as the start command runs it.</summary>
+    /// <summary>The Downloaded list's jobs, each on the app as the start command runs it.</summary>
     public class DownloadedJobsTests : AppTest
     {
         private static readonly BackgroundAudioPlayer Player = BackgroundAudioPlayer.Instance;

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace MediaDownloader.Tests
 {
-    /// <summary>The Home tab's jobs (issue 12): statistics, news and the PC companion, from the start.</summary>
+    /// <summary>The Home tab's jobs: statistics, news and the PC companion, from the start.</summary>
     public class HomeJobsTests : AppTest
     {
         private const string PcHost = "pc.test";

@@ -20,7 +20,7 @@ using Xunit;
 
 namespace MediaDownloader.Tests
 {
-    /// <summary>The search jobs of issue 9, each typed as the start command takes it.</summary>
+    /// <summary>The search jobs, each typed as the start command takes it.</summary>
     public class SearchJobsTests : AppTest
     {
         private readonly ServicesFixture _services;

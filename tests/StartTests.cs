@@ -19,7 +19,7 @@ using Xunit;
 
 namespace MediaDownloader.Tests
 {
-    /// <summary>The jobs of issue 8, each as the start command runs them.</summary>
+    /// <summary>The start, pages, settings, lifetime, network, trial and report jobs, each as the start command runs them.</summary>
     public class StartTests : AppTest
     {
         /// <summary>Runs the UI thread for a while, for what should not happen.</summary>
