@@ -63,7 +63,7 @@ namespace MediaDownloader.AudioPlaybackAgent
         #region Constructors and Destructor
 
         /// <summary>
-        /// Initializes a new AudioAgent instance.
+        /// Initializes a new AudioPlayer instance.
         /// </summary>
         public AudioPlayer()
         {
@@ -100,23 +100,23 @@ namespace MediaDownloader.AudioPlaybackAgent
                         // Check the playlist file timestamp...
                         var creationTime = storage.GetCreationTime(PlaylistLocation);
 
-                        // If is not cached or has another timestamp, should read file and reload playlist
+                        // If is not cached or the file is newer, should read file and reload playlist
                         if (_playlist == null || creationTime > _playlistCreationTime)
                         {
                             // Read file
-                            using (var pf = storage.OpenFile(PlaylistLocation, FileMode.Open))
-                            using (var sr = new StreamReader(pf))
-                            using (var jr = new JsonTextReader(sr))
+                            using (var stream = storage.OpenFile(PlaylistLocation, FileMode.Open))
+                            using (var reader = new StreamReader(stream))
+                            using (var jsonReader = new JsonTextReader(reader))
                             {
                                 var tracks = new List<MediaDownloader.Application.AudioTrack>();
                                 // Only objects are turned into tracks, so array and other tokens
                                 // around them are passed over.
-                                while (jr.Read())
+                                while (jsonReader.Read())
                                 {
-                                    if (jr.TokenType == JsonToken.StartObject)
+                                    if (jsonReader.TokenType == JsonToken.StartObject)
                                     {
                                         var track = new MediaDownloader.Application.AudioTrack();
-                                        track.ReadJson(jr);
+                                        track.ReadJson(jsonReader);
                                         tracks.Add(track);
                                     }
                                 }
@@ -127,7 +127,7 @@ namespace MediaDownloader.AudioPlaybackAgent
                                 {
                                     // Only the URL, title and artist are carried over; album and album
                                     // art are left null.
-                                    _playlist.Add(new AudioTrack(new Uri((string)track.Url, UriKind.RelativeOrAbsolute),
+                                    _playlist.Add(new AudioTrack(new Uri(track.Url, UriKind.RelativeOrAbsolute),
                                                                  track.Title,
                                                                  track.Artist,
                                                                  null,

@@ -118,7 +118,7 @@ namespace MediaDownloader.Client
             }
             var sessionClient = new ApplicationSessionServiceClient(binding, sessionAddress);
             sessionClient.GetApplicationSessionIdCompleted += OnGetApplicationSessionIdCompleted;
-            sessionClient.HearbeatCompleted += OnHearbeatCompleted;
+            sessionClient.HearbeatCompleted += OnHeartbeatCompleted;
             lock (_sync)
             {
                 _sessionClient = sessionClient;
@@ -179,7 +179,7 @@ namespace MediaDownloader.Client
             }
         }
 
-        private void OnHearbeatCompleted(object sender, HearbeatCompletedEventArgs e)
+        private void OnHeartbeatCompleted(object sender, HearbeatCompletedEventArgs e)
         {
             // An error or a refused heartbeat means the program no longer knows this session.
             if (sender == _sessionClient && (e.Error != null || !e.Result))

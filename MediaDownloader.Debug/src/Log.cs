@@ -133,7 +133,7 @@ namespace MediaDownloader.Debug
             // Slot {2} ends with a line break, the Data lines' own or the placeholder's, so the type
             // name in slot {3} starts its own line.
             return string.Format(format,
-                                 DateTime.Now.ToLocalTime(),
+                                 DateTime.Now,
                                  exception.Message,
                                  builder.Length != 0 ? builder.ToString() : "No additional exception info" + Environment.NewLine,
                                  exception.GetType(),
