@@ -40,8 +40,8 @@ namespace MediaDownloader.ViewModel
     {
         #region Constants
         private const string SerializedDownloadsPath = @"Data\Activity.json";
-        private const string BackupedDownloadsPath = @"Data\ActivityBackup.json";
-        private const int DownloadsQueueSize = 3;
+        private const string BackupDownloadsPath = @"Data\ActivityBackup.json";
+        private const int MaxConcurrentDownloads = 3;
         #endregion
 
         #region Private Fields
@@ -119,7 +119,7 @@ namespace MediaDownloader.ViewModel
         }
         #endregion
 
-        #region Implementation of MediaDownloaderViewModelBase
+        #region Adding Downloads
         internal void AddActiveDownload(string url, MediaInfo mediaInfo = null)
         {
             Log.Trace("CALL ActivityViewModel.AddActiveDownload(string, MediaInfo)");
@@ -146,7 +146,7 @@ namespace MediaDownloader.ViewModel
             }
             catch (MediaDownloaderException e)
             {
-                Log.Trace("DownloadManager.AddActiveDownload(string, MediaInfo) => " + e.Message);
+                Log.Trace("ActivityViewModel.AddActiveDownload(string, MediaInfo) => " + e.Message);
 
                 // The provider reports these cases only through the exception message, so the text
                 // must match exactly, including the typographic apostrophe.
@@ -173,7 +173,7 @@ namespace MediaDownloader.ViewModel
             }
             catch (Exception e)
             {
-                Log.Trace("DownloadManager.AddActiveDownload(string, MediaInfo) => " + e.Message);
+                Log.Trace("ActivityViewModel.AddActiveDownload(string, MediaInfo) => " + e.Message);
 
                 return;
             }
@@ -304,7 +304,7 @@ namespace MediaDownloader.ViewModel
             // Returns true when three or more downloads are neither completed nor queued, so a new
             // download should wait in the queue.
             return Downloads.Count(download => download.State != DownloadState.Completed &&
-                download.State != DownloadState.Queued) >= DownloadsQueueSize;
+                download.State != DownloadState.Queued) >= MaxConcurrentDownloads;
         }
         #endregion
 
@@ -353,7 +353,7 @@ namespace MediaDownloader.ViewModel
                             {
                                 // If the backup also fails, the collections may be left partly
                                 // filled, since RestoreStateInternal replaces them before reading.
-                                RestoreStateInternal(storage, BackupedDownloadsPath);
+                                RestoreStateInternal(storage, BackupDownloadsPath);
                             }
                             catch { } // Don't handle additional exceptions.
                         }
@@ -370,9 +370,9 @@ namespace MediaDownloader.ViewModel
                 {
                     using (var stream = storage.OpenFile(@"Data\Activity.data", FileMode.Open))
                     {
-                        var res = SilverlightSerializer.Deserialize<object[]>(stream);
-                        _downloads = res[0] as ObservableCollection<ActiveDownloadViewModel>;
-                        _oldCurrentDownloads = res[1] as Dictionary<Guid, string>;
+                        var savedObjects = SilverlightSerializer.Deserialize<object[]>(stream);
+                        _downloads = savedObjects[0] as ObservableCollection<ActiveDownloadViewModel>;
+                        _oldCurrentDownloads = savedObjects[1] as Dictionary<Guid, string>;
                     }
                     foreach(var keyValue in _oldCurrentDownloads)
                     {
@@ -399,16 +399,15 @@ namespace MediaDownloader.ViewModel
             Downloads.CollectionChanged += OnDownloadsCollectionChanged;
 
             // A snapshot is iterated because UpdateAfterDeserialization may change the collection.
-            var downloadsArray = Downloads.ToArray();
-            foreach (var download in downloadsArray)
+            foreach (var download in Downloads.ToArray())
             {
                 download.UpdateAfterDeserialization();
             }
         }
         
-        private void RestoreStateInternal(IsolatedStorageFile storage, string serializedDownloadsPath)
+        private void RestoreStateInternal(IsolatedStorageFile storage, string path)
         {
-            using (var stream = storage.OpenFile(serializedDownloadsPath, FileMode.Open))
+            using (var stream = storage.OpenFile(path, FileMode.Open))
             {
                 using (var streamReader = new StreamReader(stream))
                 {
@@ -444,12 +443,12 @@ namespace MediaDownloader.ViewModel
                                                                 // from the reader's position after it and the
                                                                 // concrete type must be known first.
                                                                 var typeString = reader.ReadAsString();
-                                                                var t = Type.GetType(typeString);
+                                                                var type = Type.GetType(typeString);
                                                                 // The type must have a public parameterless
                                                                 // constructor; an unknown type name gives a null
                                                                 // type and the creation throws, which sends
                                                                 // RestoreState to the backup.
-                                                                var download = (ActiveDownloadViewModel)Activator.CreateInstance(t);
+                                                                var download = (ActiveDownloadViewModel)Activator.CreateInstance(type);
                                                                 download.ReadJson(reader);
                                                                 _downloads.Add(download);
                                                             }
@@ -505,7 +504,7 @@ namespace MediaDownloader.ViewModel
                     // The previous file is copied to the backup before being overwritten, so a
                     // save interrupted mid-write still leaves the last complete state for
                     // RestoreState to fall back on.
-                    storage.CopyFile(SerializedDownloadsPath, BackupedDownloadsPath, true);
+                    storage.CopyFile(SerializedDownloadsPath, BackupDownloadsPath, true);
                 }
 
                 // FileMode.Create truncates an existing file, so from here until the writer is

@@ -28,7 +28,7 @@ namespace MediaDownloader.ViewModel
     public class DownloadedViewModel : AudioPlayerViewModel, IPreservable
     {
         private const string SerializedDownloadsPath = @"Data\Downloaded.json";
-        private const string BackupedDownloadsPath = @"Data\DownloadedBackup.json";
+        private const string BackupDownloadsPath = @"Data\DownloadedBackup.json";
         private static readonly object Locker = new object();
 
         /// <summary>
@@ -150,7 +150,7 @@ namespace MediaDownloader.ViewModel
             get { return Downloads.Where(download => download.IsDownloadSelected); }
         }
 
-        // Keeps track of the amount of tracks in the BackgroundTransferAgent playlist.
+        // Keeps track of the amount of tracks in the audio playback agent's playlist.
         // Used to check whether an update to the playlist is even necessary because it
         // contains the same amount of tracks as in Downloads.
         private int TracksInAudioAgentPlaylist
@@ -464,8 +464,8 @@ namespace MediaDownloader.ViewModel
 
                     // Query for groups with preceding characters and add the newly created
                     // group after the last preceding character
-                    var followings = GroupedDownloads.Where(group => (char)group.Key < key).OrderByDescending(group => (char)group.Key).ToList();
-                    if (followings.Count == 0)
+                    var precedingGroups = GroupedDownloads.Where(group => (char)group.Key < key).OrderByDescending(group => (char)group.Key).ToList();
+                    if (precedingGroups.Count == 0)
                     {
                         // No group with preceding character was found; add as first element
                         GroupedDownloads.Insert(0, groupedDownload);
@@ -473,10 +473,10 @@ namespace MediaDownloader.ViewModel
                     else
                     {
                         // Insert group right after preceding group
-                        var indexOfFollowing = GroupedDownloads.IndexOf(followings.ElementAt(0));
+                        var indexOfPreceding = GroupedDownloads.IndexOf(precedingGroups.ElementAt(0));
                         // The pre-increment puts the new group one slot after the preceding group
                         // rather than in its place.
-                        GroupedDownloads.Insert(++indexOfFollowing, groupedDownload);
+                        GroupedDownloads.Insert(++indexOfPreceding, groupedDownload);
                     }
                 }
             }
@@ -517,8 +517,8 @@ namespace MediaDownloader.ViewModel
             // letters.
             var grouped = ((filter == ViewModel.DownloadsListFilter.All ? Downloads : Downloads.Where(FilterDownload))
                 .GroupBy(download => GetKeyFromDownload(download))
-                .OrderBy(grouped1 => grouped1.Key))
-                .Select(grouped2 => new GroupedDownloads<FinishedDownloadViewModel>(grouped2.Key, grouped2));
+                .OrderBy(group => group.Key))
+                .Select(group => new GroupedDownloads<FinishedDownloadViewModel>(group.Key, group));
             return grouped.ToObservableCollection();
         }
 
@@ -588,7 +588,7 @@ namespace MediaDownloader.ViewModel
                         try
                         {
                             _downloads.Clear();
-                            RestoreStateInternal(storage, BackupedDownloadsPath);
+                            RestoreStateInternal(storage, BackupDownloadsPath);
                         }
                         catch
                         {
@@ -638,9 +638,9 @@ namespace MediaDownloader.ViewModel
         }
 
 
-        private void RestoreStateInternal(IsolatedStorageFile storage, string serializedDownloadsPath)
+        private void RestoreStateInternal(IsolatedStorageFile storage, string path)
         {
-            using (var dataFile = storage.OpenFile(serializedDownloadsPath, FileMode.Open))
+            using (var dataFile = storage.OpenFile(path, FileMode.Open))
             using (var containerTextReader = new StreamReader(dataFile))
             using (var jsonReader = new JsonTextReader(containerTextReader))
             {
@@ -651,8 +651,7 @@ namespace MediaDownloader.ViewModel
                     if (jsonReader.TokenType != JsonToken.PropertyName)
                         continue;
 
-                    var value = (string) jsonReader.Value;
-                    switch (value)
+                    switch ((string) jsonReader.Value)
                     {
                         case "Downloads":
 
@@ -701,7 +700,7 @@ namespace MediaDownloader.ViewModel
                 if (storage.FileExists(SerializedDownloadsPath))
                 {
                     // Copy current/old file to backup location
-                    storage.CopyFile(SerializedDownloadsPath, BackupedDownloadsPath, true);
+                    storage.CopyFile(SerializedDownloadsPath, BackupDownloadsPath, true);
                 }
 
                 // FileMode.Create truncates the file, so an exception after this line leaves the
@@ -719,8 +718,7 @@ namespace MediaDownloader.ViewModel
                     var downloadsToSave = _downloadsToSave;
                     for (var i = 0; i < downloadsToSave.Length; i++)
                     {
-                        var download = downloadsToSave[i];
-                        download.WriteJson(jsonWriter);
+                        downloadsToSave[i].WriteJson(jsonWriter);
                     }
 
                     jsonWriter.WriteEndArray();
@@ -881,9 +879,9 @@ namespace MediaDownloader.ViewModel
 
                         // Write array items
                         jsonWriter.WriteStartArray();
-                        foreach (var audioDownload in convertedTracks)
+                        foreach (var audioTrack in convertedTracks)
                         {
-                            audioDownload.WriteJson(jsonWriter);
+                            audioTrack.WriteJson(jsonWriter);
                         }
                         jsonWriter.WriteEndArray();
 

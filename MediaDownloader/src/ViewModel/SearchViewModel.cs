@@ -378,8 +378,8 @@ namespace MediaDownloader.ViewModel
         {
             Log.Trace("CALL SearchViewModel.OnWatchFoundVideoOnline(SearchResult)");
             ViewModelLocator.MainStatic.IsBusy = true;
-            string provider;
-            DownloadProvider downloadProvider = DownloadManager.GetProviderForUrl(searchResult.Url, out provider);
+            string realUrl;
+            DownloadProvider downloadProvider = DownloadManager.GetProviderForUrl(searchResult.Url, out realUrl);
             downloadProvider.ReceiveMediaInfo(
                 searchResult.Url,
                 mediaInfo =>
@@ -610,7 +610,7 @@ namespace MediaDownloader.ViewModel
         private void OnNetworkStateChanged(bool connected)
         {
             ExpandSearchBoxCommand.RaiseCanExecuteChanged();
-            // Smaller pages are requested on GSM connections; values are listed in the MaxResults
+            // Smaller pages are requested on GSM connections; values are listed in the _maxResults
             // comment.
             switch (ViewModelLocator.ApplicationStatic.ConnectionType)
             {
@@ -636,14 +636,14 @@ namespace MediaDownloader.ViewModel
 
         protected override void OnAudioPlayerTimerTick(object sender, EventArgs e)
         {
-            BackgroundAudioPlayer instance;
+            BackgroundAudioPlayer player;
             PlayState playerState;
 
             try
             {
-                instance = BackgroundAudioPlayer.Instance;
-                playerState = instance.PlayerState;
-                var currentTrack = instance.Track;
+                player = BackgroundAudioPlayer.Instance;
+                playerState = player.PlayerState;
+                var currentTrack = player.Track;
                 // Stops when there is nothing to sync; Unknown state, no track, or no selection.
                 if (playerState == PlayState.Unknown || currentTrack == null || SelectedAudio == null)
                 {
@@ -669,7 +669,7 @@ namespace MediaDownloader.ViewModel
                     SelectedAudio.IsBuffering = currentTrack.Tag == "Buffering";
                 }
 
-                SelectedAudio.TrackPosition = (uint)instance.Position.TotalSeconds;
+                SelectedAudio.TrackPosition = (uint)player.Position.TotalSeconds;
             }
             catch (InvalidOperationException)
             {
