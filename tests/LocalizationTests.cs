@@ -47,7 +47,7 @@ namespace MediaDownloader.Tests
 
             // The next run restores the language picked.
             SetUICulture("en");
-            new SettingsViewModel().RestorePreferedLanguage();
+            new SettingsViewModel().RestorePreferredLanguage();
             Assert.Equal("Отмена", Strings.Cancel);
         }
 

@@ -54,7 +54,7 @@ namespace MediaDownloader
             InitializePhoneApplication();
 
             // Initialize all supported languages
-            ViewModelLocator.SettingsStatic.RestorePreferedLanguage();
+            ViewModelLocator.SettingsStatic.RestorePreferredLanguage();
 
             // Show graphics profiling information while debugging.
             if (Debugger.IsAttached)
@@ -134,7 +134,6 @@ namespace MediaDownloader
         {
             Log.Trace("CALL App.Application_Closing(object, ClosingEventArgs)");
 
-            // Persist application state
             HttpUtil.Instance.HttpException -= OnHttpException;
 
             // Save runs after the HTTP handler is detached so no late HTTP error reaches a closing

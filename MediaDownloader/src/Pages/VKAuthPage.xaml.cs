@@ -18,7 +18,7 @@ namespace MediaDownloader.Pages
         private const string AuthUrl = "https://oauth.vk.com/authorize?client_id=YOUR_VK_APP_ID&scope=audio&redirect_uri=http://oauth.vk.com/blank.html&display=touch&response_type=token";
         private const string RegisterUrl = "http://m.vk.com/join";
 
-        private bool _loginActionMade;
+        private bool _registrationSubmitted;
         private VKAuthDetails _authResult;
 
         public VKAuthPage()
@@ -80,14 +80,14 @@ namespace MediaDownloader.Pages
             else if (uri.Contains("join_code=") && uri.Contains("join_hash="))
             {
                 // Send register data
-                _loginActionMade = true;
+                _registrationSubmitted = true;
             }
-            else if (_loginActionMade)
+            else if (_registrationSubmitted)
             {
                 // After registration the next page load is cancelled and the login page is loaded
                 // again, so the new account can authorize the app.
                 e.Cancel = true;
-                _loginActionMade = false;
+                _registrationSubmitted = false;
                 ((WebBrowser) sender).Navigate(new Uri(AuthUrl));
             }
         }

@@ -71,27 +71,27 @@ namespace MediaDownloader.ViewModel
         {
             add
             {
-                var initialValue = _networkStateChanged;
-                NetworkChangedEventHandler initialValueLatest;
+                var currentHandler = _networkStateChanged;
+                NetworkChangedEventHandler oldHandler;
                 do
                 {
-                    initialValueLatest = initialValue;
-                    var newValue = (NetworkChangedEventHandler) Delegate.Combine(initialValueLatest, value);
-                    initialValue = Interlocked.CompareExchange(ref _networkStateChanged, newValue, initialValueLatest);
+                    oldHandler = currentHandler;
+                    var newHandler = (NetworkChangedEventHandler) Delegate.Combine(oldHandler, value);
+                    currentHandler = Interlocked.CompareExchange(ref _networkStateChanged, newHandler, oldHandler);
                 }
-                while (initialValue != initialValueLatest);
+                while (currentHandler != oldHandler);
             }
             remove
             {
-                var initialValue = _networkStateChanged;
-                NetworkChangedEventHandler initialValueLatest;
+                var currentHandler = _networkStateChanged;
+                NetworkChangedEventHandler oldHandler;
                 do
                 {
-                    initialValueLatest = initialValue;
-                    var newValue = (NetworkChangedEventHandler) Delegate.Remove(initialValueLatest, value);
-                    initialValue = Interlocked.CompareExchange(ref _networkStateChanged, newValue, initialValueLatest);
+                    oldHandler = currentHandler;
+                    var newHandler = (NetworkChangedEventHandler) Delegate.Remove(oldHandler, value);
+                    currentHandler = Interlocked.CompareExchange(ref _networkStateChanged, newHandler, oldHandler);
                 }
-                while (initialValue != initialValueLatest);
+                while (currentHandler != oldHandler);
             }
         }
 
@@ -335,8 +335,7 @@ namespace MediaDownloader.ViewModel
 
         private void OnRateApp()
         {
-            var review = new MarketplaceReviewTask();
-            review.Show();
+            new MarketplaceReviewTask().Show();
         }
 
         private void OnEmailUs()
@@ -392,8 +391,8 @@ namespace MediaDownloader.ViewModel
         private static string GetVersionNumber()
         {
             Assembly assembly = Assembly.GetExecutingAssembly();
-            string[] name = assembly.FullName.Split(',');
-            return name[1].Split('=')[1];
+            string[] nameParts = assembly.FullName.Split(',');
+            return nameParts[1].Split('=')[1];
         }
 
         /// <summary>

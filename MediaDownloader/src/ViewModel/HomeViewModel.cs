@@ -282,7 +282,7 @@ namespace MediaDownloader.ViewModel
 		    if (ViewModelLocator.ApplicationStatic.ConnectedToEthernet)
 		    {
 		        ViewModelLocator.MainStatic.IsBusy = true;
-		        MediaDownloaderClient.Start("192.168.55.100");
+		        MediaDownloaderClient.Start(ApplicationViewModel.MediaDownloaderClientUsbIp);
 		    }
 		    else if (ViewModelLocator.ApplicationStatic.ConnectedToWiFi)
 		    {
@@ -297,8 +297,7 @@ namespace MediaDownloader.ViewModel
 		        {
 		            var scope = new InputScope();
 		            // The numeric input scope brings up a number keyboard for typing an address.
-		            var scopeName = new InputScopeName {NameValue = InputScopeNameValue.Number};
-		            scope.Names.Add(scopeName);
+		            scope.Names.Add(new InputScopeName {NameValue = InputScopeNameValue.Number});
 
 		            InputPrompt inputPrompt = new InputPrompt
 		                                      {                                
@@ -418,7 +417,7 @@ namespace MediaDownloader.ViewModel
 
 	            // Only Wi-Fi addresses are stored; the fixed cable address is never saved as the
 	            // Wi-Fi address.
-	            if (MediaDownloaderClient.Instance.Hostname != "192.168.55.100")
+	            if (MediaDownloaderClient.Instance.Hostname != ApplicationViewModel.MediaDownloaderClientUsbIp)
 	            {
 	                IsolatedStorageSettings.ApplicationSettings.Set(
 	                    "MDClientIP", MediaDownloaderClient.Instance.Hostname);
@@ -455,11 +454,10 @@ namespace MediaDownloader.ViewModel
 	            ViewModelLocator.MainStatic.IsBusy = false;
 	            // A failed Wi-Fi address asks the user for another; a failed cable connection only
 	            // shows a warning.
-	            if (MediaDownloaderClient.Instance.Hostname != "192.168.55.100")
+	            if (MediaDownloaderClient.Instance.Hostname != ApplicationViewModel.MediaDownloaderClientUsbIp)
 	            {
                     var scope = new InputScope();
-                    var scopeName = new InputScopeName { NameValue = InputScopeNameValue.Number };
-                    scope.Names.Add(scopeName);
+                    scope.Names.Add(new InputScopeName { NameValue = InputScopeNameValue.Number });
 
 	                InputPrompt inputPrompt = new InputPrompt
 	                                          {

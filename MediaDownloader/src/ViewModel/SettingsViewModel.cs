@@ -110,7 +110,7 @@ namespace MediaDownloader.ViewModel
         /// Reapplies the stored language to the calling thread, whose culture is not set from
         /// settings by itself.
         /// </summary>
-        public void RestorePreferedLanguage()
+        public void RestorePreferredLanguage()
         {
             SetCulture(_settings.SelectedCultureCode);
         }
