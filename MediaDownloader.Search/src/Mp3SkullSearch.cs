@@ -51,15 +51,15 @@ namespace MediaDownloader.Search
                 return;
             }
 
-            var songsMatches = Regex.Matches(result, SongEntryRegexPattern, RegexOptions.Singleline);
-            var results = new List<SearchResult>(songsMatches.Count);
+            var songMatches = Regex.Matches(result, SongEntryRegexPattern, RegexOptions.Singleline);
+            var results = new List<SearchResult>(songMatches.Count);
 
-            foreach (Match songs in songsMatches)
+            foreach (Match song in songMatches)
             {
                 // If a tag is absent the group value is an empty string, so the item is still
                 // added with an empty title or URL.
-                var title = Regex.Match(songs.Value, SongTitleRegexPattern, RegexOptions.Singleline).Groups[1].Value;
-                var url = Regex.Match(songs.Value, SongUrlRegexPattern, RegexOptions.Singleline).Groups[1].Value;
+                var title = Regex.Match(song.Value, SongTitleRegexPattern, RegexOptions.Singleline).Groups[1].Value;
+                var url = Regex.Match(song.Value, SongUrlRegexPattern, RegexOptions.Singleline).Groups[1].Value;
 
                 // Clean title ending: a trailing " mp3" and spaces
                 title = Regex.Replace(title, @"(\s+mp3)?\s*$", string.Empty);

@@ -138,11 +138,11 @@ namespace MediaDownloader.Search
 
             try
             {
-                var searchReulst = XDocument.Load(new StringReader(result));
+                var searchDocument = XDocument.Load(new StringReader(result));
 
                 // Elements without children are skipped, and duplicate URLs keep only their first
                 // occurrence.
-                var results = searchReulst.Root.Elements("audio").Where(entry => entry.HasElements)
+                var results = searchDocument.Root.Elements("audio").Where(entry => entry.HasElements)
                     .Select(entry => new AudioSearchResult
                         {
                             Artist = (string) entry.Element("artist"),
@@ -154,20 +154,20 @@ namespace MediaDownloader.Search
                     .ToList();
 
                 // Clean metatags
-                foreach (var result1 in results)
+                foreach (var audioResult in results)
                 {
                     // Only a few entities are decoded here, and titles over 64 characters become
                     // 64 plus an ellipsis, for example 70 characters become 67.
-                    result1.Title = result1.Title.Trim().Replace("&amp;", "&");
-                    if (result1.Title.Length > 64)
+                    audioResult.Title = audioResult.Title.Trim().Replace("&amp;", "&");
+                    if (audioResult.Title.Length > 64)
                     {
-                        result1.Title = result1.Title.Substring(0, 64) + "...";
+                        audioResult.Title = audioResult.Title.Substring(0, 64) + "...";
                     }
 
-                    result1.Artist = result1.Artist.Trim().Replace("&amp;", "&").Replace("&gt;", ">").Replace("&lt;", "<");
-                    if (result1.Artist.Length > 64)
+                    audioResult.Artist = audioResult.Artist.Trim().Replace("&amp;", "&").Replace("&gt;", ">").Replace("&lt;", "<");
+                    if (audioResult.Artist.Length > 64)
                     {
-                        result1.Artist = result1.Artist.Substring(0, 64) + "...";
+                        audioResult.Artist = audioResult.Artist.Substring(0, 64) + "...";
                     }
                 }
 
@@ -177,8 +177,7 @@ namespace MediaDownloader.Search
             {
                 // Any parse failure, such as a missing element cast to uint, is reported as a
                 // critical error with the query and feed length.
-                var exception = new MediaDownloaderSearchException(e.Message, Query, result);
-                RaiseSearchError(exception);
+                RaiseSearchError(new MediaDownloaderSearchException(e.Message, Query, result));
             }
         }
 

@@ -69,19 +69,19 @@ namespace MediaDownloader.Search
 
             try
             {
-                var youtubeFeedReader = XDocument.Load(new StringReader(result));
+                var youtubeFeed = XDocument.Load(new StringReader(result));
 
                 // The query is lazy, so entries are parsed when subscribers enumerate the results,
                 // outside this try block.
-                var results = from entry in youtubeFeedReader.Root.Elements(_xmlns + "entry")
+                var results = from entry in youtubeFeed.Root.Elements(_xmlns + "entry")
                               let grp = entry.Element(_media + "group")
                               select new VideoSearchResult
                               {
                                   Title = (string)grp.Element(_media + "title"),
                                   Description = (string)grp.Element(_media + "description"),
                                   Url = (string)grp.Element(_media + "player").Attribute("url"),
-                                  Thumbnail = grp.Elements(_media + "thumbnail").Where(w => (string)w.Attribute(_yt + "name") == "mqdefault")
-                                                                                .Select(x => (string)x.Attribute("url")).First(),
+                                  Thumbnail = grp.Elements(_media + "thumbnail").Where(thumbnail => (string)thumbnail.Attribute(_yt + "name") == "mqdefault")
+                                                                                .Select(thumbnail => (string)thumbnail.Attribute("url")).First(),
                                   Duration = (uint)grp.Element(_yt + "duration").Attribute("seconds"),
                                   HasHD = entry.Element(_yt + "hd") != null
                               };
@@ -90,8 +90,7 @@ namespace MediaDownloader.Search
             }
             catch (Exception e)
             {
-                var exception = new MediaDownloaderSearchException(e.Message, Query, result);
-                RaiseSearchError(exception);
+                RaiseSearchError(new MediaDownloaderSearchException(e.Message, Query, result));
             }
         }
     }

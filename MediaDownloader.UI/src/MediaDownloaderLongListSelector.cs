@@ -31,7 +31,7 @@ namespace MediaDownloader.UI.Controls {
             control.SelectedItem = e.NewValue;
         }
         public new object SelectedItem {
-            get { return (object)GetValue(SelectedItemProperty); }
+            get { return GetValue(SelectedItemProperty); }
             set { SetValue(SelectedItemProperty, value); }
         }
 

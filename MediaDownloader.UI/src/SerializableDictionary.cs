@@ -67,8 +67,7 @@ namespace MediaDownloader.UI.Controls
                 writer.WriteEndElement();
 
                 writer.WriteStartElement("value");
-                TValue value = this[key];
-                valueSerializer.Serialize(writer, value);
+                valueSerializer.Serialize(writer, this[key]);
                 writer.WriteEndElement();
 
                 writer.WriteEndElement();
