@@ -27,7 +27,7 @@ namespace Microsoft.Xna.Framework.GamerServices
             get { return _visible > 0; }
         }
 
-        private sealed class MessageBoxResult : IAsyncResult
+        private sealed class MessageBoxAsyncResult : IAsyncResult
         {
             public int? Button;
 
@@ -49,7 +49,7 @@ namespace Microsoft.Xna.Framework.GamerServices
         public static IAsyncResult BeginShowMessageBox(string title, string text, IEnumerable<string> buttons, int focusButton, MessageBoxIcon icon, AsyncCallback callback, object state)
         {
             string[] choices = buttons.ToArray();
-            var result = new MessageBoxResult { AsyncState = state };
+            var result = new MessageBoxAsyncResult { AsyncState = state };
             Interlocked.Increment(ref _visible);
             Task.Run(() =>
             {
@@ -68,7 +68,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         public static int? EndShowMessageBox(IAsyncResult result)
         {
-            return ((MessageBoxResult)result).Button;
+            return ((MessageBoxAsyncResult)result).Button;
         }
     }
 }

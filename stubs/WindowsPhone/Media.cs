@@ -191,8 +191,7 @@ namespace System.Windows.Controls
         public void SetSource(Stream stream)
         {
             CurrentState = MediaElementState.Opening;
-            Dispatcher dispatcher = Deployment.Current.Dispatcher;
-            dispatcher.BeginInvoke(() =>
+            Deployment.Current.Dispatcher.BeginInvoke(() =>
             {
                 TimeSpan length;
                 try

@@ -155,9 +155,8 @@ namespace Microsoft.Phone.Controls
         /// <summary>The page whose .xaml the address names: its x:Class, made by its constructor.</summary>
         private static Page Load(Uri source)
         {
-            Application application = Application.Current;
             Assembly assembly;
-            XElement root = Xaml.Read(source, application.GetType().Assembly, out assembly);
+            XElement root = Xaml.Read(source, Application.Current.GetType().Assembly, out assembly);
             string className = (string)root.Attribute(XName.Get("Class", Xaml.X));
             return (Page)Activator.CreateInstance(assembly.GetType(className, true));
         }

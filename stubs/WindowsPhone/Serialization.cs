@@ -1,5 +1,5 @@
 // Stand-in for the Silverlight Serializer library: reads an object graph written as JSON with
-// "$type" names, looked up in the registered assemblies first. No job writes such files; the
+// "$type" names, looked up in the registered assemblies first. The app writes no such files; the
 // [Serializer] classes are not called.
 using System;
 using System.Collections.Generic;

@@ -19,8 +19,7 @@ namespace System.Windows
     {
         public static void LoadComponent(object component, Uri resourceLocator)
         {
-            Assembly assembly;
-            XElement root = Xaml.Read(resourceLocator, component.GetType().Assembly, out assembly);
+            XElement root = Xaml.Read(resourceLocator, component.GetType().Assembly, out _);
             Xaml.Fill(component, root, component as FrameworkElement, component);
         }
     }
@@ -90,12 +89,12 @@ namespace System.Windows
                 }
                 else if (target.GetType().GetEvent(name) != null)
                 {
-                    EventInfo handled = target.GetType().GetEvent(name);
+                    EventInfo eventInfo = target.GetType().GetEvent(name);
                     MethodInfo method = Find(component.GetType(), t => t.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly).FirstOrDefault(m => m.Name == attribute.Value));
-                    Delegate handler = method == null ? null : Delegate.CreateDelegate(handled.EventHandlerType, component, method, false);
+                    Delegate handler = method == null ? null : Delegate.CreateDelegate(eventInfo.EventHandlerType, component, method, false);
                     if (handler != null)
                     {
-                        handled.AddEventHandler(target, handler);
+                        eventInfo.AddEventHandler(target, handler);
                     }
                 }
                 else if (!attribute.Value.StartsWith("{", StringComparison.Ordinal))
