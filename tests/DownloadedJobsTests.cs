@@ -39,7 +39,7 @@ namespace MediaDownloader.Tests
             {
                 file.SetLength(60 * 16000);
             }
-            MediaLink link = audio ? new AudioLink("http://203.0.113.10/mp3/1.mp3", AudioStreamType.Compressed) : (MediaLink)new VideoLink { Url = "http://www.youtube.com/videoplayback?id=1", MediaFormat = "mp4" };
+            MediaLink link = audio ? new AudioLink("http://203.0.113.10/mp3/1.mp3", AudioStreamType.Compressed) : new VideoLink { Url = "http://www.youtube.com/videoplayback?id=1", MediaFormat = "mp4" };
             return new ActiveDownload { MediaInfo = audio ? new AudioInfo { Title = title } : new MediaInfo { Title = title }, Link = link, IsolatedStorageFileLocation = location, BytesDownloadTotal = 60 * 16000 };
         }
 

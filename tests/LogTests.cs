@@ -14,7 +14,7 @@ namespace MediaDownloader.Tests
             var exception = Throw();
             exception.Data["Url"] = "http://example.com/a.mp3";
             Log.Error(exception);
-            Log.Error((object)"second entry");
+            Log.Error("second entry");
 
             string log = Log.GetErrorLog();
             DateTime logged = DateTime.Parse(log.Substring(0, log.IndexOf("   download failed")));
