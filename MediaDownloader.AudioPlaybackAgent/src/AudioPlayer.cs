@@ -308,7 +308,7 @@ namespace MediaDownloader.AudioPlaybackAgent
 
         private AudioTrack GetNextTrack(AudioTrack track)
         {
-            Log.Trace("CALL AudioPlayer.GetNextTrack()");
+            Log.Trace("CALL AudioPlayer.GetNextTrack(AudioTrack)");
 
             if (_trackPlaylistIndex == -1)
             {
@@ -336,7 +336,7 @@ namespace MediaDownloader.AudioPlaybackAgent
 
         private AudioTrack GetPreviousTrack(AudioTrack track)
         {
-            Log.Trace("CALL AudioPlayer.GetPreviousTrack()");
+            Log.Trace("CALL AudioPlayer.GetPreviousTrack(AudioTrack)");
 
             if (_trackPlaylistIndex == -1)
             {
